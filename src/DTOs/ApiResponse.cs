@@ -29,3 +29,13 @@ namespace ObvoTix.DTOs
         }
     }
 }
+
+namespace ObvoTix.DTOs
+{
+    /// <summary>
+    /// The name the API clients use for the server's response envelope.
+    /// </summary>
+    public class ApiResponseDTO<T> : ApiResponse<T>
+    {
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+namespace ObvoTix.Services
+{
+    /// <summary>
+    /// Builds the API clients over one shared HttpClient per endpoint. The base address is the
+    /// configured server root with a trailing '/', because every client path is relative ("api/...").
+    /// </summary>
+    public static class ApiClientFactory
+    {
+        public enum ApiEndpoint { Local, Web }
+
+        public static ApiEndpoint CurrentEndpoint { get; set; } = ApiEndpoint.Local;
+
+        private static readonly object _lock = new();
+        private static HttpClient? _localClient;
+        private static HttpClient? _webClient;
+
+        public static HttpClient GetCurrentClient() => GetClient(CurrentEndpoint);
+
+        public static HttpClient GetClient(ApiEndpoint endpoint)
+        {
+            lock (_lock)
+            {
+                if (endpoint == ApiEndpoint.Web)
+                    return _webClient ??= Build(AppConfig.Config["ApiSettings:WebApiBaseUrl"] ?? AppConfig.Config["ApiSettings:LocalApiBaseUrl"]);
+                return _localClient ??= Build(AppConfig.Config["ApiSettings:LocalApiBaseUrl"]);
+            }
+        }
+
+        private static HttpClient Build(string? baseUrl)
+        {
+            var client = new HttpClient { Timeout = TimeSpan.FromSeconds(100) };
+            if (!string.IsNullOrWhiteSpace(baseUrl))
+                client.BaseAddress = new Uri(baseUrl.TrimEnd('/') + "/");
+            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            return client;
+        }
+    }
+}

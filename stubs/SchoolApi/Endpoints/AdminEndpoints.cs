@@ -1,0 +1,10 @@
+using SchoolApi.Data;
+
+namespace SchoolApi.Endpoints;
+
+public static class AdminEndpoints
+{
+    public static void MapAdminEndpoints(this WebApplication app)
+    {
+    }
+}

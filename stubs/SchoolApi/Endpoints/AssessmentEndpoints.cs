@@ -1,0 +1,10 @@
+using SchoolApi.Data;
+
+namespace SchoolApi.Endpoints;
+
+public static class AssessmentEndpoints
+{
+    public static void MapAssessmentEndpoints(this WebApplication app)
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using SchoolApi.Data;
+
+namespace SchoolApi.Endpoints;
+
+public static class AttendanceAutoEndpoints
+{
+    public static void MapAttendanceAutoEndpoints(this WebApplication app)
+    {
+    }
+}

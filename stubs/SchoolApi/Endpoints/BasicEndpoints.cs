@@ -1,0 +1,10 @@
+using SchoolApi.Data;
+
+namespace SchoolApi.Endpoints;
+
+public static class BasicEndpoints
+{
+    public static void MapBasicEndpoints(this WebApplication app)
+    {
+    }
+}

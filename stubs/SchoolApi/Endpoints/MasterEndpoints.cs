@@ -1,0 +1,10 @@
+using SchoolApi.Data;
+
+namespace SchoolApi.Endpoints;
+
+public static class MasterEndpoints
+{
+    public static void MapMasterEndpoints(this WebApplication app)
+    {
+    }
+}
