@@ -99,6 +99,7 @@ namespace ObvoTix
 
                 nextWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 nextWindow.Show();
+                Application.Current.MainWindow = nextWindow;
                 this.Close();
             }
             else

@@ -379,7 +379,9 @@ namespace ObvoTix.Pages.Enrollment
         {
             // Opens the assessment window before closing this one, so the application always has a
             // window open.
-            new AssessmentHome().Show();
+            var home = new AssessmentHome();
+            home.Show();
+            Application.Current.MainWindow = home;
             Close();
         }
 
