@@ -138,7 +138,7 @@ namespace ObvoTix.Pages.Enrollment
                     DataLabelsPaint = new SolidColorPaint(SKColors.White),
                     DataLabelsSize = 12,
                     DataLabelsPosition = PolarLabelsPosition.Middle,
-                    DataLabelsFormatter = point => $"{point.PrimaryValue}"
+                    DataLabelsFormatter = point => $"{point.Coordinate.PrimaryValue}"
                 });
             }
 
@@ -152,11 +152,49 @@ namespace ObvoTix.Pages.Enrollment
                     DataLabelsPaint = new SolidColorPaint(SKColors.White),
                     DataLabelsSize = 12,
                     DataLabelsPosition = PolarLabelsPosition.Middle,
-                    DataLabelsFormatter = point => $"{point.PrimaryValue}"
+                    DataLabelsFormatter = point => $"{point.Coordinate.PrimaryValue}"
                 });
             }
 
             GenderPieChart.Series = series;
+        }
+
+        private void UpdateEnrollmentTrendChart(List<EnrollmentByYear>? data)
+        {
+            // One point a year, in year order, so each value sits above its own year label.
+            var orderedData = (data ?? new List<EnrollmentByYear>()).OrderBy(x => x.AcademicYear).ToList();
+
+            EnrollmentTrendChart.Series = new ISeries[]
+            {
+                new LineSeries<int>
+                {
+                    Values = orderedData.Select(x => x.EnrollmentCount).ToArray(),
+                    Name = "Enrollment",
+                    Stroke = new SolidColorPaint(_primaryColor, 3),
+                    Fill = null,
+                    GeometrySize = 10
+                }
+            };
+
+            EnrollmentTrendChart.XAxes = new[]
+            {
+                new Axis
+                {
+                    Labels = orderedData.Select(x => x.AcademicYear.ToString()).ToArray(),
+                    LabelsPaint = new SolidColorPaint(SKColor.Parse("#FF7F8C8D")),
+                    TextSize = 12
+                }
+            };
+
+            EnrollmentTrendChart.YAxes = new[]
+            {
+                new Axis
+                {
+                    LabelsPaint = new SolidColorPaint(SKColor.Parse("#FF7F8C8D")),
+                    TextSize = 12,
+                    MinLimit = 0
+                }
+            };
         }
 
         private void UpdateStudentsByClassChart(List<StudentsByClass> data)

@@ -53,7 +53,7 @@ namespace ObvoTix.Pages.Reports
             try
             {
                 _reportViewer.ServerReport.ReportServerUrl =
-                    new Uri("http://report-host.example/ReportServer");
+                    new Uri(AppConfig.Config["ReportSettings:ReportServerUrl"]!);
 
                 _reportViewer.ServerReport.ReportPath = _reportPath;
 

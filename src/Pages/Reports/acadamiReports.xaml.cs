@@ -1,7 +1,6 @@
 using Microsoft.Reporting.WinForms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using ObvoTix.Pages.Rect;
 using ObvoTix.Pages.Reports;
 using ObvoTix.Pages.Settings;
 using ObvoTix.Pages.UserControls;
@@ -76,7 +75,7 @@ namespace ObvoTix.Pages.Reports
                 // Hide landing once first navigation fires
                 LandingOverlay.Visibility = Visibility.Collapsed;
 
-                string baseUrl = "http://reports.example/ReportServer";
+                string baseUrl = AppConfig.Config["ReportSettings:ReportServerUrl"];
 
                 // Example: "/AsstLowerNSS" gives baseUrl +
                 // "?/AsstLowerNSS&rs:Embed=true&rc:Toolbar=true".
