@@ -115,7 +115,7 @@ namespace ObvoTix.Models
         }
 
         /// <summary>
-        /// The status enum is nested in the Attendance type.
+        /// The status enum lives in the ObvoTix.Models.Attendance namespace.
         /// </summary>
         private Attendance.AttendanceStatus _status;
         public Attendance.AttendanceStatus Status

@@ -30,6 +30,9 @@ namespace ObvoTix.Services
             }
         }
 
+        public static StudentsAttendanceApiClient CreateAttendanceClient(ApiEndpoint? endpoint = null)
+            => new StudentsAttendanceApiClient(GetClient(endpoint ?? CurrentEndpoint));
+
         private static HttpClient Build(string? baseUrl)
         {
             var client = new HttpClient { Timeout = TimeSpan.FromSeconds(100) };

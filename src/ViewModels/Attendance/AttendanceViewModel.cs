@@ -2,7 +2,6 @@ using ObvoTix.DTOs;
 using ObvoTix.DTOs.Attendance;
 using ObvoTix.Models.Attendance;
 using ObvoTix.Helpers;
-using ObvoTix.Models.Common;
 using ObvoTix.Services;
 using System;
 using System.Collections.Generic;

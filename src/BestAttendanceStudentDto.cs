@@ -1,0 +1,7 @@
+namespace ObvoTix
+{
+    public class BestAttendanceStudentDto
+    {
+        public string ClassName { get; set; } = string.Empty;
+    }
+}
