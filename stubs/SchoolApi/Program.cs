@@ -24,6 +24,7 @@ public class Program
         });
         // The server's own settings (users, devices, update folder); not the program's appsettings.json.
         builder.Configuration.AddJsonFile(Path.Combine(AppContext.BaseDirectory, "schoolapi.settings.json"), optional: true);
+        builder.Configuration.AddCommandLine(args);
         if (string.IsNullOrEmpty(builder.Configuration["urls"]))
             builder.WebHost.UseUrls(DefaultUrl);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
