@@ -38,5 +38,8 @@ namespace ObvoTix.Services
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             return client;
         }
+
+        public static OptionalSubjectsApiClient CreateOptionalSubjectsClient(ApiEndpoint? endpoint = null)
+            => new OptionalSubjectsApiClient(GetClient(endpoint ?? CurrentEndpoint));
     }
 }

@@ -16,8 +16,8 @@ namespace ObvoTix.Services.Reports
 
         public RdlReportService()
         {
-            _httpClient = ApiClient.Instance;
-            _reportServerUrl = ApiConfiguration.BaseUrl;
+            _httpClient = ApiClientFactory.GetCurrentClient();
+            _reportServerUrl = _httpClient.BaseAddress?.ToString().TrimEnd('/') ?? "";
         }
 
         /// <summary>

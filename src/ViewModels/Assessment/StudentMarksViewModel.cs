@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using ObvoTix.Models;
 using ObvoTix.Models.Assessment;
-using ObvoTix.Models.Filters;
 using ObvoTix.Services;
 using ObvoTix.DTOs;
 using ObvoTix.Models.Reports;
@@ -733,7 +732,7 @@ namespace ObvoTix.ViewModels.Assessment
 
                 // Components are looked up through the paper client by paper id. No component-code
                 // filter is applied.
-                var components = await _paperApi.SearchComponentsAsync(subjectPaperId: SelectedPaper.PaperId, componentCode: null);
+                var components = await _paperApi.SearchComponentsAsync(paperId: SelectedPaper.PaperId, componentCode: null);
                 ComponentOptions = new ObservableCollection<PaperComponent>(components);
 
                 // Like papers, an existing SelectedComponent is kept when the paper changes.

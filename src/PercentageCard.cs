@@ -1,0 +1,6 @@
+namespace ObvoTix
+{
+    public class PercentageCard
+    {
+    }
+}
