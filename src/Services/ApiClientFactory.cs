@@ -8,7 +8,7 @@ namespace ObvoTix.Services
     /// Builds the API clients over one shared HttpClient per endpoint. The base address is the
     /// configured server root with a trailing '/', because every client path is relative ("api/...").
     /// </summary>
-    public static class ApiClientFactory
+    public static partial class ApiClientFactory
     {
         public enum ApiEndpoint { Local, Web }
 

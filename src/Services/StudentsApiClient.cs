@@ -279,16 +279,16 @@ namespace ObvoTix.Services
         public async Task<IReadOnlyList<StudentLoadClientDto>> LoadStudentsAsync(
                      string year,
              string term,
-             string @class,
-             string? stream,
-             string? status,
+             string className,
+             string? stream = null,
+             string? status = null,
             CancellationToken ct = default)
         {
             try
             {
                 // This path keeps a leading slash. Rel strips it before the request, so the path
                 // resolves relative to BaseAddress and any path segment in BaseAddress is kept.
-                var endpointPath = $"/api/students/term/load?academicYear={Uri.EscapeDataString(year)}&term={Uri.EscapeDataString(term)}&class={Uri.EscapeDataString(@class)}";
+                var endpointPath = $"/api/students/term/load?academicYear={Uri.EscapeDataString(year)}&term={Uri.EscapeDataString(term)}&class={Uri.EscapeDataString(className)}";
 
                 // A stream or status that is null, empty or whitespace is left out of the query
                 // entirely, so the server applies no filter for it.

@@ -102,18 +102,18 @@ namespace ObvoTix.Services
         /// Load students for a specific year/term and class level.
         /// </summary>
         public async Task<List<StudentLoadClientDto>> LoadStudentsYearTermClassAsync(
-            string year,
+            string academicYear,
             string term,
-            string @class,
-            string stream,
-            string category,
-            string status,
+            string className,
+            string stream = null,
+            string category = null,
+            string status = null,
             string search = null,
             CancellationToken ct = default)
         {
             // Year, term and class always go into the query, escaped, so spaces and '&' in names
             // such as "TERM ONE" stay inside one parameter.
-            var endpoint = $"/api/Basic/by-year-term-class?academicYear={Uri.EscapeDataString(year)}&term={Uri.EscapeDataString(term)}&className={Uri.EscapeDataString(@class)}";
+            var endpoint = $"/api/Basic/by-year-term-class?academicYear={Uri.EscapeDataString(academicYear)}&term={Uri.EscapeDataString(term)}&className={Uri.EscapeDataString(className)}";
 
             // Null, empty and whitespace-only filters are left out entirely rather than sent as
             // empty values.

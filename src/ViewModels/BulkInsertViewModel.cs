@@ -3,10 +3,8 @@ using System.ComponentModel;
 using System.Windows.Input;
 using Microsoft.Data.SqlClient;
 using ObvoTix.Services;
-using ObvoTix.Models.Admissions;
 using ObvoTix.Models.Enrollment;
 using ObvoTix.Helpers;
-using ObvoTix.Models.Bulk;
 using ObvoTix.DTOs;
 
 namespace ObvoTix.ViewModels

@@ -6,9 +6,7 @@ using ObvoTix.Services;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Painting;
-using ObvoTix.Utils;
 using ObvoTix.Models;
-using ObvoTix.Models.Dashboard;
 using ObvoTix.Models.Enrollment;
 
 namespace ObvoTix.ViewModels

@@ -23,7 +23,6 @@ using ObvoTix.Models;
 using ObvoTix.Models.Enrollment;
 using ObvoTix.Pages.Enrollment;
 using ObvoTix.Services;
-using ObvoTix.Views.Enrollment;
 using static ObvoTix.Configuration.AppConfig;
 using Colors = QuestPDF.Helpers.Colors;
 using IContainer = QuestPDF.Infrastructure.IContainer;
