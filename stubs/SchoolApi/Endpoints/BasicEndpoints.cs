@@ -184,7 +184,7 @@ public static class BasicEndpoints
                 var (m, created, error) = StudentRows.UpsertMaster(db, body);
                 return Results.Ok(m == null
                     ? new { success = false, message = error }
-                    : new { success = true, message = created ? $"Student {m.StudentNumber} created." : $"Student {m.StudentNumber} updated." });
+                    : new { success = true, message = (string?)(created ? $"Student {m.StudentNumber} created." : $"Student {m.StudentNumber} updated.") });
             }
         });
     }
