@@ -1,4 +1,5 @@
 using SchoolApi.Data;
+using static SchoolApi.Endpoints.StudentRows;
 
 namespace SchoolApi.Endpoints;
 

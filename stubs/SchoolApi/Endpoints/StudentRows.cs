@@ -172,54 +172,54 @@ public static class StudentRows
             }
         r.ModifiedDate = DateTime.Now;
     }
-}
 
-/// <summary>StudentUpsertDto / bulk master row (camelCase JSON).</summary>
-public sealed class StudentBody
-{
-    public string? StudentNumber { get; set; }
-    public string? FirstName { get; set; }
-    public string? LastName { get; set; }
-    public string? OtherName { get; set; }
-    public string? Gender { get; set; }
-    public string? Status { get; set; }
-    public string? DefaultClass { get; set; }
-    public string? DefaultStream { get; set; }
-    public string? DefaultHouse { get; set; }
-    public string? DefaultSection { get; set; }
-    public string? Category { get; set; }
-    public string? PaymentCode { get; set; }
-    public string? LIN { get; set; }
-    public string? Section { get; set; }
-    public string? Username { get; set; }
-    public string? EntryDate { get; set; }
-}
+    /// <summary>StudentUpsertDto / bulk master row (camelCase JSON).</summary>
+    public sealed class StudentBody
+    {
+        public string? StudentNumber { get; set; }
+        public string? FirstName { get; set; }
+        public string? LastName { get; set; }
+        public string? OtherName { get; set; }
+        public string? Gender { get; set; }
+        public string? Status { get; set; }
+        public string? DefaultClass { get; set; }
+        public string? DefaultStream { get; set; }
+        public string? DefaultHouse { get; set; }
+        public string? DefaultSection { get; set; }
+        public string? Category { get; set; }
+        public string? PaymentCode { get; set; }
+        public string? LIN { get; set; }
+        public string? Section { get; set; }
+        public string? Username { get; set; }
+        public string? EntryDate { get; set; }
+    }
 
-/// <summary>
-/// A term-row body: the union of UpsertStudentTermRequestDTO, StudentAssessmentEditDto,
-/// StudentBasicBulkRowDTO and StudentTermEditDTO. SUB8 … SUB18 land in <see cref="Extra"/>.
-/// </summary>
-public sealed class TermBody
-{
-    public int? StudentTermId { get; set; }
-    public string? StudentNumber { get; set; }
-    public string? AcademicYear { get; set; }
-    public string? Term { get; set; }
-    public string? Class { get; set; }
-    public string? Stream { get; set; }
-    public string? Section { get; set; }
-    public string? House { get; set; }
-    public string? DefaultHouse { get; set; }
-    public string? DefaultSection { get; set; }
-    public string? Status { get; set; }
-    public string? PaymentCode { get; set; }
-    public string? Category { get; set; }
-    public string? LIN { get; set; }
-    public string? Username { get; set; }
-    public string? EntryDate { get; set; }
-    public string? FirstName { get; set; }
-    public string? LastName { get; set; }
-    public string? OtherName { get; set; }
-    public string? Gender { get; set; }
-    [JsonExtensionData] public Dictionary<string, JsonElement>? Extra { get; set; }
+    /// <summary>
+    /// A term-row body: the union of UpsertStudentTermRequestDTO, StudentAssessmentEditDto,
+    /// StudentBasicBulkRowDTO and StudentTermEditDTO. SUB8 … SUB18 land in <see cref="Extra"/>.
+    /// </summary>
+    public sealed class TermBody
+    {
+        public int? StudentTermId { get; set; }
+        public string? StudentNumber { get; set; }
+        public string? AcademicYear { get; set; }
+        public string? Term { get; set; }
+        public string? Class { get; set; }
+        public string? Stream { get; set; }
+        public string? Section { get; set; }
+        public string? House { get; set; }
+        public string? DefaultHouse { get; set; }
+        public string? DefaultSection { get; set; }
+        public string? Status { get; set; }
+        public string? PaymentCode { get; set; }
+        public string? Category { get; set; }
+        public string? LIN { get; set; }
+        public string? Username { get; set; }
+        public string? EntryDate { get; set; }
+        public string? FirstName { get; set; }
+        public string? LastName { get; set; }
+        public string? OtherName { get; set; }
+        public string? Gender { get; set; }
+        [JsonExtensionData] public Dictionary<string, JsonElement>? Extra { get; set; }
+    }
 }
