@@ -13,7 +13,6 @@ public sealed partial class SchoolStore
 
     public List<GradeScaleRecord> GradeScales { get; } = new();
     /// <summary>Subjects of the admin screen. At merge this joins the assessment area's Subjects list.</summary>
-    public List<AdminSubjectRecord> AdminSubjects { get; } = new();
     public List<HolidayRecord> Holidays { get; } = new();
     public List<CommentRecord> Comments { get; } = new();
     public List<TermSettingsRecord> TermSettings { get; } = new();
@@ -46,15 +45,6 @@ public sealed class GradeScaleRecord
     public decimal MaxMark { get; set; }
     public string Grade { get; set; } = "";
     public string Remark { get; set; } = "";
-    public bool IsActive { get; set; }
-}
-
-public sealed class AdminSubjectRecord
-{
-    public int SubjectId { get; set; }
-    public string SubjectCode { get; set; } = "";
-    public string SubjectName { get; set; } = "";
-    public bool IsCompulsory { get; set; }
     public bool IsActive { get; set; }
 }
 

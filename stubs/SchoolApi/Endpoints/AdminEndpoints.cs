@@ -74,10 +74,10 @@ public static class AdminEndpoints
         // ---- subjects
         api.MapGet("subjects", (SchoolStore db) =>
         {
-            lock (db.Sync) return Results.Ok(Ok(db.AdminSubjects.OrderBy(s => s.SubjectCode).ToList()));
+            lock (db.Sync) return Results.Ok(Ok(db.Subjects.OrderBy(s => s.SubjectCode).ToList()));
         });
 
-        api.MapPost("subjects", (SchoolStore db, AdminSubjectRecord body) =>
+        api.MapPost("subjects", (SchoolStore db, SubjectRecord body) =>
         {
             lock (db.Sync)
             {
@@ -85,13 +85,12 @@ public static class AdminEndpoints
                 if (body.SubjectId == 0)
                 {
                     if (body.SubjectCode == "") return Results.BadRequest(Fail("Subject code is required."));
-                    if (db.AdminSubjects.Any(s => SchoolStore.Same(s.SubjectCode, body.SubjectCode)))
+                    if (db.Subjects.Any(s => SchoolStore.Same(s.SubjectCode, body.SubjectCode)))
                         return Results.BadRequest(Fail($"Subject code {body.SubjectCode} already exists."));
-                    body.SubjectId = db.AdminSubjects.Count == 0 ? 1 : db.AdminSubjects.Max(s => s.SubjectId) + 1;
-                    db.AdminSubjects.Add(body);
+                    db.AddSubject(body);
                     return Results.Ok(Ok(body.SubjectId, "Subject added."));
                 }
-                var subject = db.AdminSubjects.FirstOrDefault(s => s.SubjectId == body.SubjectId);
+                var subject = db.Subjects.FirstOrDefault(s => s.SubjectId == body.SubjectId);
                 if (subject == null) return Results.NotFound(Fail($"Subject {body.SubjectId} not found."));
                 subject.SubjectName = body.SubjectName;
                 subject.IsCompulsory = body.IsCompulsory;
@@ -102,7 +101,7 @@ public static class AdminEndpoints
 
         api.MapDelete("subjects/{id:int}", (SchoolStore db, int id) =>
         {
-            lock (db.Sync) return Removed(db.AdminSubjects.RemoveAll(s => s.SubjectId == id), "Subject", id);
+            lock (db.Sync) return Removed(db.Subjects.RemoveAll(s => s.SubjectId == id), "Subject", id);
         });
 
         // ---- holidays
