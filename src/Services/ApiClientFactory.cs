@@ -30,6 +30,12 @@ namespace ObvoTix.Services
             }
         }
 
+        public static AdminApiClient CreateAdminClient() =>
+            new AdminApiClient(GetCurrentClient());
+
+        public static Finance.FinanceApiClient CreateFinanceClient(ApiEndpoint endpoint) =>
+            new Finance.FinanceApiClient(GetClient(endpoint));
+
         private static HttpClient Build(string? baseUrl)
         {
             var client = new HttpClient { Timeout = TimeSpan.FromSeconds(100) };

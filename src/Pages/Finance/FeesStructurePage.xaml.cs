@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using ObvoTix.ViewModels.Finance;
-using ObvoTix.ViewModels.Students;
 using static QuestPDF.Helpers.Colors;
 
 namespace ObvoTix.Pages.Finance
@@ -20,7 +19,7 @@ namespace ObvoTix.Pages.Finance
             DataContext = _viewModel;
 
             Loaded += FeesStructurePage_Loaded;
-            CommitAndSaveCommand = new ObvoTix.Helpers.RelayCommand(CommitAndSave);
+            CommitAndSaveCommand = new ObvoTix.ViewModels.RelayCommand(CommitAndSave);
         }
 
         private void FeesStructurePage_Loaded(object sender, RoutedEventArgs e)

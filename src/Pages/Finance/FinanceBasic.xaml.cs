@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using ObvoTix.Models;
 using ObvoTix.Pages.Settings;
 using ObvoTix.Services;
+using SmsSettings = ObvoTix.Pages.Settings.SmsSettings;
 
 namespace ObvoTix.Pages.Finance
 {
