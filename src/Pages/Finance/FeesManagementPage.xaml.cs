@@ -91,7 +91,6 @@ public partial class FeesManagementPage : Window
             LastName = student.LastName,
             OtherName = student.OtherName ?? "",
             ClassName = student.ClassName,
-            Stream = student.ClassName,
             Section = student.Section,
             PaymentCode = student.PaymentCode ?? "",
             ExpectedFee = student.TotalExpected,
@@ -118,12 +117,11 @@ public partial class FeesManagementPage : Window
         var dialog = new PaymentDialog(studentFee) { Owner = this };
         bool? result = dialog.ShowDialog();
 
-        // Data is refreshed only when the dialog reports success, and then only for this student's
-        // term, not the whole list.
+        // The dialog only collects the payment. The view model records it, as it does for
+        // CollectFeeCommand, and then reloads and re-selects this student.
         if (result == true)
         {
-            await _viewModel.RefreshStudentData(student.StudentTermId);
-            _viewModel.StatusMessage = $"Payment recorded for {student.StudentName}.";
+            await _viewModel.RecordPaymentAsync(dialog.PaymentData);
         }
     }
 
@@ -143,16 +141,18 @@ public partial class FeesManagementPage : Window
         dialog.ShowDialog();
     }
 
-    private void OpenStudentDiscounts_Click(object sender, RoutedEventArgs e)
+    private async void OpenStudentDiscounts_Click(object sender, RoutedEventArgs e)
     {
         var dialog = new StudentDiscountPage() { Owner = this };
         dialog.ShowDialog();
+        await _viewModel.RefreshDataAsync();
     }
 
-    private void BalanceCarriedDown_Click(object sender, RoutedEventArgs e)
+    private async void BalanceCarriedDown_Click(object sender, RoutedEventArgs e)
     {
         var dialog = new PreviousTermBalanceActionPage() { Owner = this };
         dialog.ShowDialog();
+        await _viewModel.RefreshDataAsync();
     }
 
     #region Export/Import/Print
@@ -384,15 +384,16 @@ public partial class FeesManagementPage : Window
 
                     if (result == MessageBoxResult.Yes)
                     {
-                        // Payments are processed in sheet order, and the view model is refreshed
-                        // once after all of them rather than after each one.
+                        // Payments are processed in sheet order, one after the other, and the view
+                        // model is refreshed once after all of them rather than after each one.
+                        int imported = 0;
                         foreach (var payment in importedPayments)
                         {
-                            _viewModel.ProcessPayment(payment);
+                            if (await _viewModel.ProcessPayment(payment)) imported++;
                         }
 
                         await _viewModel.RefreshDataAsync();
-                        MessageBox.Show($"Successfully imported {importedPayments.Count} payment records.",
+                        MessageBox.Show($"Successfully imported {imported} of {importedPayments.Count} payment records.",
                             "Import Complete", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }

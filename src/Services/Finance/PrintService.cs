@@ -212,10 +212,8 @@ namespace ObvoTix.Services.Finance
 
                 row.Cells.Add(CreateCell(student.RowNum.ToString()));
                 row.Cells.Add(CreateCell(student.StudentNumber));
-                // The "Student Name" and "Class" columns receive the last name and the first name,
-                // respectively.
-                row.Cells.Add(CreateCell(student.LastName));
-                row.Cells.Add(CreateCell(student.FirstName));
+                row.Cells.Add(CreateCell(student.StudentName));
+                row.Cells.Add(CreateCell(student.ClassName));
                 row.Cells.Add(CreateCell(student.ExpectedFee.ToString("N2"), TextAlignment.Right));
                 row.Cells.Add(CreateCell(student.PaidAmount.ToString("N2"), TextAlignment.Right));
                 row.Cells.Add(CreateCell(student.OutstandingBalance.ToString("N2"), TextAlignment.Right));

@@ -235,10 +235,9 @@ namespace ObvoTix.ViewModels.Finance
             get => _isHeaderVisible;
             set
             {
-                // SetProperty presumably raises the change already, so this may notify twice.
-                // HeaderArrowGlyph and FilterArrowGlyph are not notified here.
+                // SetProperty raises the change itself; the arrow glyph follows the flag.
                 if (SetProperty(ref _isHeaderVisible, value))
-                    OnPropertyChanged(nameof(IsHeaderVisible));
+                    OnPropertyChanged(nameof(HeaderArrowGlyph));
             }
         }
 
@@ -249,7 +248,7 @@ namespace ObvoTix.ViewModels.Finance
             set
             {
                 if (SetProperty(ref _isFilterBarVisible, value))
-                    OnPropertyChanged(nameof(IsFilterBarVisible));
+                    OnPropertyChanged(nameof(FilterArrowGlyph));
             }
         }
 
@@ -523,7 +522,9 @@ namespace ObvoTix.ViewModels.Finance
                 {
                     StatusMessage = "Discount saved successfully.";
                     // Reloads the whole ledger so totals and balances reflect the saved discount,
-                    // then re-selects the same student.
+                    // then re-selects the same student. The busy flag is cleared first, or the
+                    // reload would stop at CanLoad.
+                    IsLoading = false;
                     await RefreshStudentData(SelectedStudent.StudentTermId);
                 }
             }
@@ -574,9 +575,9 @@ namespace ObvoTix.ViewModels.Finance
                 if (ok)
                 {
                     StatusMessage = "Previous balances posted successfully.";
-                    // LoadDataAsync returns early while IsLoading is true. This call runs before
-                    // the finally block resets the flag, so it only sets the "Select Year..."
-                    // status message instead of reloading.
+                    // LoadDataAsync returns early while IsLoading is true, so the flag is cleared
+                    // before the reload.
+                    IsLoading = false;
                     await LoadDataAsync();
                 }
             }
@@ -680,8 +681,7 @@ namespace ObvoTix.ViewModels.Finance
         }
 
         /// <summary>
-        /// Projects the ledger row onto the DTO that the payment dialog expects. Only identity and
-        /// balance fields are carried over.
+        /// Projects the ledger row onto the DTO that the payment dialog expects.
         /// </summary>
         private ObvoTix.DTOs.Finance.StudentFeeDTO MapLedgerToStudentFee(StudentFeeLedgerDTO ledger)
         {
@@ -689,6 +689,12 @@ namespace ObvoTix.ViewModels.Finance
             {
                 StudentTermId = ledger.StudentTermId,
                 StudentNumber = ledger.StudentNumber,
+                FirstName = ledger.FirstName,
+                LastName = ledger.LastName,
+                OtherName = ledger.OtherName ?? "",
+                ClassName = ledger.ClassName,
+                Section = ledger.Section,
+                PaymentCode = ledger.PaymentCode ?? "",
                 ExpectedFee = ledger.TotalExpected,
                 PaidAmount = ledger.TotalPaid,
                 OutstandingBalance = ledger.OutstandingBalance,
@@ -704,21 +710,30 @@ namespace ObvoTix.ViewModels.Finance
             // ShowDialog returns a nullable bool, so cancel and close both count as not true and
             // skip the payment.
             if (dialog.ShowDialog() == true)
+                await RecordPaymentAsync(dialog.PaymentData);
+        }
+
+        /// <summary>
+        /// Posts a payment collected by PaymentDialog, whichever path opened it, then reloads and
+        /// re-selects the student.
+        /// </summary>
+        public async Task RecordPaymentAsync(ObvoTix.DTOs.Finance.PaymentDTO payment)
+        {
+            payment.AcademicYear = SelectedYear;
+            payment.Term = SelectedTerm;
+            // Unlike the other actions, this one has no try/catch and does not set IsLoading.
+            // An exception from the service escapes to the async command handler.
+            var result = await _feeService.ProcessPaymentAsync(payment);
+            if (result.Success)
             {
-                // Unlike the other actions, this one has no try/catch and does not set IsLoading.
-                // An exception from the service escapes to the async command handler.
-                var result = await _feeService.ProcessPaymentAsync(dialog.PaymentData);
-                if (result.Success)
-                {
-                    StatusMessage = "Payment recorded successfully.";
-                    await RefreshStudentData(SelectedStudent.StudentTermId);
-                }
-                else
-                {
-                    StatusMessage = "Payment failed: " + result.ErrorMessage;
-                    MessageBox.Show(result.ErrorMessage, "Payment Failed",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                }
+                StatusMessage = "Payment recorded successfully.";
+                await RefreshStudentData(payment.StudentTermId);
+            }
+            else
+            {
+                StatusMessage = "Payment failed: " + result.ErrorMessage;
+                MessageBox.Show(result.ErrorMessage, "Payment Failed",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -818,35 +833,7 @@ namespace ObvoTix.ViewModels.Finance
                 // Cancelling the dialog returns through finally, so IsLoading is still reset.
                 if (dlg.ShowDialog() != true) return;
 
-                var dto = new IndividualStudentLedgerPrintDTO
-                {
-                    AcademicYear = SelectedYear,
-                    Term = SelectedTerm,
-                    ClassName = student.ClassName ?? "",
-                    Section = student.Section ?? "",
-                    PaymentCode = student.PaymentCode ?? "",
-                    StudentNumber = student.StudentNumber ?? "",
-                    StudentName = student.StudentName ?? "",
-                    TotalExpected = student.TotalExpected,
-                    TotalPaid = student.TotalPaid,
-                    OutstandingBalance = student.OutstandingBalance,
-                    Status = student.PaymentStatus ?? "",
-                    GeneratedBy = Environment.UserName,
-                    Charges = student.Charges.Select(c => new StudentFeeChargePrintDTO
-                    {
-                        FeeName = c.FeeName ?? "",
-                        Description = c.Description ?? "",
-                        Amount = c.Amount
-                    }).ToList(),
-                    Payments = student.Payments.Select(p => new StudentLedgerPaymentPrintDTO
-                    {
-                        ReceiptNumber = p.ReceiptNumber ?? "",
-                        PaymentDate = p.PaymentDate,
-                        Description = $"Payment - {SelectedTerm}",
-                        PaymentMethod = p.PaymentMethod ?? "",
-                        Amount = p.Amount
-                    }).ToList()
-                };
+                var dto = BuildLedgerPrintDto(student);
 
                 IndividualStudentLedgerPdfService.Generate(dlg.FileName, dto);
 
@@ -868,6 +855,43 @@ namespace ObvoTix.ViewModels.Finance
         }
 
         /// <summary>
+        /// The single-student statement printed by the ledger PDF: the row's totals with its
+        /// charges and loaded payments, for the selected year and term.
+        /// </summary>
+        public IndividualStudentLedgerPrintDTO BuildLedgerPrintDto(StudentFeeLedgerDTO student)
+        {
+            return new IndividualStudentLedgerPrintDTO
+            {
+                AcademicYear = SelectedYear,
+                Term = SelectedTerm,
+                ClassName = student.ClassName ?? "",
+                Section = student.Section ?? "",
+                PaymentCode = student.PaymentCode ?? "",
+                StudentNumber = student.StudentNumber ?? "",
+                StudentName = student.StudentName ?? "",
+                TotalExpected = student.TotalExpected,
+                TotalPaid = student.TotalPaid,
+                OutstandingBalance = student.OutstandingBalance,
+                Status = student.PaymentStatus ?? "",
+                GeneratedBy = Environment.UserName,
+                Charges = student.Charges.Select(c => new StudentFeeChargePrintDTO
+                {
+                    FeeName = c.FeeName ?? "",
+                    Description = c.Description ?? "",
+                    Amount = c.Amount
+                }).ToList(),
+                Payments = student.Payments.Select(p => new StudentLedgerPaymentPrintDTO
+                {
+                    ReceiptNumber = p.ReceiptNumber ?? "",
+                    PaymentDate = p.PaymentDate,
+                    Description = $"Payment - {SelectedTerm}",
+                    PaymentMethod = p.PaymentMethod ?? "",
+                    Amount = p.Amount
+                }).ToList()
+            };
+        }
+
+        /// <summary>
         /// Reloads everything, then re-selects by StudentTermId. The selection is null if the
         /// student no longer matches the filters.
         /// </summary>
@@ -881,10 +905,11 @@ namespace ObvoTix.ViewModels.Finance
             => await LoadDataAsync();
 
         /// <summary>
-        /// async void, so callers cannot await it or observe errors. That is why every failure is
-        /// handled here through StatusMessage and a message box.
+        /// Records one imported payment; the caller awaits each in turn and reloads once after
+        /// all of them. Failures are shown here through StatusMessage and a message box, and the
+        /// result says whether the payment was recorded.
         /// </summary>
-        public async void ProcessPayment(ObvoTix.DTOs.Finance.PaymentImportDTO payment)
+        public async Task<bool> ProcessPayment(ObvoTix.DTOs.Finance.PaymentImportDTO payment)
         {
             try
             {
@@ -898,19 +923,18 @@ namespace ObvoTix.ViewModels.Finance
                     StatusMessage = "Payment import failed: " + result.ErrorMessage;
                     MessageBox.Show(result.ErrorMessage, "Payment Import Failed",
                         MessageBoxButton.OK, MessageBoxImage.Warning);
-                    return;
+                    return false;
                 }
 
                 StatusMessage = "Imported payment processed successfully.";
-                // Same situation as the balance posting: IsLoading is still true here, so
-                // LoadDataAsync exits early without reloading.
-                await LoadDataAsync();
+                return true;
             }
             catch (Exception ex)
             {
                 StatusMessage = "Error processing imported payment: " + ex.Message;
                 MessageBox.Show(ex.Message, "Payment Import Error",
                     MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
             finally
             {

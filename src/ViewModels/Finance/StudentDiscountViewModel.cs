@@ -226,9 +226,9 @@ public class StudentDiscountViewModel : BaseViewModel
             return;
         }
 
-        // The amount and reason saved here are read from the selected row itself, not from the
-        // DiscountAmount and DiscountReason form fields.
-        if (SelectedStudent.DiscountAmount <= 0)
+        // The amount and reason saved are the ones typed in the DiscountAmount and DiscountReason
+        // form fields.
+        if (DiscountAmount <= 0)
         {
             StatusMessage = "Enter a valid discount amount.";
             return;
@@ -247,8 +247,8 @@ public class StudentDiscountViewModel : BaseViewModel
                 Term = SelectedTerm,
                 Class = SelectedClass,
                 Section = SelectedStudent.Section,
-                Amount = SelectedStudent.DiscountAmount,
-                Reason = SelectedStudent.Reason,
+                Amount = DiscountAmount,
+                Reason = DiscountReason,
                 Username = Environment.UserName
             };
 
