@@ -59,7 +59,7 @@ namespace ObvoTix.Services.Finance
         {
             // Reuse existing student loading service
             var students = await _apiClient.LoadStudentsYearTermClassAsync(
-                year, term, "", null, null, searchText, null);
+                year, term, "", null, null, null, searchText);
 
             // Null text fields become empty strings; the class goes into both ClassName and Class.
             return students.Select(s => new StudentFeeDTO
