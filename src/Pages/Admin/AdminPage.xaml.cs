@@ -353,7 +353,10 @@ namespace ObvoTix.Pages.Admin
         {
             var papersPage = new PapersPage();
             papersPage.Show();
+            Application.Current.MainWindow = papersPage;
             this.Close();
+            // AssessmentHome, hidden behind this window, shows itself again when this window closes.
+            foreach (var home in Application.Current.Windows.OfType<AssessmentHome>().ToList()) home.Close();
         }
 
         /// <summary>
@@ -375,7 +378,9 @@ namespace ObvoTix.Pages.Admin
                 // Navigate back to login
                 var loginWindow = new ObvoTix.LoginWindow();
                 loginWindow.Show();
+                Application.Current.MainWindow = loginWindow;
                 this.Close();
+                foreach (var home in Application.Current.Windows.OfType<AssessmentHome>().ToList()) home.Close();
             }
         }
 
@@ -398,8 +403,8 @@ namespace ObvoTix.Pages.Admin
         }
 
         /// <summary>
-        /// A new grade is sent with id 0. The grid is reloaded from the server instead of adding
-        /// the dialog's result locally.
+        /// The dialog saves the new grade (id 0). The grid is reloaded from the server instead of
+        /// adding the dialog's result locally.
         /// </summary>
         private async void AddGrade_Click(object sender, RoutedEventArgs e)
         {
@@ -410,8 +415,6 @@ namespace ObvoTix.Pages.Admin
                 
                 if (dialog.ShowDialog() == true && dialog.Result != null)
                 {
-                    var scale = dialog.Result;
-                    await _adminApi.SaveGradeScaleAsync(0, scale.MinMark, scale.MaxMark, scale.Grade, scale.Remark, scale.IsActive);
                     await LoadGradeScalesAsync();
                 }
             }

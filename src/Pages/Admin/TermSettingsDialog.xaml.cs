@@ -20,33 +20,21 @@ namespace ObvoTix.Pages.Admin
         public TermSettingsDialog()
         {
             InitializeComponent();
+            var pickers = new PickerDataService();
+            cmbAcademicYear.ItemsSource = pickers.Years;
+            cmbTerm.ItemsSource = pickers.Terms;
         }
 
         /// <summary>
-        /// Values with no matching combo item leave the first item selected, so saving without a
-        /// change can store different year or term text.
+        /// The pickers hold PickerDataService's years and terms. A value with no matching entry is
+        /// not selected, so saving without a change can store different year or term text.
         /// </summary>
         public TermSettingsDialog(TermSettingsModel term) : this()
         {
             txtHeader.Text = "Edit Term Settings";
 
-            foreach (ComboBoxItem item in cmbAcademicYear.Items)
-            {
-                if (item.Content.ToString() == term.AcademicYear)
-                {
-                    cmbAcademicYear.SelectedItem = item;
-                    break;
-                }
-            }
-
-            foreach (ComboBoxItem item in cmbTerm.Items)
-            {
-                if (item.Content.ToString() == term.Term)
-                {
-                    cmbTerm.SelectedItem = item;
-                    break;
-                }
-            }
+            cmbAcademicYear.SelectedItem = term.AcademicYear;
+            cmbTerm.SelectedItem = term.Term;
 
             dpStartDate.SelectedDate = term.StartDate;
             dpEndDate.SelectedDate = term.EndDate;
@@ -82,13 +70,12 @@ namespace ObvoTix.Pages.Admin
                 return;
             }
 
-            var selectedYear = cmbAcademicYear.SelectedItem as ComboBoxItem;
-            var selectedTerm = cmbTerm.SelectedItem as ComboBoxItem;
+            var selectedYear = cmbAcademicYear.SelectedItem as string;
+            var selectedTerm = cmbTerm.SelectedItem as string;
 
-            // These fallbacks repeat the first combo items, so a missing selection saves the same
-            // values as the defaults.
-            AcademicYear = selectedYear?.Content.ToString() ?? "2026";
-            Term = selectedTerm?.Content.ToString() ?? "TERM ONE";
+            // These fallbacks apply only when nothing is selected.
+            AcademicYear = selectedYear ?? "2026";
+            Term = selectedTerm ?? "TERM ONE";
             StartDate = dpStartDate.SelectedDate.Value;
             EndDate = dpEndDate.SelectedDate.Value;
             ClosingDate = dpClosingDate.SelectedDate.Value;

@@ -42,8 +42,8 @@ public class UpdateInfo
 /// </summary>
 public static class UpdateService
 {
-    // Hardcoded URL that asks the license server for the SchoolEasy update info.
-    private const string UpdateApiUrl = "https://updates.example/api/update";
+    // URL that asks the update server for the SchoolEasy update info (appsettings.json).
+    private static string? UpdateApiUrl => AppConfig.Config["UpdateSettings:UpdateApiUrl"];
 
     /// <summary>
     /// Checks if a new update is available by querying the server.

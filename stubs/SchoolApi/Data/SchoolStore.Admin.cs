@@ -12,7 +12,6 @@ public sealed partial class SchoolStore
     public List<UserAccount> Users => _users ??= Configuration.GetSection("Users").Get<List<UserAccount>>() ?? new();
 
     public List<GradeScaleRecord> GradeScales { get; } = new();
-    /// <summary>Subjects of the admin screen. At merge this joins the assessment area's Subjects list.</summary>
     public List<HolidayRecord> Holidays { get; } = new();
     public List<CommentRecord> Comments { get; } = new();
     public List<TermSettingsRecord> TermSettings { get; } = new();
