@@ -17,7 +17,7 @@ namespace ObvoTix.Pages.Attendance
             InitializeComponent();
 
             // Create the required services
-            var httpClient = new HttpClient { BaseAddress = new Uri("http://attendance-server.example:5000/") };
+            var httpClient = ObvoTix.Services.ApiClientFactory.GetClient(ObvoTix.Services.ApiClientFactory.ApiEndpoint.Local);
             // Both services share one HttpClient and its base address, so they resolve relative
             // paths against the same server.
             var apiClient = new AttendanceAutoApiClient(httpClient);

@@ -166,7 +166,7 @@ public partial class AttendanceBasic : Window
         // The command is looked up on the content's view model first, then on DataContext. It runs
         // only if one is found and CanExecute allows it.
         ICommand saveCmd = (subjectsVm?.DataContext as AssessmentSubjectsViewModel)?.SaveCommand;
-        saveCmd ??= (DataContext as AssessmentBasicViewModel)?.SaveCommand;
+        saveCmd ??= (DataContext as AttendanceViewModel)?.SaveCommand;
 
         if (saveCmd != null && saveCmd.CanExecute(null))
         {
@@ -1000,6 +1000,8 @@ public partial class AttendanceBasic : Window
             LastName = original.LastName,
             OtherName = original.OtherName,
             Stream = original.Stream,
+            Category = original.Category,
+            Section = original.Section,
             Morning = original.Morning,
             Afternoon = original.Afternoon,
             Evening = original.Evening,

@@ -9,5 +9,6 @@ public partial class AttendanceSubjects : UserControl
     /// </summary>
     public AttendanceSubjects()
     {
+        InitializeComponent();
     }
 }
