@@ -1,6 +1,9 @@
 using System.Diagnostics;
 using ObvoTix.DTOs.Assessment;
 using ObvoTix.Helpers;
+using ObvoTix.Models.Attendance;
+using ObvoTix.Models.Reports;
+using ObvoTix.Services.Attendance.PdfReports;
 using Xunit;
 
 namespace ObvoTix.Tests;
@@ -65,5 +68,63 @@ public class PdfReportTests
         Assert.Contains("Records: 60", text);
         Assert.Equal(2, pages);
         Assert.Contains("Page 2 of 2", text);
+    }
+
+    [Fact]
+    public void DailyRegisterListsTheSessionMarks()
+    {
+        var rows = new List<AttendanceRegisterRow>
+        {
+            new() { StudentNumber = Uid(), FirstName = "Jane", LastName = "Akello", Morning = "P" },
+            new() { StudentNumber = Uid(), FirstName = "Tom", LastName = "Okello", Morning = "A" },
+        };
+
+        var (text, pages) = Render(f => DailyAttendanceRegisterPdfService.Generate(f, rows, "Test School", "2025", "TERM 1", "P.5", "", new DateTime(2025, 3, 4), "MORNING", 1));
+
+        Assert.Contains("DAILY ATTENDANCE REGISTER", text);
+        Assert.Matches(@"AKELLO JANE\s+P", text);
+        Assert.Matches(@"OKELLO TOM\s+A", text);
+        Assert.Equal(1, pages);
+    }
+
+    [Fact]
+    public void WeeklyRegisterCountsEachDay()
+    {
+        var monday = new DateTime(2025, 3, 3);
+        var rows = new[] { ("Akello", "P"), ("Okello", "P"), ("Mugisha", "A") }.Select(x =>
+        {
+            var r = new WeeklyAttendanceRow { StudentNumber = Uid(), FirstName = "Kid", LastName = x.Item1 };
+            r[monday, 1] = x.Item2;
+            return r;
+        }).ToList();
+
+        var (text, pages) = Render(f => WeeklyAttendanceRegisterPdfService.Generate(f, rows, "Test School", "2025", "TERM 1", "P.5", "", monday, "MORNING"));
+
+        Assert.Contains("WEEKLY ATTENDANCE REGISTER", text);
+        Assert.Contains("MUGISHA KID", text);
+        Assert.Matches(@"PRESENT\s+2\s", text);
+        Assert.Matches(@"ABSENT\s+1\s", text);
+        Assert.Matches(@"TOTAL\s+3\s", text);
+        Assert.Contains("66.7%", text);
+        Assert.Equal(1, pages);
+    }
+
+    [Fact]
+    public void MonthlyRegisterTotalsPresentAbsentAndPercentage()
+    {
+        var number = Uid();
+        var marks = new[] { (3, "P"), (4, "P"), (5, "P"), (6, "A"), (8, "W") }.Select(x => new MonthlyAttendanceReportItem
+        {
+            StudentNumber = number, FirstName = "Jane", LastName = "Akello",
+            AttendanceDate = new DateTime(2025, 3, x.Item1), AttendanceStatus = x.Item2
+        }).ToList();
+
+        var (text, pages) = Render(f => MonthlyAttendanceRegisterPdfService.Generate(f, marks, "Test School", "2025", "TERM 1", "P.5", "", new DateTime(2025, 3, 1), "ALL SESSIONS"));
+
+        Assert.Contains("MONTHLY ATTENDANCE REGISTER", text);
+        Assert.Contains("March 2025", text);
+        Assert.Contains("AKELLO JANE", text);
+        Assert.Matches(@"\b3\s+1\s+75\b", text);
+        Assert.Equal(1, pages);
     }
 }
