@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using ObvoTix.DTOs.Assessment;
+using ObvoTix.DTOs.Finance;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -196,6 +197,93 @@ namespace ObvoTix.Helpers
             }).GeneratePdf(filePath);
         }
 
+        /// <summary>
+        /// Writes the fee collection report of one class: the four totals the page shows, then one
+        /// line per student with the expected, paid and outstanding amounts and the status, and a
+        /// closing line summing the three amount columns.
+        /// </summary>
+        public static void ExportFeesReport(List<StudentFeeLedgerDTO> students, string filePath, string year, string term, string className,
+            decimal totalExpected, decimal totalCollected, decimal totalOutstanding, decimal totalOverdue)
+        {
+            QuestPDF.Settings.License = LicenseType.Community;
+
+            students ??= new List<StudentFeeLedgerDTO>();
+
+            Document.Create(container =>
+            {
+                container.Page(page =>
+                {
+                    page.Size(PageSizes.A4);
+                    page.Margin(20);
+                    page.DefaultTextStyle(x => x.FontFamily("Segoe UI").FontSize(7).FontColor(Text));
+
+                    page.Header().ShowOnce().Column(col =>
+                    {
+                        col.Item().Element(c => ComposeTitle(c, "FEE COLLECTION REPORT", $"Academic Year: {year} | Term: {term} | Class: {className}", students.Count));
+
+                        col.Item().PaddingTop(6).Row(row =>
+                        {
+                            row.RelativeItem().Element(c => SummaryBox(c, "TOTAL EXPECTED", totalExpected, "#EFF6FF", "#1D4ED8"));
+                            row.RelativeItem().PaddingLeft(6).Element(c => SummaryBox(c, "TOTAL COLLECTED", totalCollected, "#ECFDF5", "#047857"));
+                            row.RelativeItem().PaddingLeft(6).Element(c => SummaryBox(c, "TOTAL OUTSTANDING", totalOutstanding, "#FFF7ED", "#C2410C"));
+                            row.RelativeItem().PaddingLeft(6).Element(c => SummaryBox(c, "TOTAL OVERDUE", totalOverdue, "#FEF2F2", "#B91C1C"));
+                        });
+                    });
+
+                    page.Content().PaddingTop(8).Table(table =>
+                    {
+                        table.ColumnsDefinition(cols =>
+                        {
+                            cols.ConstantColumn(24);    // #
+                            cols.ConstantColumn(62);    // Student Number
+                            cols.RelativeColumn(2.4f);  // Student Name
+                            cols.ConstantColumn(50);    // Class
+                            cols.ConstantColumn(52);    // Payment Code
+                            cols.ConstantColumn(58);    // Expected
+                            cols.ConstantColumn(58);    // Paid
+                            cols.ConstantColumn(58);    // Outstanding
+                            cols.ConstantColumn(46);    // Status
+                        });
+
+                        table.Header(header =>
+                        {
+                            foreach (var h in new[] { "#", "Student Number", "Student Name", "Class", "Payment Code", "Expected Fee", "Paid Amount", "Outstanding", "Status" })
+                                HeaderCell(header, h);
+                        });
+
+                        for (int i = 0; i < students.Count; i++)
+                        {
+                            var s = students[i];
+                            var bg = i % 2 == 1 ? Stripe : Colors.White;
+
+                            BodyCell(table, s.RowNum.ToString(), bg, center: true);
+                            BodyCell(table, s.StudentNumber, bg);
+                            BodyCell(table, s.StudentName, bg);
+                            BodyCell(table, s.ClassName, bg);
+                            BodyCell(table, s.PaymentCode, bg);
+                            BodyCell(table, Money(s.TotalExpected), bg, right: true);
+                            BodyCell(table, Money(s.TotalPaid), bg, right: true);
+                            BodyCell(table, Money(s.OutstandingBalance), bg, right: true);
+                            BodyCell(table, (s.PaymentStatus ?? "").Trim().ToUpperInvariant(), bg, center: true);
+                        }
+
+                        table.Cell().ColumnSpan(5).Border(0.5f).BorderColor(Border).Background("#DBEAFE")
+                            .PaddingVertical(4).PaddingHorizontal(3).AlignRight()
+                            .Text("TOTAL").Bold().FontColor(Primary);
+                        foreach (var amount in new[] { students.Sum(s => s.TotalExpected), students.Sum(s => s.TotalPaid), students.Sum(s => s.OutstandingBalance) })
+                        {
+                            table.Cell().Border(0.5f).BorderColor(Border).Background("#DBEAFE")
+                                .PaddingVertical(4).PaddingHorizontal(3).AlignRight()
+                                .Text(Money(amount)).Bold().FontColor(Primary);
+                        }
+                        table.Cell().Border(0.5f).BorderColor(Border).Background("#DBEAFE");
+                    });
+
+                    page.Footer().Element(ComposeFooter);
+                });
+            }).GeneratePdf(filePath);
+        }
+
         private static void ComposeTitle(IContainer container, string title, string? subtitle, int recordCount)
         {
             container.Column(col =>
@@ -244,6 +332,23 @@ namespace ObvoTix.Helpers
                 cell.AlignCenter().Text(text ?? "").FontSize(7);
             else
                 cell.Text(text ?? "").FontSize(7);
+        }
+
+        private static void SummaryBox(IContainer container, string title, decimal value, string bg, string color)
+        {
+            container.Background(bg).Border(0.8f).BorderColor("#C7D2FE").Padding(6).Column(x =>
+            {
+                x.Item().Text(title).FontSize(7).Bold().FontColor(color);
+                x.Item().Text(Money(value)).FontSize(12).Bold().FontColor(color);
+            });
+        }
+
+        /// <summary>
+        /// Whole units with thousands separators, as the finance ledgers print money.
+        /// </summary>
+        private static string Money(decimal value)
+        {
+            return value.ToString("#,##0");
         }
     }
 }
