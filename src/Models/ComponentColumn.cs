@@ -5,5 +5,7 @@ namespace ObvoTix.Models
     /// </summary>
     public class ComponentColumn : SubjectComponent
     {
+        /// <summary>The column header's text when the grid is copied (Excel export).</summary>
+        public override string ToString() => ComponentCode;
     }
 }

@@ -675,13 +675,14 @@ namespace ObvoTix.Pages.Assessment
 
                 column.HeaderTemplate = (DataTemplate)FindResource("GroupedHeaderTemplate");
                 // 🔹 Template للـ Display
-                column.CellTemplate = (DataTemplate)FindResource("MarksDisplayTemplate");
+                column.CellTemplate = CreateDisplayTemplate(comp.ComponentId);
 
                 // 🔹 Template للـ Editing
-                column.CellEditingTemplate = (DataTemplate)FindResource("MarksEditTemplate");
+                column.CellEditingTemplate = CreateEditingTemplate(comp.ComponentId);
+                column.ClipboardContentBinding = new Binding($"Marks[{comp.ComponentId}]");
 
-                // These columns set neither SortMemberPath nor ClipboardContentBinding, so the
-                // import header map does not include them.
+                // The import header map takes the clipboard path "Marks[id]", which is no property
+                // name, so an import still sets no marks.
                 dataGrid.Columns.Add(column);
 
 
@@ -698,19 +699,29 @@ namespace ObvoTix.Pages.Assessment
             factory.SetValue(TextBox.WidthProperty, 70.0);
             factory.SetValue(TextBox.HorizontalContentAlignmentProperty, HorizontalAlignment.Center);
 
+            // One-way from Marks (SetMark raises "Marks"); the typed text is stored through
+            // SetMark by LostFocus and CellEditEnding, so the change is tracked for saving.
             factory.SetBinding(
                 TextBox.TextProperty,
-                new Binding($"[{componentId}]")
+                new Binding($"Marks[{componentId}]")
                 {
-                    Mode = BindingMode.TwoWay,
-                    UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
-                    StringFormat = "N0"
+                    Mode = BindingMode.OneWay
                 });
+            factory.AddHandler(UIElement.LostFocusEvent, new RoutedEventHandler(EditTextBox_LostFocus));
 
 
             template.VisualTree = factory;
 
             return template;
+        }
+
+        private DataTemplate CreateDisplayTemplate(int componentId)
+        {
+            var factory = new FrameworkElementFactory(typeof(TextBlock));
+            factory.SetValue(TextBlock.HorizontalAlignmentProperty, HorizontalAlignment.Center);
+            factory.SetValue(TextBlock.VerticalAlignmentProperty, VerticalAlignment.Center);
+            factory.SetBinding(TextBlock.TextProperty, new Binding($"Marks[{componentId}]"));
+            return new DataTemplate { VisualTree = factory };
         }
 
         // ================= EXPORT EXCEL STYLED =================

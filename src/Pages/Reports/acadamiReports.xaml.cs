@@ -2,7 +2,6 @@ using Microsoft.Reporting.WinForms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using ObvoTix.Pages.Reports;
-using ObvoTix.Pages.Settings;
 using ObvoTix.Pages.UserControls;
 using System;
 using System.Windows;
