@@ -262,12 +262,14 @@ namespace ObvoTix.Services
                         ? new List<string>() 
                         : student.SelectedOptionalSubjects.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().ToUpperInvariant()).ToList();
                     
-                    // One row is added per student per subject, so a modified student with no
-                    // subjects sends no row.
+                    // One row is added per student per subject; a modified student with no
+                    // subjects sends one row with an empty code, so the server clears the set.
                     foreach (var subject in subjects)
                     {
                         allStudents.Add(new { studentNumber = student.StudentNumber, subjectCode = subject, confirm = true });
                     }
+                    if (subjects.Count == 0)
+                        allStudents.Add(new { studentNumber = student.StudentNumber, subjectCode = "", confirm = true });
                 }
 
                 // The property comes from @class, so it serializes as "class".

@@ -200,8 +200,8 @@ namespace ObvoTix.Pages.Assessment
         }
 
         /// <summary>
-        /// Fires for each of the three combos, so setting year, term and class in Window_Loaded can
-        /// trigger several reloads before the explicit one there.
+        /// Not wired to the combos: a reload on every pick would replace the rows that "Import to
+        /// Selected Term" copies to the year, term and class the combos show. Load reloads.
         /// </summary>
         private async void Filter_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {

@@ -98,8 +98,8 @@ namespace ObvoTix.Pages.Assessment
 
 
             // The detail combo boxes bind through Text rather than SelectedItem. The chosen Code
-            // string therefore goes straight into the CurrentPaper or CurrentComponent property,
-            // and text that is not in the list is accepted as well.
+            // string therefore goes straight into the view model's Edit* field, and text that is
+            // not in the list is accepted as well.
             cmbComponentCode.ItemsSource = _components.Select(c => c.Code).ToList();
 
             cmbSubjectCode.ItemsSource = _subjectCode.Select(c => c.Code).ToList();
