@@ -8,7 +8,7 @@ namespace ObvoTix.Services
     /// Builds the API clients over one shared HttpClient per endpoint. The base address is the
     /// configured server root with a trailing '/', because every client path is relative ("api/...").
     /// </summary>
-    public static partial class ApiClientFactory
+    public static class ApiClientFactory
     {
         public enum ApiEndpoint { Local, Web }
 
@@ -30,8 +30,20 @@ namespace ObvoTix.Services
             }
         }
 
-        public static StudentsAttendanceApiClient CreateAttendanceClient(ApiEndpoint? endpoint = null)
-            => new StudentsAttendanceApiClient(GetClient(endpoint ?? CurrentEndpoint));
+        // One client class each; no endpoint means the current one.
+        public static StudentsApiClient CreateClient(ApiEndpoint? endpoint = null) => new StudentsApiClient(GetClient(endpoint ?? CurrentEndpoint));
+
+        public static StudentsMasterApiClient CreateMasterClient(ApiEndpoint? endpoint = null) => new StudentsMasterApiClient(GetClient(endpoint ?? CurrentEndpoint));
+
+        public static StudentsBasicApiClient CreateBasicClient(ApiEndpoint? endpoint = null) => new StudentsBasicApiClient(GetClient(endpoint ?? CurrentEndpoint));
+
+        public static OptionalSubjectsApiClient CreateOptionalSubjectsClient(ApiEndpoint? endpoint = null) => new OptionalSubjectsApiClient(GetClient(endpoint ?? CurrentEndpoint));
+
+        public static StudentsAttendanceApiClient CreateAttendanceClient(ApiEndpoint? endpoint = null) => new StudentsAttendanceApiClient(GetClient(endpoint ?? CurrentEndpoint));
+
+        public static Finance.FinanceApiClient CreateFinanceClient(ApiEndpoint endpoint) => new Finance.FinanceApiClient(GetClient(endpoint));
+
+        public static AdminApiClient CreateAdminClient() => new AdminApiClient(GetCurrentClient());
 
         private static HttpClient Build(string? baseUrl)
         {
@@ -41,8 +53,5 @@ namespace ObvoTix.Services
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             return client;
         }
-
-        public static OptionalSubjectsApiClient CreateOptionalSubjectsClient(ApiEndpoint? endpoint = null)
-            => new OptionalSubjectsApiClient(GetClient(endpoint ?? CurrentEndpoint));
     }
 }
