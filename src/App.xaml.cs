@@ -204,6 +204,11 @@ namespace ObvoTix
             var currentVersion = System.Reflection.Assembly.GetExecutingAssembly()
                 .GetName().Version?.ToString() ?? "";
 
+            // User settings are kept per version: after an installer update, carry the previous
+            // version's over first so the last launched version is known.
+            if (string.IsNullOrWhiteSpace(AppSettings.LastLaunchedVersion))
+                Properties.Settings.Default.Upgrade();
+
             var lastVersion = AppSettings.LastLaunchedVersion;
 
             if (!string.IsNullOrWhiteSpace(lastVersion) &&

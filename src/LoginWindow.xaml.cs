@@ -14,6 +14,20 @@ namespace ObvoTix
         public LoginWindow()
         {
             InitializeComponent();
+            // Toasts raised while the login is open (such as "Update Complete") show here;
+            // OnClosed unsubscribes.
+            Services.NotificationService.OnNotification += ShowNotification;
+        }
+
+        private async void ShowNotification(Models.NotificationMessage notification)
+        {
+            await Dispatcher.InvokeAsync(() => Pages.UserControls.NotificationToast.ShowIn(NotificationPanel, notification));
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            Services.NotificationService.OnNotification -= ShowNotification;
+            base.OnClosed(e);
         }
         private string GetComboText(ComboBox comboBox)
         {

@@ -41,27 +41,10 @@ namespace ObvoTix
         {
             await Dispatcher.InvokeAsync(async () =>
             {
-               var toast = new NotificationToast
-                {
-                    DataContext = notification
-                };
-
-                toast.SetBackground(notification.Background);
-
                 if (NotificationPanel == null)
                     return;
 
-                NotificationPanel.Children.Add(toast);
-
-                toast.AnimateIn();
-
-                await Task.Delay(7000);
-
-                toast.AnimateOut();
-
-                await Task.Delay(300);
-
-                NotificationPanel.Children.Remove(toast);
+                await NotificationToast.ShowIn(NotificationPanel, notification);
             });
         }
         protected override void OnClosed(EventArgs e)

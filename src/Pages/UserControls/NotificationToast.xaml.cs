@@ -1,3 +1,5 @@
+using ObvoTix.Models;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Media;
 
@@ -8,6 +10,22 @@ namespace ObvoTix.Pages.UserControls
         public NotificationToast()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows a toast for the notification in the panel for about 7 seconds, then animates it
+        /// out and removes it. Call on the panel's dispatcher.
+        /// </summary>
+        public static async Task ShowIn(Panel panel, NotificationMessage notification)
+        {
+            var toast = new NotificationToast { DataContext = notification };
+            toast.SetBackground(notification.Background);
+            panel.Children.Add(toast);
+            toast.AnimateIn();
+            await Task.Delay(7000);
+            toast.AnimateOut();
+            await Task.Delay(300);
+            panel.Children.Remove(toast);
         }
 
         /// <summary>Set background colour by hex string</summary>
