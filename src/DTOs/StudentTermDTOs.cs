@@ -126,6 +126,7 @@ namespace ObvoTix.DTOs
     public class StudentAssessmentEditDto
     {
         public int StudentTermId { get; set; }
+        public string? StudentNumber { get; set; }
         public string? AcademicYear { get; set; }
         public string? Term { get; set; }
         public string? Class { get; set; }

@@ -477,7 +477,7 @@ namespace ObvoTix.Pages.Basic
                 cmd.Execute(null);
                 return;
             }
-            if (DataContext is AssessmentBasicViewModel vm && vm.SaveCommand.CanExecute(null))
+            if (DataContext is StudentBasicViewModel vm && vm.SaveCommand.CanExecute(null))
                 vm.SaveCommand.Execute(null);
         }
 
@@ -613,6 +613,11 @@ namespace ObvoTix.Pages.Basic
                     dlg.Owner = this;
                 }
                 dlg.ShowDialog();
+                // Added or excluded students leave the dialog's list; the register then reloads.
+                if (dlg.MissingStudents.Count < missing.Count)
+                {
+                    await viewModel.LoadDataAsync();
+                }
             }
             catch (Exception ex)
             {
@@ -642,8 +647,6 @@ namespace ObvoTix.Pages.Basic
                 var importedList = BasicExcelHelper.ImportFromExcel(dataGrid);
                 if (importedList == null || importedList.Count == 0) return;
 
-                // The current source is kept so that ResetImportState can restore it after the
-                // preview.
                 _backupItemsSource = dataGrid.ItemsSource;
                 _importPreviewItems = importedList.Cast<object>().ToList();
 
@@ -764,6 +767,8 @@ namespace ObvoTix.Pages.Basic
             if (result == MessageBoxResult.Yes)
             {
                 ResetImportState();
+                // The preview merged edits and new rows into the live list; reloading drops them.
+                _ = (DataContext as StudentBasicViewModel)?.LoadDataAsync();
                 (DataContext as StudentBasicViewModel)?.ShowToast("Import cancelled", "info", 2000);
             }
         }
@@ -789,12 +794,9 @@ namespace ObvoTix.Pages.Basic
 
         private void ResetImportState()
         {
-            // ItemsSource is restored only if a backup was taken. The status store and preview
-            // list are always cleared.
-            if (_backupItemsSource != null)
-            {
-                dataGrid.ItemsSource = _backupItemsSource;
-            }
+            // The grid keeps its binding to the view model's live list; the overlay closes and the
+            // status store and preview list are cleared.
+            ImportPreviewOverlay.Visibility = Visibility.Collapsed;
             ImportStatusStore.Clear();
             _importPreviewItems = null;
             _backupItemsSource = null;

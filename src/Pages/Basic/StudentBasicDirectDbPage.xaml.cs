@@ -150,6 +150,7 @@ public partial class StudentBasicDirectDbPage : Window, INotifyPropertyChanged
             var payload = changedRows.Select(r => new StudentAssessmentEditDto
             {
                 StudentTermId = r.StudentTermId,
+                StudentNumber = r.StudentNumber,
                 AcademicYear = r.AcademicYear,
                 Term = r.Term,
                 Class = r.Class,

@@ -226,7 +226,7 @@ public static class BasicEndpoints
             Category = Blank(item.Category) ?? source?.Category ?? m?.Category,
             PaymentCode = Blank(item.PaymentCode) ?? source?.PaymentCode ?? m?.PaymentCode,
             Status = status.Trim().ToUpperInvariant(),
-            EntryDate = DateTime.Now
+            EntryDate = DateTime.Today
         });
     }
 

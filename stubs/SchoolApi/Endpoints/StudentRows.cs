@@ -143,7 +143,7 @@ public static class StudentRows
         {
             StudentNumber = sn, AcademicYear = year.Trim(), Term = term.Trim(),
             Class = m?.DefaultClass, Stream = m?.DefaultStream, Section = m?.DefaultSection, House = m?.DefaultHouse,
-            PaymentCode = m?.PaymentCode, Category = m?.Category, Status = "ACTIVE", EntryDate = DateTime.Now
+            PaymentCode = m?.PaymentCode, Category = m?.Category, Status = "ACTIVE", EntryDate = DateTime.Today
         });
     }
 
