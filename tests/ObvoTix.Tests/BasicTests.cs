@@ -163,6 +163,27 @@ public class BasicTests
     }
 
     [Fact]
+    public async Task DirectDbSaveMatchesNewRowsByStudentNumber()
+    {
+        var year = NewYear();
+        var a = NewNumber();
+        await Seed(year, T1, new StudentBasicBulkRowDTO { StudentNumber = a, LIN = "L9" });
+        var row = Assert.Single(await _api.LoadStudentsYearTermClassAsync(year, T1, S1));
+
+        // StudentBasicDirectDbPage's save: an edited loaded row (LIN never loaded, so blank) and
+        // an imported row with no term id yet.
+        Assert.True(await _api.BulkUpsertStudentsAsync(new()
+        {
+            new() { StudentTermId = row.StudentTermId, StudentNumber = a, Section = "DAY", LIN = "" },
+            new() { StudentNumber = a, AcademicYear = year, Term = T2, Class = S1, Stream = "EAST", Status = "ACTIVE", LIN = "" }
+        }));
+
+        var saved = Assert.Single(await _api.LoadStudentsYearTermClassAsync(year, T1, S1));
+        Assert.Equal(("DAY", "L9"), (saved.Section, saved.LIN));
+        Assert.Equal(a, Assert.Single(await _api.LoadStudentsYearTermClassAsync(year, T2, S1)).StudentNumber);
+    }
+
+    [Fact]
     public async Task CountByYearTermCountsActiveRowsPerClassAndStream()
     {
         var year = NewYear();
