@@ -14,12 +14,12 @@ namespace ObvoTix.Pages.Finance
 
         public FeesStructurePage()
         {
+            CommitAndSaveCommand = new ObvoTix.ViewModels.RelayCommand(CommitAndSave);
             InitializeComponent();
             _viewModel = new FeeStructureViewModel();
             DataContext = _viewModel;
 
             Loaded += FeesStructurePage_Loaded;
-            CommitAndSaveCommand = new ObvoTix.ViewModels.RelayCommand(CommitAndSave);
         }
 
         private void FeesStructurePage_Loaded(object sender, RoutedEventArgs e)

@@ -404,8 +404,6 @@ namespace ObvoTix.ViewModels.Finance
 
                     row.IsLoadingRow = true;
 
-                    // The row's id is never set to the saved id. A created row keeps id 0, so the
-                    // next save creates it again.
                     var saved = row.FeeStructureId == 0
                         ? await _api.CreateFeeStructureAsync(MapRowToDto(row))
                         : await _api.UpdateFeeStructureAsync(row.FeeStructureId, MapRowToDto(row));
@@ -413,6 +411,7 @@ namespace ObvoTix.ViewModels.Finance
                     // The row is overwritten with what the server returned. These assignments mark
                     // it dirty again, because IsLoadingRow is true here. IsDirty is cleared only
                     // after all of them.
+                    row.FeeStructureId = saved.FeeStructureId;
                     row.AcademicYear = saved.AcademicYear ?? "";
                     row.Term = saved.Term ?? "";
                     row.Class = saved.Class ?? "";

@@ -300,7 +300,10 @@ namespace ObvoTix.ViewModels.Finance
             // DispatcherTimer raises Tick on the dispatcher thread that created it, so the handler
             // can change the bound LatestPayments collection directly.
             _latestPaymentsTimer.Tick += async (_, _) =>
-                await LoadLatestPaymentsAsync();
+            {
+                try { await LoadLatestPaymentsAsync(); }
+                catch (Exception ex) { StatusMessage = "Latest payments: " + ex.Message; }
+            };
 
             // Polling begins at construction, before any LoadAsync call, and does not depend on
             // the selected year or term.
@@ -338,7 +341,7 @@ namespace ObvoTix.ViewModels.Finance
             FinancePages.Clear();
             FinancePages.Add(new FinanceNavItem("Dashboard", "FinanceDashboardWindow", "📊"));
             FinancePages.Add(new FinanceNavItem("Fees Management", "FeesManagementPage", "💰"));
-            FinancePages.Add(new FinanceNavItem("Fee Structure", "FeeStructurePage", "🧾"));
+            FinancePages.Add(new FinanceNavItem("Fee Structure", "FeesStructurePage", "🧾"));
             FinancePages.Add(new FinanceNavItem("Fee Types", "FeeTypePage", "🏷"));
             FinancePages.Add(new FinanceNavItem("Expenses", "ExpensePage", "📉"));
             FinancePages.Add(new FinanceNavItem("Payments Import", "PaymentImportPage", "⬆"));
@@ -390,7 +393,7 @@ namespace ObvoTix.ViewModels.Finance
                         className,
                         null,
                         null,
-                        "ACTIVE",
+                        null,
                         "ACTIVE")).ToList();
 
                     // A row whose status is none of the four names below is still counted in
@@ -636,7 +639,7 @@ namespace ObvoTix.ViewModels.Finance
 
             if (window != null)
             {
-                window.Owner = Application.Current.MainWindow;
+                window.Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.DataContext == this);
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // ShowDialog blocks until the page closes, so the dashboard stays behind its
                 // owner-centred page until then.
