@@ -57,6 +57,9 @@ namespace ObvoTix.DTOs
         public string? Category { get; set; }
         public string? Status { get; set; }
         public DateTime? EntryDate { get; set; }
+        public string? DefaultStream { get; set; }
+        public string? Username { get; set; }
+        public string? Section { get; set; }
     }
 
     /// <summary>

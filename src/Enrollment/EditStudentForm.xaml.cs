@@ -12,6 +12,11 @@ namespace ObvoTix.Enrollment
 {
     public partial class EditStudentForm : UserControl
     {
+        /// <summary>
+        /// The grid row being edited; Save copies the form's values back onto it and upserts it.
+        /// </summary>
+        private StudentMasterClientModel? _student;
+
         public EditStudentForm()
         {
             InitializeComponent();
@@ -20,24 +25,35 @@ namespace ObvoTix.Enrollment
         public void LoadStudentData(StudentMasterClientModel student)
         {
             // Load student into the form
+            _student = student;
             var viewModel = new NewStudentViewModel(student);
             this.DataContext = viewModel;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            
-
+            // Cancel: close the hosting window without saving.
+            Window.GetWindow(this)?.Close();
         }
 
         private async void Save_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                // The method exits silently with no message unless the DataContext is a
-                // StudentMasterClientModel. In that case nothing is saved and the window stays
-                // open.
-                if (this.DataContext is not StudentMasterClientModel viewModel) return;
+                // Only a row loaded through LoadStudentData can be saved here; the form's values
+                // are copied onto that row, which is then upserted.
+                if (this.DataContext is not NewStudentViewModel form || _student is not StudentMasterClientModel viewModel) return;
+                viewModel.FirstName = form.FirstName;
+                viewModel.LastName = form.LastName;
+                viewModel.OtherName = form.OtherName;
+                viewModel.Gender = form.SelectedGender;
+                viewModel.DefaultClass = form.SelectedClass;
+                viewModel.DefaultStream = form.SelectedStream;
+                viewModel.DefaultSection = form.Section;
+                viewModel.DefaultHouse = form.DefaultHouse;
+                viewModel.PaymentCode = form.PaymentCode;
+                viewModel.LIN = form.LIN;
+                viewModel.Username = form.Username;
                 var masterViewModel = new StudentMasterViewModel();
                 await masterViewModel.SaveStudentAsync(viewModel);
                 MessageBox.Show("Student saved successfully",

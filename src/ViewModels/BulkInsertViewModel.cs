@@ -309,7 +309,7 @@ namespace ObvoTix.ViewModels
                     var yearCode = currentYear.ToString().Substring(2); // Last 2 digits
 
                     using var connection = new SqlConnection(
-                        "Server=school-db.example;Database=SchooleasyDb;Integrated Security=True;TrustServerCertificate=True;");
+                        AppConfig.Config["ConnectionStrings:SchoolDb"]);
                     connection.Open();
 
                     // Query to find the max sequence number for students created this year

@@ -94,9 +94,10 @@ namespace ObvoTix.ViewModels
             FirstName = student.FirstName ?? "";
             LastName = student.LastName ?? "";
             OtherName = student.OtherName ?? "";
-            Class = student.Class ?? "";
-            Stream = student.Stream ?? "";
+            Class = student.DefaultClass ?? "";
+            Stream = student.DefaultStream ?? "";
             DefaultHouse = student.DefaultHouse ?? "";
+            Username = student.Username ?? "";
             PaymentCode = student.PaymentCode ?? "";
             Gender = student.Gender ?? "";
             LIN = student.LIN ?? "";
@@ -335,8 +336,7 @@ namespace ObvoTix.ViewModels
         {
             try
             {
-                // Checks the Selected* values bound to the pickers, not Gender and Class
-                // themselves; ExecuteEditPhoto checks the latter, so the two checks can disagree.
+                // Checks the Selected* values bound to the pickers, as ExecuteEditPhoto does.
                 if (string.IsNullOrWhiteSpace(FirstName) ||
                     string.IsNullOrWhiteSpace(LastName) ||
                     string.IsNullOrWhiteSpace(SelectedGender) ||
@@ -395,9 +395,7 @@ namespace ObvoTix.ViewModels
             // needed.
             return await Task.Run(() =>
             {
-                var serverName = "school-db.example";
-                var databaseName = "SchooleasyDb";
-                var connectionString = $"Server={serverName};Database={databaseName};Integrated Security=True;TrustServerCertificate=True;";
+                var connectionString = AppConfig.Config["ConnectionStrings:SchoolDb"];
 
                 // The year code is the last two digits of the current year, so 2025 gives "25".
                 // The query, the fallback and the catch in LoadNextStudentNumberAsync all build
@@ -450,9 +448,7 @@ namespace ObvoTix.ViewModels
         {
             await Task.Run(() =>
             {
-                var serverName = "school-db.example";
-                var databaseName = "SchooleasyDb";
-                var connectionString = $"Server={serverName};Database={databaseName};Integrated Security=True;TrustServerCertificate=True;";
+                var connectionString = AppConfig.Config["ConnectionStrings:SchoolDb"];
 
                 using (var connection = new SqlConnection(connectionString))
                 {
@@ -510,17 +506,16 @@ namespace ObvoTix.ViewModels
         // Photo Edit
         private void ExecuteEditPhoto()
         {
-            // Requires the same four details as saving, but reads Gender and Class rather than the
-            // picker selections.
+            // Requires the same four details as saving, read from the picker selections.
             if (string.IsNullOrWhiteSpace(LastName) || string.IsNullOrWhiteSpace(FirstName) ||
-                string.IsNullOrWhiteSpace(Gender) || string.IsNullOrWhiteSpace(Class))
+                string.IsNullOrWhiteSpace(SelectedGender) || string.IsNullOrWhiteSpace(SelectedClass))
             {
                 MessageBox.Show("Please fill in Last Name, First Name, Gender, and Class before editing photo.",
                     "Required Fields", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
-            var photoEditorViewModel = new PhotoEditorViewModel(LastName, FirstName, OtherName ?? "", Class, Gender);
+            var photoEditorViewModel = new PhotoEditorViewModel(LastName, FirstName, OtherName ?? "", SelectedClass, SelectedGender);
             var photoEditor = new Enrollment.PhotoEditor { DataContext = photoEditorViewModel };
             var window = new Window
             {

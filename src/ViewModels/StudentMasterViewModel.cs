@@ -473,24 +473,7 @@ namespace ObvoTix.ViewModels
                 int rowNum = 1;
                 foreach (var r in data)
                 {
-                    Students.Add(new StudentMasterClientModel
-                    {
-                        RowNum = rowNum++,
-                        StudentId = r.StudentId,
-                        StudentNumber = r.StudentNumber ?? "",
-                        FirstName = r.FirstName ?? "",
-                        LastName = r.LastName ?? "",
-                        OtherName = r.OtherName ?? "",
-                        Gender = r.Gender ?? "",
-                        DefaultClass = r.DefaultClass ?? "",
-                        DefaultHouse = r.DefaultHouse ?? "",
-                        LIN = r.LIN ?? "",
-                        PaymentCode = r.PaymentCode ?? "",
-                        DefaultSection = r.DefaultSection ?? "",
-                        EntryDate = r.EntryDate,
-                        Category = r.Category ?? "",
-                        Status = r.Status ?? ""
-                    });
+                    Students.Add(ToRow(r, rowNum++));
                 }
 
                 // The cursor is the StudentId of the last row shown, and LoadMoreStudentsAsync
@@ -510,6 +493,36 @@ namespace ObvoTix.ViewModels
             {
                 IsLoading = false;
             }
+        }
+
+        /// <summary>
+        /// Builds a grid row from a loaded record. The row starts clean, so only later edits mark
+        /// it dirty and Save sends only edited rows.
+        /// </summary>
+        public static StudentMasterClientModel ToRow(MasterStudentData r, int rowNum)
+        {
+            return new StudentMasterClientModel
+            {
+                RowNum = rowNum,
+                StudentId = r.StudentId,
+                StudentNumber = r.StudentNumber ?? "",
+                FirstName = r.FirstName ?? "",
+                LastName = r.LastName ?? "",
+                OtherName = r.OtherName ?? "",
+                Gender = r.Gender ?? "",
+                DefaultClass = r.DefaultClass ?? "",
+                DefaultStream = r.DefaultStream ?? "",
+                DefaultHouse = r.DefaultHouse ?? "",
+                LIN = r.LIN ?? "",
+                PaymentCode = r.PaymentCode ?? "",
+                DefaultSection = r.DefaultSection ?? "",
+                EntryDate = r.EntryDate,
+                Category = r.Category ?? "",
+                Status = r.Status ?? "",
+                Username = r.Username ?? "",
+                Section = r.Section ?? "",
+                IsDirty = false
+            };
         }
 
         // ================================
@@ -534,24 +547,7 @@ namespace ObvoTix.ViewModels
                 int rowNum = Students.Count + 1;
                 foreach (var r in data)
                 {
-                    Students.Add(new StudentMasterClientModel
-                    {
-                        RowNum = rowNum++,
-                        StudentId = r.StudentId,
-                        StudentNumber = r.StudentNumber ?? "",
-                        FirstName = r.FirstName ?? "",
-                        LastName = r.LastName ?? "",
-                        OtherName = r.OtherName ?? "",
-                        Gender = r.Gender ?? "",
-                        DefaultClass = r.DefaultClass ?? "",
-                        DefaultHouse = r.DefaultHouse ?? "",
-                        EntryDate = r.EntryDate,
-                        LIN = r.LIN ?? "",
-                        PaymentCode = r.PaymentCode ?? "",
-                        DefaultSection = r.DefaultSection ?? "",
-                        Category = r.Category ?? "",
-                        Status = r.Status ?? ""
-                    });
+                    Students.Add(ToRow(r, rowNum++));
                 }
 
                 // The cursor moves only to the last row actually added. An empty page leaves it
@@ -645,11 +641,14 @@ namespace ObvoTix.ViewModels
                             OtherName = CleanString(student.OtherName),
                             Gender = CleanString(student.Gender),
                             DefaultClass = CleanString(student.DefaultClass),
+                            DefaultStream = CleanString(student.DefaultStream),
                             DefaultSection = CleanString(student.DefaultSection),
                             DefaultHouse = CleanString(student.DefaultHouse),
                             Category = CleanString(student.Category),
                             LIN = CleanString(student.LIN),
                             PaymentCode = CleanString(student.PaymentCode),
+                            Section = CleanString(student.Section),
+                            Username = CleanString(student.Username),
                             Status = CleanString(student.Status) ?? "ACTIVE"
                             // EntryDate is NOT mapped to StudentUpsertDto for safety
                         };
@@ -730,11 +729,14 @@ namespace ObvoTix.ViewModels
                     OtherName = CleanString(student.OtherName),
                     Gender = CleanString(student.Gender),
                     DefaultClass = CleanString(student.DefaultClass),
+                    DefaultStream = CleanString(student.DefaultStream),
                     DefaultSection = CleanString(student.DefaultSection),
                     DefaultHouse = CleanString(student.DefaultHouse),
                     Category = CleanString(student.Category),
                     LIN = CleanString(student.LIN),
                     PaymentCode = CleanString(student.PaymentCode),
+                    Section = CleanString(student.Section),
+                    Username = CleanString(student.Username),
                     Status = CleanString(student.Status) ?? "ACTIVE"
                     // EntryDate is NOT mapped to StudentUpsertDto for safety
                 };
@@ -1142,6 +1144,7 @@ namespace ObvoTix.ViewModels
 
                             Gender = student.Gender,
                             DefaultClass = student.DefaultClass,
+                            DefaultStream = student.DefaultStream,
 
                             DefaultSection = student.DefaultSection,
 
@@ -1150,6 +1153,8 @@ namespace ObvoTix.ViewModels
 
                             LIN = student.LIN,
                             PaymentCode = student.PaymentCode,
+                            Section = student.Section,
+                            Username = student.Username,
                             Status = student.Status
 
                             // ❌ DO NOT map EntryDate unless backend supports it

@@ -12,7 +12,7 @@ namespace ObvoTix.Pages.Enrollment
         /// Every connection in this form uses this one string, so the dropdown loads, the duplicate
         /// check and the insert all reach the same database.
         /// </summary>
-        private string _connectionString = "Server=school-db.example;Database=SchooleasyDb;Integrated Security=True;TrustServerCertificate=True;";
+        private string _connectionString = AppConfig.Config["ConnectionStrings:SchoolDb"];
 
         public AddStudentForm()
         {

@@ -26,7 +26,7 @@ namespace ObvoTix.Pages.Enrollment
 
         private void LoadConnectionString()
         {
-            _connectionString = "Server=school-db.example;Database=SchooleasyDb;Integrated Security=True;TrustServerCertificate=True;";
+            _connectionString = AppConfig.Config["ConnectionStrings:SchoolDb"];
         }
 
         /// <summary>

@@ -440,7 +440,7 @@ namespace ObvoTix.Pages.Enrollment
 
         private void OpenPhotoManagerButton_Click(object sender, RoutedEventArgs e)
         {
-
+            new StudentPhotosPage { Owner = this }.ShowDialog();
         }
 
         internal static string NormalizeFilenamePart(string? value, string fallback = "")

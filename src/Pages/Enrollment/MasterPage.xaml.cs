@@ -546,7 +546,9 @@ namespace ObvoTix.Pages.Enrollment
 
                 await UpsertStudentMasterDataAsync(studentModels);
 
-                // Clear preview state after direct save
+                // Clear preview state after direct save; the grid shows the reloaded list again
+                if (_backupItemsSource != null)
+                    dg.ItemsSource = _backupItemsSource;
                 ObvoTix.Helpers.ImportStatusStore.Clear();
                 _importPreviewItems = null;
                 _backupItemsSource = null;
@@ -864,8 +866,8 @@ namespace ObvoTix.Pages.Enrollment
                 newCol.Add(item);
 
             // Assigning ItemsSource here replaces the XAML binding to Students. From now on the
-            // grid shows this collection until ItemsSource is assigned again, as Cancel Import
-            // does with the saved source.
+            // grid shows this collection until ItemsSource is assigned again, as Cancel Import,
+            // Apply Import and a direct upsert do with the saved source.
             dg.ItemsSource = newCol;
         }
 
@@ -952,7 +954,9 @@ namespace ObvoTix.Pages.Enrollment
                 return;
             }
 
-            // Clear highlight/status and preview state
+            // Clear highlight/status and preview state; the grid shows the reloaded list again
+            if (_backupItemsSource != null)
+                dg.ItemsSource = _backupItemsSource;
             ObvoTix.Helpers.ImportStatusStore.Clear();
             _importPreviewItems = null;
             _backupItemsSource = null;
@@ -1139,6 +1143,11 @@ namespace ObvoTix.Pages.Enrollment
                     }
 
                     addAnother = addAnotherCheck.IsChecked == true;
+
+                    // The numbered row goes to the top of the grid, unsaved (dirty), so Save
+                    // creates it once the names are filled in.
+                    vm.Students.Insert(0, new ObvoTix.Models.Enrollment.StudentMasterClientModel { StudentNumber = newStudentNumber, Status = "ACTIVE", IsNewRecord = true });
+                    vm.StatusMessage = $"Added {newStudentNumber} at the top; fill in the names, then Save";
                 }
                 catch (Exception ex)
                 {

@@ -68,6 +68,16 @@ namespace ObvoTix.Pages.Enrollment
     {
         private readonly StudentPhotosViewModel _viewModel;
 
+        /// <summary>
+        /// Opens the album on its own pickers; Load fetches the term's students from the API.
+        /// </summary>
+        public StudentPhotosPage()
+        {
+            InitializeComponent();
+            _viewModel = new StudentPhotosViewModel();
+            DataContext = _viewModel;
+        }
+
         public StudentPhotosPage(List<StudentBasicClientModel> students, string year, string term, string className, string stream, string section)
         {
             InitializeComponent();
