@@ -224,7 +224,7 @@ namespace ObvoTix.ViewModels
 
         /// <summary>
         /// Builds the album from rows another page already holds, with no API call. The section
-        /// argument is not used, and the pickers are not filled by InitializeFilters.
+        /// argument is not used; the pickers are filled first, then set to the page's values.
         /// </summary>
         public StudentPhotosViewModel(List<StudentBasicClientModel> basicRows,
                            string year, string term,
@@ -237,6 +237,7 @@ namespace ObvoTix.ViewModels
             ApplyFilterCommand = new RelayCommand(async () => await ApplyFilterAsync());
             ExportPdfCommand = new RelayCommand(async () => await ExportPdfAsync());
 
+            InitializeFilters();
             LoadFromBasicPageRows(basicRows, year, term, className, stream, section);
         }
 
