@@ -2,6 +2,7 @@ using ObvoTix.DTOs;
 using ObvoTix.DTOs.Finance;
 using ObvoTix.Services;
 using ObvoTix.Services.Finance;
+using ObvoTix.ViewModels.Finance;
 using Xunit;
 
 namespace ObvoTix.Tests;
@@ -164,5 +165,29 @@ public class FeesManagementTests
         Assert.Equal(300_000m, termTwo.Single(r => r.StudentNumber == carried).CarriedForwardAmount);
         Assert.Equal(300_000m, termTwo.Single(r => r.StudentNumber == carried).OutstandingBalance);
         Assert.Equal(0m, termTwo.Single(r => r.StudentNumber == writtenOff).CarriedForwardAmount);
+    }
+
+    [Fact]
+    public async Task IndividualLedgerPrintIsBuiltFromChargesAndPayments()
+    {
+        var cls = NewClass();
+        var number = await EnrolAsync(cls, "BOARDING", "TERM ONE");
+        await ChargeAsync(cls, "TERM ONE", "ALL", "Tuition", 300_000m);
+        await ChargeAsync(cls, "TERM ONE", "BOARDING", "Boarding", 200_000m);
+        var row = await RowAsync(cls, number);
+        await _fees.ProcessPaymentAsync(new PaymentDTO { StudentTermId = row.StudentTermId, Amount = 120_000m, PaymentMethod = "Bank" });
+
+        // Charges and payments as the page loads them: per-student charges, payments on selection.
+        row = await RowAsync(cls, number);
+        row.Charges = new(await _fees.GetStudentFeeChargesAsync(Year, "TERM ONE", cls, row.Section, row.StudentTermId));
+        row.Payments = new(await _fees.GetStudentPaymentsAsync(Year, "TERM ONE", number));
+
+        var vm = new FeesManagementViewModel { SelectedYear = Year, SelectedTerm = "TERM ONE" };
+        var dto = vm.BuildLedgerPrintDto(row);
+
+        Assert.Equal((number, 500_000m, 120_000m, 380_000m, "PARTIAL"), (dto.StudentNumber, dto.TotalExpected, dto.TotalPaid, dto.OutstandingBalance, dto.Status));
+        Assert.Equal(new[] { "Tuition", "Boarding" }, dto.Charges.Select(c => c.FeeName));
+        var payment = Assert.Single(dto.Payments);
+        Assert.Equal((120_000m, "Bank", row.Payments[0].ReceiptNumber), (payment.Amount, payment.PaymentMethod, payment.ReceiptNumber));
     }
 }
