@@ -207,7 +207,7 @@ namespace ObvoTix
             // User settings are kept per version: after an installer update, carry the previous
             // version's over first so the last launched version is known.
             if (string.IsNullOrWhiteSpace(AppSettings.LastLaunchedVersion))
-                Properties.Settings.Default.Upgrade();
+                ObvoTix.Properties.Settings.Default.Upgrade();
 
             var lastVersion = AppSettings.LastLaunchedVersion;
 
