@@ -101,10 +101,10 @@ namespace ObvoTix.Services.Finance.PdfReports
                                 cols.ConstantColumn(100);
                             });
 
-                            AddMetaRow(t, "ACADEMIC YEAR:", dto.AcademicYear);
-                            AddMetaRow(t, "TERM:", dto.Term);
-                            AddMetaRow(t, "CLASS:", dto.ClassName);
-                            AddMetaRow(t, "SECTION:", dto.Section);
+                            PaymentsLedgerPdfService.AddMetaRow(t, "ACADEMIC YEAR:", dto.AcademicYear);
+                            PaymentsLedgerPdfService.AddMetaRow(t, "TERM:", dto.Term);
+                            PaymentsLedgerPdfService.AddMetaRow(t, "CLASS:", dto.ClassName);
+                            PaymentsLedgerPdfService.AddMetaRow(t, "SECTION:", dto.Section);
                         });
                     });
                 });
@@ -129,9 +129,9 @@ namespace ObvoTix.Services.Finance.PdfReports
 
                 col.Item().PaddingTop(8).Row(row =>
                 {
-                    row.RelativeItem().Element(c => SummaryBox(c, "TOTAL EXPECTED", dto.TotalExpected, "#EFF6FF", "#1D4ED8"));
-                    row.RelativeItem().PaddingLeft(8).Element(c => SummaryBox(c, "TOTAL PAID", dto.TotalPaid, "#ECFDF5", "#047857"));
-                    row.RelativeItem().PaddingLeft(8).Element(c => SummaryBox(c, "OUTSTANDING BALANCE", dto.OutstandingBalance, "#FFF7ED", "#C2410C"));
+                    row.RelativeItem().Element(c => PaymentsLedgerPdfService.SummaryBox(c, "TOTAL EXPECTED", dto.TotalExpected, "#EFF6FF", "#1D4ED8"));
+                    row.RelativeItem().PaddingLeft(8).Element(c => PaymentsLedgerPdfService.SummaryBox(c, "TOTAL PAID", dto.TotalPaid, "#ECFDF5", "#047857"));
+                    row.RelativeItem().PaddingLeft(8).Element(c => PaymentsLedgerPdfService.SummaryBox(c, "OUTSTANDING BALANCE", dto.OutstandingBalance, "#FFF7ED", "#C2410C"));
                 });
             });
         }
@@ -150,19 +150,19 @@ namespace ObvoTix.Services.Finance.PdfReports
 
                 table.Header(header =>
                 {
-                    HeaderCell(header, "#", center: true);
-                    HeaderCell(header, "Fee");
-                    HeaderCell(header, "Description");
-                    HeaderCell(header, "Amount", right: true);
+                    PaymentsLedgerPdfService.HeaderCell(header, "#", center: true);
+                    PaymentsLedgerPdfService.HeaderCell(header, "Fee");
+                    PaymentsLedgerPdfService.HeaderCell(header, "Description");
+                    PaymentsLedgerPdfService.HeaderCell(header, "Amount", right: true);
                 });
 
                 int n = 1;
                 foreach (var c in charges)
                 {
-                    BodyCell(table, n++.ToString(), center: true);
-                    BodyCell(table, c.FeeName ?? "");
-                    BodyCell(table, c.Description ?? "");
-                    BodyCell(table, Money(c.Amount), right: true);
+                    PaymentsLedgerPdfService.BodyCell(table, n++.ToString(), center: true);
+                    PaymentsLedgerPdfService.BodyCell(table, c.FeeName ?? "");
+                    PaymentsLedgerPdfService.BodyCell(table, c.Description ?? "");
+                    PaymentsLedgerPdfService.BodyCell(table, PaymentsLedgerPdfService.Money(c.Amount), right: true);
                 }
 
                 TotalRow(table, 3, "TOTAL CHARGES", charges.Sum(c => c.Amount));
@@ -185,23 +185,23 @@ namespace ObvoTix.Services.Finance.PdfReports
 
                 table.Header(header =>
                 {
-                    HeaderCell(header, "#", center: true);
-                    HeaderCell(header, "Date");
-                    HeaderCell(header, "Receipt No");
-                    HeaderCell(header, "Description");
-                    HeaderCell(header, "Method");
-                    HeaderCell(header, "Amount", right: true);
+                    PaymentsLedgerPdfService.HeaderCell(header, "#", center: true);
+                    PaymentsLedgerPdfService.HeaderCell(header, "Date");
+                    PaymentsLedgerPdfService.HeaderCell(header, "Receipt No");
+                    PaymentsLedgerPdfService.HeaderCell(header, "Description");
+                    PaymentsLedgerPdfService.HeaderCell(header, "Method");
+                    PaymentsLedgerPdfService.HeaderCell(header, "Amount", right: true);
                 });
 
                 int n = 1;
                 foreach (var p in payments)
                 {
-                    BodyCell(table, n++.ToString(), center: true);
-                    BodyCell(table, p.PaymentDate.ToString("dd MMM yyyy"));
-                    BodyCell(table, p.ReceiptNumber ?? "");
-                    BodyCell(table, p.Description ?? "");
-                    BodyCell(table, p.PaymentMethod ?? "");
-                    BodyCell(table, Money(p.Amount), right: true);
+                    PaymentsLedgerPdfService.BodyCell(table, n++.ToString(), center: true);
+                    PaymentsLedgerPdfService.BodyCell(table, p.PaymentDate.ToString("dd MMM yyyy"));
+                    PaymentsLedgerPdfService.BodyCell(table, p.ReceiptNumber ?? "");
+                    PaymentsLedgerPdfService.BodyCell(table, p.Description ?? "");
+                    PaymentsLedgerPdfService.BodyCell(table, p.PaymentMethod ?? "");
+                    PaymentsLedgerPdfService.BodyCell(table, PaymentsLedgerPdfService.Money(p.Amount), right: true);
                 }
 
                 TotalRow(table, 5, "TOTAL PAID", payments.Sum(p => p.Amount));
@@ -217,50 +217,13 @@ namespace ObvoTix.Services.Finance.PdfReports
                 .Row(row =>
                 {
                     row.RelativeItem().Text("BALANCE DUE").FontSize(10).Bold().FontColor(Primary);
-                    row.RelativeItem().AlignRight().Text(Money(dto.OutstandingBalance)).FontSize(12).Bold().FontColor(Primary);
+                    row.RelativeItem().AlignRight().Text(PaymentsLedgerPdfService.Money(dto.OutstandingBalance)).FontSize(12).Bold().FontColor(Primary);
                 });
         }
 
         private static void SectionTitle(IContainer container, string title)
         {
             container.PaddingBottom(4).Text(title).FontSize(9).Bold().FontColor(Primary);
-        }
-
-        private static void HeaderCell(TableCellDescriptor table, string text, bool center = false, bool right = false)
-        {
-            table.Cell()
-                .Background(Primary)
-                .PaddingVertical(5)
-                .PaddingHorizontal(4)
-                .AlignMiddle()
-                .Element(c =>
-                {
-                    if (right)
-                        c.AlignRight().Text(text).FontColor(Colors.White).Bold().FontSize(7);
-                    else if (center)
-                        c.AlignCenter().Text(text).FontColor(Colors.White).Bold().FontSize(7);
-                    else
-                        c.Text(text).FontColor(Colors.White).Bold().FontSize(7);
-                });
-        }
-
-        private static void BodyCell(TableDescriptor table, string text, bool center = false, bool right = false)
-        {
-            table.Cell()
-                .BorderBottom(0.5f)
-                .BorderColor(Border)
-                .PaddingVertical(4)
-                .PaddingHorizontal(4)
-                .AlignMiddle()
-                .Element(c =>
-                {
-                    if (right)
-                        c.AlignRight().Text(text).FontSize(7);
-                    else if (center)
-                        c.AlignCenter().Text(text).FontSize(7);
-                    else
-                        c.Text(text).FontSize(7);
-                });
         }
 
         /// <summary>
@@ -280,27 +243,7 @@ namespace ObvoTix.Services.Finance.PdfReports
                 .PaddingVertical(5)
                 .PaddingHorizontal(4)
                 .AlignRight()
-                .Text(Money(total)).FontSize(7).Bold().FontColor(Primary);
-        }
-
-        private static void SummaryBox(IContainer container, string title, decimal value, string bg, string color)
-        {
-            container
-                .Background(bg)
-                .Border(0.8f)
-                .BorderColor("#C7D2FE")
-                .Padding(8)
-                .Column(x =>
-                {
-                    x.Item().Text(title).FontSize(7).Bold().FontColor(color);
-                    x.Item().Text(Money(value)).FontSize(15).Bold().FontColor(color);
-                });
-        }
-
-        private static void AddMetaRow(TableDescriptor table, string label, string value)
-        {
-            table.Cell().PaddingBottom(4).Text(label).FontSize(7).Bold();
-            table.Cell().PaddingBottom(4).Text(value ?? "").FontSize(7);
+                .Text(PaymentsLedgerPdfService.Money(total)).FontSize(7).Bold().FontColor(Primary);
         }
 
         private static string StatusColor(string status)
@@ -311,11 +254,6 @@ namespace ObvoTix.Services.Finance.PdfReports
                 "PARTIAL" => "#B45309",
                 _ => "#DC2626"
             };
-        }
-
-        private static string Money(decimal value)
-        {
-            return value.ToString("#,##0");
         }
     }
 }

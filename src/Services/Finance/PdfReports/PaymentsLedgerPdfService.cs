@@ -245,7 +245,7 @@ namespace ObvoTix.Services.Finance.PdfReports
         /// <summary>
         /// When both flags are set, right alignment takes precedence over center.
         /// </summary>
-        private static void HeaderCell(TableCellDescriptor table, string text, bool center = false, bool right = false)
+        internal static void HeaderCell(TableCellDescriptor table, string text, bool center = false, bool right = false)
         {
             table.Cell()
                 .Background(Primary)
@@ -267,7 +267,7 @@ namespace ObvoTix.Services.Finance.PdfReports
         /// This uses the same alignment rule as HeaderCell, where right wins over center. The
         /// default is left.
         /// </summary>
-        private static void BodyCell(TableDescriptor table, string text, bool center = false, bool right = false)
+        internal static void BodyCell(TableDescriptor table, string text, bool center = false, bool right = false)
         {
             table.Cell()
                 .BorderBottom(0.5f)
@@ -319,7 +319,7 @@ namespace ObvoTix.Services.Finance.PdfReports
         /// <summary>
         /// The decimal overload renders money via Money, so it is rounded to whole units.
         /// </summary>
-        private static void SummaryBox(IContainer container, string title, decimal value, string bg, string color)
+        internal static void SummaryBox(IContainer container, string title, decimal value, string bg, string color)
         {
             container
                 .Background(bg)
@@ -355,7 +355,7 @@ namespace ObvoTix.Services.Finance.PdfReports
         /// Each call adds exactly two cells, which fill one row of the two-column metadata table. A
         /// null value prints as empty.
         /// </summary>
-        private static void AddMetaRow(TableDescriptor table, string label, string value)
+        internal static void AddMetaRow(TableDescriptor table, string label, string value)
         {
             table.Cell().PaddingBottom(4).Text(label).FontSize(7).Bold();
             table.Cell().PaddingBottom(4).Text(value ?? "").FontSize(7);
@@ -365,7 +365,7 @@ namespace ObvoTix.Services.Finance.PdfReports
         /// The format drops the decimals and rounds to whole units. For example, 1234.56 becomes
         /// "1,235" and -500 becomes "-500". Separators follow the current culture.
         /// </summary>
-        private static string Money(decimal value)
+        internal static string Money(decimal value)
         {
             return value.ToString("#,##0");
         }
