@@ -71,29 +71,7 @@ namespace ObvoTix.Services.Finance.PdfReports
                     page.Content().PaddingTop(8).Element(c =>
                         ComposeTable(c, rows));
 
-                    page.Footer()
-                        .PaddingTop(8)
-                        .BorderTop(1)
-                        .BorderColor(Primary)
-                        .Row(row =>
-                        {
-                            row.RelativeItem()
-                                .AlignLeft()
-                                .Text("SchoolEasy Finance System")
-                                .FontSize(7)
-                                .Italic()
-                                .FontColor(Primary);
-
-                            row.RelativeItem()
-                                .AlignRight()
-                                .Text(text =>
-                                {
-                                    text.Span("Page ").FontSize(8).SemiBold();
-                                    text.CurrentPageNumber().FontSize(8).SemiBold();
-                                    text.Span(" of ").FontSize(8).SemiBold();
-                                    text.TotalPages().FontSize(8).SemiBold();
-                                });
-                        });
+                    page.Footer().Element(c => ComposeFooter(c, "SchoolEasy Finance System"));
                 });
             }).GeneratePdf(filePath);
         }
@@ -240,6 +218,36 @@ namespace ObvoTix.Services.Finance.PdfReports
                     StatusCell(table, row.PaymentStatus);
                 }
             });
+        }
+
+        /// <summary>
+        /// The footer on every page: a rule, the note on the left and "Page X of Y" on the right.
+        /// </summary>
+        internal static void ComposeFooter(IContainer container, string note)
+        {
+            container
+                .PaddingTop(8)
+                .BorderTop(1)
+                .BorderColor(Primary)
+                .Row(row =>
+                {
+                    row.RelativeItem()
+                        .AlignLeft()
+                        .Text(note)
+                        .FontSize(7)
+                        .Italic()
+                        .FontColor(Primary);
+
+                    row.RelativeItem()
+                        .AlignRight()
+                        .Text(text =>
+                        {
+                            text.Span("Page ").FontSize(8).SemiBold();
+                            text.CurrentPageNumber().FontSize(8).SemiBold();
+                            text.Span(" of ").FontSize(8).SemiBold();
+                            text.TotalPages().FontSize(8).SemiBold();
+                        });
+                });
         }
 
         /// <summary>
