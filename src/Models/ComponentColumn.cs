@@ -5,7 +5,10 @@ namespace ObvoTix.Models
     /// </summary>
     public class ComponentColumn : SubjectComponent
     {
-        /// <summary>The column header's text when the grid is copied (Excel export).</summary>
-        public override string ToString() => ComponentCode;
+        /// <summary>
+        /// The column header's text when the grid is copied (Excel export). Two papers may share a
+        /// component code, so the paper's name comes first to keep each header unique.
+        /// </summary>
+        public override string ToString() => $"{PaperName} {ComponentCode}";
     }
 }

@@ -442,9 +442,6 @@ namespace ObvoTix.ViewModels
             try
             {
                 IsLoading = true;
-                // The grid is emptied before the await, so it shows no rows while the request is
-                // in flight and also after a failure.
-                Students.Clear();
                 // The cursor is reset before the fetch so a failed load does not leave a stale
                 // cursor pointing into the old list.
                 _lastStudentId = null;
@@ -470,6 +467,9 @@ namespace ObvoTix.ViewModels
                     HasPreviousPage = false;
                 }
 
+                // The grid is emptied after the fetch, just before the rows are added, so two
+                // overlapping loads cannot both add their rows.
+                Students.Clear();
                 int rowNum = 1;
                 foreach (var r in data)
                 {
@@ -877,8 +877,8 @@ namespace ObvoTix.ViewModels
 
         private void Edit(StudentMasterClientModel student)
         {
-            // The event is raised before the status text changes. A null student would throw when
-            // its name is read below.
+            // The grid's blank new-item row hands in null; there is no student to edit.
+            if (student == null) return;
             EditStudentRequested?.Invoke(student);
             StatusMessage = $"Editing {student.FirstName} {student.LastName}";
         }
@@ -1144,7 +1144,6 @@ namespace ObvoTix.ViewModels
 
                             Gender = student.Gender,
                             DefaultClass = student.DefaultClass,
-                            DefaultStream = student.DefaultStream,
 
                             DefaultSection = student.DefaultSection,
 

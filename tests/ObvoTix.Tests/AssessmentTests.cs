@@ -57,6 +57,8 @@ public class AssessmentTests
         await Run(vm, "LoadDataAsync");
         Assert.Equal(new[] { cwa!.ComponentId, eot!.ComponentId }, vm.Components.Select(c => c.ComponentId));
         Assert.Equal("CWA", vm.Components[0].ComponentCode);
+        // The Excel export's header names the paper too, so two papers' CWA columns differ.
+        Assert.Equal("Paper 1 CWA", vm.Components[0].ToString());
         Assert.Equal(2, vm.GridRows.Count);
 
         // Only the changed cell is sent; a mark above the component's maximum is refused and stays pending.

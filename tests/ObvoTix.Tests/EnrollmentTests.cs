@@ -1,4 +1,6 @@
 using ObvoTix.DTOs;
+using ObvoTix.Helpers;
+using ObvoTix.Models.Enrollment;
 using ObvoTix.Services;
 using ObvoTix.ViewModels;
 using Xunit;
@@ -111,6 +113,24 @@ public class EnrollmentTests
         Assert.False(edited.IsDirty);
         var saved = await Find(b);
         Assert.Equal(("edited.user", "BOARDING"), (saved.Username, saved.Section));
+    }
+
+    [Fact]
+    public async Task ApplyImportSendsEditedRowsAndKeepsTheStreamTheGridDoesNotShow()
+    {
+        var number = NewNumber();
+        await ApiClientFactory.CreateMasterClient().UpsertMasterStudentAsync(new StudentUpsertDto
+        {
+            StudentNumber = number, FirstName = "Imp", LastName = "Old", DefaultStream = "EAST"
+        });
+
+        // An imported row holds only the grid's columns, and the grid has no stream column.
+        var row = new StudentMasterClientModel { StudentNumber = number, FirstName = "Imp", LastName = "New" };
+        ImportStatusStore.SetStatus(row, "EDITED");
+        await new StudentMasterViewModel().ApplyImportedRowsAsync(new() { row });
+
+        var saved = await Find(number);
+        Assert.Equal(("New", "EAST"), (saved.LastName, saved.DefaultStream));
     }
 
     [Fact]

@@ -356,7 +356,6 @@ namespace ObvoTix.Pages.Admin
             Application.Current.MainWindow = papersPage;
             this.Close();
             // AssessmentHome, hidden behind this window, shows itself again when this window closes.
-            foreach (var home in Application.Current.Windows.OfType<AssessmentHome>().ToList()) home.Close();
         }
 
         /// <summary>

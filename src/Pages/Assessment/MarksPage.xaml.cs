@@ -41,7 +41,7 @@ namespace ObvoTix.Pages.Assessment
         /// GenerateColumns keeps this many leading columns and treats every column after them as a
         /// component column it may remove.
         /// </summary>
-        private const int FixedColumnCount = 9;
+        private const int FixedColumnCount = 7;
 
 
         /// <summary>

@@ -427,7 +427,7 @@ public partial class AttendanceBasic : Window
 
             // A failure while adding the list validation is swallowed, so the file is still
             // written, just without the drop-down.
-            try { editableRange.GetDataValidation().List("P,A,H,W", true); } catch { }
+            try { editableRange.CreateDataValidation().List("P,A,H,W", true); } catch { }
 
             ws.Protect("school", XLProtectionAlgorithm.Algorithm.SimpleHash).AllowElement(XLSheetProtectionElements.SelectUnlockedCells, true);
         }

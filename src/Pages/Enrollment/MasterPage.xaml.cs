@@ -1029,6 +1029,7 @@ namespace ObvoTix.Pages.Enrollment
 
         private void StudentPhotos_Click(object sender, RoutedEventArgs e)
         {
+            new StudentPhotosPage { Owner = this }.ShowDialog();
         }
 
         /// <summary>

@@ -451,6 +451,8 @@ namespace ObvoTix.ViewModels.Finance
                     summary.OutstandingPercent = TermOutstandingTotal <= 0 ? 0 :
                         Math.Round((double)(summary.OutstandingFees / TermOutstandingTotal) * 100, 1);
                 }
+                // The rows raise no change of their own, so the grid is redrawn to show the shares.
+                System.Windows.Data.CollectionViewSource.GetDefaultView(ClassSummaries).Refresh();
 
                 // The breakdowns copy the per-class percentages, so they must be built after the
                 // loop above has filled them in.
