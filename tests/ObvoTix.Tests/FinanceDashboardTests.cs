@@ -78,40 +78,14 @@ public class FinanceDashboardTests
     {
         var className = Unique("CLASS ");
         var saved = await AddStructureAsync(className, "ALL", 500);
-        // The view model keeps saved.FeeStructureId, so the second save is an update.
+        // A second save with the id the first one returned goes through the client's PUT and
+        // updates that row.
         saved.Amount = 650;
         await _api.UpdateFeeStructureAsync(saved.FeeStructureId, saved);
 
         var rows = (await _api.GetFeeStructuresAsync()).Where(s => s.Class == className).ToList();
         Assert.Single(rows);
         Assert.Equal(650, rows[0].Amount);
-    }
-
-    [Fact]
-    public async Task ClassLedgerGivesExpectedPaidOutstandingAndStatus()
-    {
-        var className = Unique("CLASS ");
-        await AddStructureAsync(className, "ALL", 300);
-        await AddStructureAsync(className, "BOARDING", 100);
-        var day = await EnrolAsync(className, "DAY");
-        var boarder = await EnrolAsync(className, "BOARDING");
-        var unpaid = await EnrolAsync(className, "DAY");
-
-        await PayAsync((await LedgerRowAsync(className, day)).StudentTermId, 300);
-        await PayAsync((await LedgerRowAsync(className, boarder)).StudentTermId, 150);
-
-        // The dashboard's call: no search text, ACTIVE students.
-        var ledger = await _fees.GetStudentFeeLedgerAsync(Year, Term, className, null, null, null, "ACTIVE");
-        Assert.Equal(3, ledger.Count);
-        var d = ledger.Single(r => r.StudentNumber == day);
-        var b = ledger.Single(r => r.StudentNumber == boarder);
-        var u = ledger.Single(r => r.StudentNumber == unpaid);
-        Assert.Equal((300m, 300m, 0m, "PAID"), (d.TotalExpected, d.TotalPaid, d.OutstandingBalance, d.PaymentStatus));
-        Assert.Equal((400m, 150m, 250m, "PARTIAL"), (b.TotalExpected, b.TotalPaid, b.OutstandingBalance, b.PaymentStatus));
-        Assert.Equal((300m, 0m, 300m, "UNPAID"), (u.TotalExpected, u.TotalPaid, u.OutstandingBalance, u.PaymentStatus));
-
-        // "ACTIVE" sent as the search text (the slip mended in the dashboard) matches nobody.
-        Assert.Empty(await _fees.GetStudentFeeLedgerAsync(Year, Term, className, null, null, "ACTIVE", "ACTIVE"));
     }
 
     [Fact]

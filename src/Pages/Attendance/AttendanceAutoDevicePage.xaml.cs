@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Net.Http;
+using ObvoTix.Services;
 using ObvoTix.Services.Attendance;
 using ObvoTix.Services.AttendanceAuto;
 using ObvoTix.ViewModels.Attendance;
@@ -17,7 +18,7 @@ namespace ObvoTix.Pages.Attendance
             InitializeComponent();
 
             // Create the required services
-            var httpClient = ObvoTix.Services.ApiClientFactory.GetClient(ObvoTix.Services.ApiClientFactory.ApiEndpoint.Local);
+            var httpClient = ApiClientFactory.GetClient(ApiClientFactory.ApiEndpoint.Local);
             // Both services share one HttpClient and its base address, so they resolve relative
             // paths against the same server.
             var apiClient = new AttendanceAutoApiClient(httpClient);

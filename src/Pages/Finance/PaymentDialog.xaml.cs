@@ -3,50 +3,51 @@ using System.Windows;
 using System.Windows.Controls;
 using ObvoTix.DTOs.Finance;
 
-namespace ObvoTix.Pages.Finance;
-
-/// <summary>
-/// Collects one payment for a student. It records nothing itself: the caller posts PaymentData
-/// after DialogResult is true.
-/// </summary>
-public partial class PaymentDialog : Window
+namespace ObvoTix.Pages.Finance
 {
-    private readonly StudentFeeDTO _student;
-
-    public PaymentDTO PaymentData { get; private set; } = new();
-
-    public PaymentDialog(StudentFeeDTO student)
+    /// <summary>
+    /// Collects one payment for a student. It records nothing itself: the caller posts PaymentData
+    /// after DialogResult is true.
+    /// </summary>
+    public partial class PaymentDialog : Window
     {
-        InitializeComponent();
-        _student = student;
+        private readonly StudentFeeDTO _student;
 
-        txtStudent.Text = $"{student.StudentNumber}  {student.LastName} {student.FirstName} {student.OtherName}".Trim();
-        txtClass.Text = $"{student.ClassName}  {student.Section}  {student.PaymentCode}".Trim();
-        txtBalances.Text = $"Expected: {student.ExpectedFee:N2}   Paid: {student.PaidAmount:N2}   " +
-                           $"Outstanding: {student.OutstandingBalance:N2}   {student.PaymentStatus}";
-        if (student.OutstandingBalance > 0)
-            txtAmount.Text = student.OutstandingBalance.ToString("0.##");
-        dpDate.SelectedDate = DateTime.Today;
-    }
+        public PaymentDTO PaymentData { get; private set; } = new();
 
-    private void Ok_Click(object sender, RoutedEventArgs e)
-    {
-        if (!decimal.TryParse(txtAmount.Text, out var amount) || amount <= 0)
+        public PaymentDialog(StudentFeeDTO student)
         {
-            MessageBox.Show("Enter a valid amount.", "Payment", MessageBoxButton.OK, MessageBoxImage.Warning);
-            return;
+            InitializeComponent();
+            _student = student;
+
+            txtStudent.Text = $"{student.StudentNumber}  {student.LastName} {student.FirstName} {student.OtherName}".Trim();
+            txtClass.Text = $"{student.ClassName}  {student.Section}  {student.PaymentCode}".Trim();
+            txtBalances.Text = $"Expected: {student.ExpectedFee:N2}   Paid: {student.PaidAmount:N2}   " +
+                               $"Outstanding: {student.OutstandingBalance:N2}   {student.PaymentStatus}";
+            if (student.OutstandingBalance > 0)
+                txtAmount.Text = student.OutstandingBalance.ToString("0.##");
+            dpDate.SelectedDate = DateTime.Today;
         }
 
-        PaymentData = new PaymentDTO
+        private void Ok_Click(object sender, RoutedEventArgs e)
         {
-            StudentTermId = _student.StudentTermId,
-            Amount = amount,
-            PaymentDate = (dpDate.SelectedDate ?? DateTime.Today).Date + DateTime.Now.TimeOfDay,
-            PaymentMethod = (cmbMethod.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? "Cash",
-            ReferenceNumber = txtReference.Text,
-            Notes = txtNotes.Text,
-            ReceivedBy = Environment.UserName
-        };
-        DialogResult = true;
+            if (!decimal.TryParse(txtAmount.Text, out var amount) || amount <= 0)
+            {
+                MessageBox.Show("Enter a valid amount.", "Payment", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
+            PaymentData = new PaymentDTO
+            {
+                StudentTermId = _student.StudentTermId,
+                Amount = amount,
+                PaymentDate = (dpDate.SelectedDate ?? DateTime.Today).Date + DateTime.Now.TimeOfDay,
+                PaymentMethod = (cmbMethod.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? "Cash",
+                ReferenceNumber = txtReference.Text,
+                Notes = txtNotes.Text,
+                ReceivedBy = Environment.UserName
+            };
+            DialogResult = true;
+        }
     }
 }

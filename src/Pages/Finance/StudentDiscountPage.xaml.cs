@@ -1,16 +1,17 @@
 using System.Windows;
 using ObvoTix.ViewModels.Finance;
 
-namespace ObvoTix.Pages.Finance;
-
-/// <summary>
-/// Discount ledger of a class: pick a student, type the discount and reason, save.
-/// </summary>
-public partial class StudentDiscountPage : Window
+namespace ObvoTix.Pages.Finance
 {
-    public StudentDiscountPage()
+    /// <summary>
+    /// Discount ledger of a class: pick a student, type the discount and reason, save.
+    /// </summary>
+    public partial class StudentDiscountPage : Window
     {
-        InitializeComponent();
-        DataContext = new StudentDiscountViewModel();
+        public StudentDiscountPage()
+        {
+            InitializeComponent();
+            DataContext = new StudentDiscountViewModel();
+        }
     }
 }
