@@ -1,5 +1,5 @@
 // Part of a stand-in for the QuestPDF library (not the real library).
-// The fluent surface the program calls: Document, page/column/row/table/grid/text/image descriptors
+// The fluent surface the program calls: Document, page/column/row/table/text/image descriptors
 // and the IContainer extension methods. Each call adds an element to the layout tree (Layout.cs).
 
 using PdfSharp.Drawing;
@@ -85,8 +85,6 @@ public sealed class ColumnDescriptor
         Element.Items.Add(slot);
         return slot;
     }
-
-    public void Spacing(float value) => Element.Spacing = value;
 }
 
 public sealed class RowDescriptor
@@ -103,8 +101,6 @@ public sealed class RowDescriptor
 
     public IContainer RelativeItem(float size = 1) => Add(RowItemKind.Relative, size);
     public IContainer ConstantItem(float size) => Add(RowItemKind.Constant, size);
-    public IContainer AutoItem() => Add(RowItemKind.Auto, 0);
-    public void Spacing(float value) => Element.Spacing = value;
 }
 
 public sealed class TableColumnsDefinitionDescriptor
@@ -149,52 +145,6 @@ public sealed class TableDescriptor
     }
 }
 
-public sealed class GridDescriptor
-{
-    internal int ColumnCount = 12;
-    internal float Gap;
-    internal bool Centered;
-    internal readonly List<(int Columns, Slot Slot)> Items = new();
-    internal GridDescriptor() { }
-
-    public void Columns(int value = 12) => ColumnCount = Math.Max(1, value);
-    public void Spacing(float value) => Gap = value;
-    public void AlignCenter() => Centered = true;
-
-    public IContainer Item(int columns = 1)
-    {
-        var slot = new Slot();
-        Items.Add((columns, slot));
-        return slot;
-    }
-
-    /// <summary>The grid becomes a column of rows, each holding up to ColumnCount units.</summary>
-    internal ColumnElement Build()
-    {
-        var column = new ColumnElement { Spacing = Gap };
-        var rows = new List<List<(int Columns, Slot Slot)>>();
-        int used = ColumnCount;
-        foreach (var item in Items)
-        {
-            int span = Math.Clamp(item.Columns, 1, ColumnCount);
-            if (used + span > ColumnCount) { rows.Add(new()); used = 0; }
-            rows[^1].Add((span, item.Slot));
-            used += span;
-        }
-        foreach (var items in rows)
-        {
-            var row = new RowElement { Spacing = Gap };
-            float free = ColumnCount - items.Sum(i => i.Columns);
-            if (free > 0 && Centered) row.Items.Add((RowItemKind.Relative, free / 2, new Slot()));
-            foreach (var (span, slot) in items) row.Items.Add((RowItemKind.Relative, span, slot));
-            if (free > 0) row.Items.Add((RowItemKind.Relative, Centered ? free / 2 : free, new Slot()));
-            var rowSlot = new Slot { Child = row };
-            column.Items.Add(rowSlot);
-        }
-        return column;
-    }
-}
-
 public class TextSpanDescriptor
 {
     internal readonly TextSpanData Span;
@@ -211,12 +161,6 @@ public sealed class TextBlockDescriptor : TextSpanDescriptor
 {
     internal readonly TextElement Element;
     internal TextBlockDescriptor(TextElement element, TextSpanData span) : base(span) => Element = element;
-
-    public TextBlockDescriptor AlignCenter()
-    {
-        Element.Align = HAlign.Center;
-        return this;
-    }
 
     /// <summary>At most <paramref name="maxLines"/> lines; cut text ends with the ellipsis. 0 shows no line.</summary>
     public TextBlockDescriptor ClampLines(int maxLines, string ellipsis = "…")
@@ -412,13 +356,6 @@ public static class ContainerExtensions
         Slot.Of(container).Set(descriptor.Element);
     }
 
-    public static void Grid(this IContainer container, Action<GridDescriptor> handler)
-    {
-        var descriptor = new GridDescriptor();
-        handler(descriptor);
-        Slot.Of(container).Set(descriptor.Build());
-    }
-
     public static ITableCellContainer ColumnSpan(this ITableCellContainer cell, uint columns)
     {
         ((TableCellSlot)cell).Span = (int)Math.Max(1, columns);
@@ -447,7 +384,7 @@ public static class ContainerExtensions
     public static ImageDescriptor Image(this IContainer container, string filePath) =>
         Image(container, File.ReadAllBytes(filePath));
 
-    public static ImageDescriptor Image(this IContainer container, byte[] imageData)
+    private static ImageDescriptor Image(this IContainer container, byte[] imageData)
     {
         var image = LoadImage(imageData);
         var element = Slot.Of(container).Set(new ImageElement(image));
@@ -476,8 +413,5 @@ public static class ContainerExtensions
     }
 
     public static ILine LineHorizontal(this IContainer container, float thickness) =>
-        Slot.Of(container).Set(new LineElement(false, thickness));
-
-    public static ILine LineVertical(this IContainer container, float thickness) =>
-        Slot.Of(container).Set(new LineElement(true, thickness));
+        Slot.Of(container).Set(new LineElement(thickness));
 }

@@ -127,7 +127,7 @@ internal sealed class ConstrainedElement : Decorator
 }
 
 internal enum HAlign { Left, Center, Right }
-internal enum VAlign { Top, Middle, Bottom }
+internal enum VAlign { Top, Middle }
 
 /// <summary>Places its child at its natural size inside the given area, on one axis.</summary>
 internal sealed class AlignmentElement : Decorator
@@ -144,7 +144,7 @@ internal sealed class AlignmentElement : Decorator
         float cw = Horizontal.HasValue ? Math.Min(p.Width, w) : w;
         float ch = Vertical.HasValue ? Math.Min(p.Height, h) : h;
         float dx = Horizontal switch { HAlign.Center => (w - cw) / 2, HAlign.Right => w - cw, _ => 0 };
-        float dy = Vertical switch { VAlign.Middle => (h - ch) / 2, VAlign.Bottom => h - ch, _ => 0 };
+        float dy = Vertical switch { VAlign.Middle => (h - ch) / 2, _ => 0 };
         Inner.Draw(ctx, x + dx, y + dy, cw, ch);
     }
 }
@@ -206,7 +206,6 @@ internal sealed class ShowOnceElement : Decorator
 internal sealed class ColumnElement : Element
 {
     public readonly List<Slot> Items = new();
-    public float Spacing;
     private int _next;
 
     private Plan Walk(RenderContext ctx, float x, float y, float w, float h, bool draw)
@@ -215,19 +214,18 @@ internal sealed class ColumnElement : Element
         bool any = false;
         for (int i = _next; i < Items.Count; i++)
         {
-            float gap = any ? Spacing : 0;
             var item = Items[i];
-            float avail = Math.Max(0, h - used - gap);
+            float avail = Math.Max(0, h - used);
             var p = ctx.Unforced(!any, () => item.Measure(ctx, w, avail));
-            if (p.Kind == Fit.Wrap || (gap > 0 && used + gap > h + Eps))
+            if (p.Kind == Fit.Wrap)
                 return any ? new Plan(Fit.Partial, width, used) : Plan.Wrap;
             if (draw)
             {
-                float top = y + used + gap;
+                float top = y + used;
                 ctx.Unforced(!any, () => { item.Draw(ctx, x, top, w, p.Height); return 0; });
                 if (p.Kind == Fit.Full) _next = i + 1;
             }
-            used += gap + p.Height;
+            used += p.Height;
             width = Math.Max(width, p.Width);
             any = true;
             if (p.Kind == Fit.Partial) return new Plan(Fit.Partial, width, used);
@@ -245,30 +243,23 @@ internal sealed class ColumnElement : Element
     }
 }
 
-internal enum RowItemKind { Relative, Constant, Auto }
+internal enum RowItemKind { Relative, Constant }
 
-/// <summary>Items side by side: constant widths, auto (natural) widths, relative items share the rest.</summary>
+/// <summary>Items side by side: constant widths, relative items share the rest.</summary>
 internal sealed class RowElement : Element
 {
     public readonly List<(RowItemKind Kind, float Size, Slot Slot)> Items = new();
-    public float Spacing;
     private bool[] _done = Array.Empty<bool>();
 
-    private float[] Widths(RenderContext ctx, float w, float h)
+    private float[] Widths(float w)
     {
         var widths = new float[Items.Count];
-        float fixedTotal = Spacing * Math.Max(0, Items.Count - 1), weights = 0;
+        float fixedTotal = 0, weights = 0;
         for (int i = 0; i < Items.Count; i++)
         {
             var (kind, size, _) = Items[i];
             if (kind == RowItemKind.Constant) { widths[i] = size; fixedTotal += size; }
             else if (kind == RowItemKind.Relative) weights += size;
-        }
-        for (int i = 0; i < Items.Count; i++)
-        {
-            if (Items[i].Kind != RowItemKind.Auto) continue;
-            widths[i] = Math.Min(Items[i].Slot.Measure(ctx, Math.Max(0, w - fixedTotal), h).Width, Math.Max(0, w - fixedTotal));
-            fixedTotal += widths[i];
         }
         float rest = Math.Max(0, w - fixedTotal);
         for (int i = 0; i < Items.Count; i++)
@@ -281,7 +272,7 @@ internal sealed class RowElement : Element
 
     public override Plan Measure(RenderContext ctx, float w, float h)
     {
-        var widths = Widths(ctx, w, h);
+        var widths = Widths(w);
         float height = 0;
         bool partial = false;
         for (int i = 0; i < Items.Count; i++)
@@ -293,14 +284,14 @@ internal sealed class RowElement : Element
             height = Math.Max(height, p.Height);
         }
         bool relative = Items.Any(i => i.Kind == RowItemKind.Relative);
-        float width = relative ? w : widths.Sum() + Spacing * Math.Max(0, Items.Count - 1);
+        float width = relative ? w : widths.Sum();
         return new Plan(partial ? Fit.Partial : Fit.Full, Math.Min(width, w), height);
     }
 
     public override void Draw(RenderContext ctx, float x, float y, float w, float h)
     {
         if (_done.Length != Items.Count) _done = new bool[Items.Count];
-        var widths = Widths(ctx, w, h);
+        var widths = Widths(w);
         float offset = 0;
         for (int i = 0; i < Items.Count; i++)
         {
@@ -310,7 +301,7 @@ internal sealed class RowElement : Element
                 if (p.Kind != Fit.Wrap) Items[i].Slot.Draw(ctx, x + offset, y, widths[i], h);
                 _done[i] = p.Kind == Fit.Full;
             }
-            offset += widths[i] + Spacing;
+            offset += widths[i];
         }
     }
 
@@ -459,21 +450,15 @@ internal sealed class ImageElement(XImage image) : Element
     }
 }
 
-internal sealed class LineElement(bool vertical, float thickness) : Element, ILine
+internal sealed class LineElement(float thickness) : Element, ILine
 {
     public string Color = "#000000";
 
-    public override Plan Measure(RenderContext ctx, float w, float h)
-    {
-        if (vertical) return thickness > w + Eps ? Plan.Wrap : new Plan(Fit.Full, thickness, 0);
-        return thickness > h + Eps ? Plan.Wrap : new Plan(Fit.Full, 0, thickness);
-    }
+    public override Plan Measure(RenderContext ctx, float w, float h) =>
+        thickness > h + Eps ? Plan.Wrap : new Plan(Fit.Full, 0, thickness);
 
-    public override void Draw(RenderContext ctx, float x, float y, float w, float h)
-    {
-        if (vertical) Fill(ctx, Color, x, y, thickness, h);
-        else Fill(ctx, Color, x, y, w, thickness);
-    }
+    public override void Draw(RenderContext ctx, float x, float y, float w, float h) =>
+        Fill(ctx, Color, x, y, w, thickness);
 }
 
 internal static class ColorParser

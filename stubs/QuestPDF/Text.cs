@@ -1,6 +1,6 @@
 // Part of a stand-in for the QuestPDF library (not the real library).
 // Rich text: spans with their own style (or the page's DefaultTextStyle), word wrapping, explicit
-// line breaks, alignment, line clamping with an ellipsis, page-number spans, per-character font
+// line breaks, line clamping with an ellipsis, page-number spans, per-character font
 // fallback, and splitting by lines across pages.
 
 using System.Text;
@@ -21,7 +21,6 @@ internal sealed class TextSpanData
 internal sealed class TextElement : Element
 {
     public readonly List<TextSpanData> Spans = new();
-    public HAlign Align = HAlign.Left;
     public int? MaxLines;
     public string Ellipsis = "…";
 
@@ -70,7 +69,7 @@ internal sealed class TextElement : Element
         {
             var line = lines[i];
             if (used + line.Height > h + Eps && !(ctx.Force && fitted == 0)) break;
-            if (draw) DrawLine(ctx, line, x, y + used, w);
+            if (draw) DrawLine(ctx, line, x, y + used);
             used += line.Height;
             width = Math.Max(width, line.Width);
             fitted++;
@@ -81,16 +80,11 @@ internal sealed class TextElement : Element
         return new Plan(fitted == remaining ? Fit.Full : Fit.Partial, Math.Min(width, w), Math.Min(used, Math.Max(h, 0)));
     }
 
-    private void DrawLine(RenderContext ctx, Line line, float x, float y, float w)
+    private void DrawLine(RenderContext ctx, Line line, float x, float y)
     {
         var gfx = ctx.Gfx;
         if (gfx == null) return;
-        float cx = x + Align switch
-        {
-            HAlign.Center => (w - line.Width) / 2,
-            HAlign.Right => w - line.Width,
-            _ => 0
-        };
+        float cx = x;
         float baseline = y + line.Ascent;
         int i = 0;
         while (i < line.Atoms.Count)

@@ -17,7 +17,7 @@ namespace QuestPDF.Infrastructure
 {
     public enum LicenseType { Community }
 
-    public enum ImageScaling { FitWidth, FitArea }
+    public enum ImageScaling { FitArea }
 
     /// <summary>A place in the layout that takes exactly one child.</summary>
     public interface IContainer { }
@@ -25,7 +25,7 @@ namespace QuestPDF.Infrastructure
     /// <summary>A table cell; <c>ColumnSpan</c> applies to it.</summary>
     public interface ITableCellContainer : IContainer { }
 
-    /// <summary>A horizontal or vertical line; <c>LineColor</c> applies to it.</summary>
+    /// <summary>A horizontal line; <c>LineColor</c> applies to it.</summary>
     public interface ILine { }
 
     public interface IDocumentContainer { }
@@ -52,10 +52,10 @@ namespace QuestPDF.Helpers
     /// <summary>Page size in points (1/72 inch).</summary>
     public class PageSize
     {
-        public float Width { get; }
-        public float Height { get; }
+        internal float Width { get; }
+        internal float Height { get; }
 
-        public PageSize(float width, float height)
+        internal PageSize(float width, float height)
         {
             Width = width;
             Height = height;
@@ -86,10 +86,8 @@ namespace QuestPDF.Helpers
         public static class Grey
         {
             public const string Lighten5 = "#FFFAFAFA";
-            public const string Lighten4 = "#FFF5F5F5";
             public const string Lighten3 = "#FFEEEEEE";
             public const string Lighten2 = "#FFE0E0E0";
-            public const string Lighten1 = "#FFBDBDBD";
             public const string Medium = "#FF9E9E9E";
             public const string Darken1 = "#FF757575";
             public const string Darken2 = "#FF616161";
