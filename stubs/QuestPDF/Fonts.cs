@@ -1,6 +1,6 @@
 // Part of a stand-in for the QuestPDF library (not the real library).
 // Font handling: finds the system's TrueType files, serves them to PDFsharp through an IFontResolver,
-// maps requested families (Arial, Segoe UI, Calibri, ...) to what is installed and picks fallback
+// maps requested families (Arial, Segoe UI) to what is installed and picks fallback
 // fonts for characters the chosen font lacks.
 
 using System.Text;
@@ -40,12 +40,6 @@ internal static class FontFiles
 
     private static readonly string[] SansChoices =
         { "Arial", "Liberation Sans", "DejaVu Sans", "Noto Sans", "FreeSans", "Open Sans", "Roboto", "Lato", "Verdana", "Segoe UI" };
-    private static readonly string[] SerifChoices =
-        { "Times New Roman", "Liberation Serif", "DejaVu Serif", "Noto Serif", "FreeSerif", "Georgia" };
-    private static readonly string[] MonoChoices =
-        { "Courier New", "Liberation Mono", "DejaVu Sans Mono", "Noto Sans Mono", "FreeMono", "Consolas" };
-    private static readonly string[] SerifNames = { "times", "times new roman", "georgia", "cambria", "serif", "garamond", "book antiqua", "palatino" };
-    private static readonly string[] MonoNames = { "courier", "courier new", "consolas", "monospace", "lucida console", "cascadia mono", "menlo" };
 
     /// <summary>Families tried, in order, for characters the requested font has no glyph for.</summary>
     private static readonly string[] FallbackFamilies =
@@ -87,12 +81,6 @@ internal static class FontFiles
             yield break;
         }
         var home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-        if (OperatingSystem.IsMacOS())
-        {
-            yield return "/System/Library/Fonts";
-            yield return "/Library/Fonts";
-            yield return System.IO.Path.Combine(home, "Library", "Fonts");
-        }
         yield return "/usr/share/fonts";
         yield return "/usr/local/share/fonts";
         yield return System.IO.Path.Combine(home, ".fonts");
@@ -143,11 +131,7 @@ internal static class FontFiles
         var matches = FacesOf(name);
         if (matches.Count == 0)
         {
-            var lower = name.ToLowerInvariant();
-            var choices = SerifNames.Any(lower.Contains) ? SerifChoices
-                : MonoNames.Any(lower.Contains) ? MonoChoices
-                : SansChoices;
-            foreach (var choice in choices.Concat(SansChoices))
+            foreach (var choice in SansChoices)
             {
                 matches = FacesOf(choice);
                 if (matches.Count > 0) break;
