@@ -1,5 +1,5 @@
 // Stand-in for the report renderer (Microsoft ReportViewer for WinForms): a named data set bound
-// to a report (a DataTable, or any IEnumerable of rows), and the collection that holds them.
+// to a report (a DataTable), and the collection that holds them.
 using System.Collections.ObjectModel;
 
 namespace Microsoft.Reporting.WinForms
@@ -15,7 +15,7 @@ namespace Microsoft.Reporting.WinForms
         /// <summary>The data set name used in the report definition.</summary>
         public string Name { get; set; }
 
-        /// <summary>The rows: a DataTable or an IEnumerable.</summary>
+        /// <summary>The rows: a DataTable.</summary>
         public object Value { get; set; }
     }
 

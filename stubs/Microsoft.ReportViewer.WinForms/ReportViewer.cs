@@ -1,10 +1,6 @@
 // Stand-in for the report renderer (Microsoft ReportViewer for WinForms): the viewer control.
-// It does not lay out RDLC reports. RefreshReport shows a white page holding, for a local report,
-// one titled grid (DataGridView) per bound data source (DataTable or IEnumerable of rows), and
-// for a server report the server address, report path and parameters. With nothing bound the
-// page is blank.
-using System;
-using System.Collections;
+// It does not lay out RDLC reports. RefreshReport shows a white page holding one titled grid
+// (DataGridView) per bound data source (a DataTable). With nothing bound the page is blank.
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
@@ -74,30 +70,17 @@ namespace Microsoft.Reporting.WinForms
             ClearPage();
             _page.SuspendLayout();
             // Controls docked to the top stack in reverse order of adding, so add the last first.
-            if (ProcessingMode == ProcessingMode.Remote)
+            foreach (var source in LocalReport.DataSources.Reverse())
             {
-                var lines = new[]
-                    {
-                        $"Report server: {ServerReport.ReportServerUrl}",
-                        $"Report: {ServerReport.ReportPath}"
-                    }
-                    .Concat(ServerReport.Parameters.Select(p => $"{p.Name} = {p.Value}"));
-                _page.Controls.Add(new Label { Text = string.Join(Environment.NewLine, lines), AutoSize = true, Dock = DockStyle.Top });
-            }
-            else
-            {
-                foreach (var source in LocalReport.DataSources.Reverse())
+                _page.Controls.Add(MakeGrid(source.Value));
+                _page.Controls.Add(new Label
                 {
-                    _page.Controls.Add(MakeGrid(source.Value));
-                    _page.Controls.Add(new Label
-                    {
-                        Text = source.Name,
-                        Font = new Font(Font, FontStyle.Bold),
-                        AutoSize = true,
-                        Dock = DockStyle.Top,
-                        Padding = new Padding(0, 8, 0, 4)
-                    });
-                }
+                    Text = source.Name,
+                    Font = new Font(Font, FontStyle.Bold),
+                    AutoSize = true,
+                    Dock = DockStyle.Top,
+                    Padding = new Padding(0, 8, 0, 4)
+                });
             }
             _page.ResumeLayout();
         }
@@ -132,15 +115,6 @@ namespace Microsoft.Reporting.WinForms
                 case DataTable table:
                     grid.DataSource = table;
                     rowCount = table.Rows.Count;
-                    break;
-                case IList list:
-                    grid.DataSource = list;
-                    rowCount = list.Count;
-                    break;
-                case IEnumerable rows:
-                    var copy = rows.Cast<object>().ToList();
-                    grid.DataSource = copy;
-                    rowCount = copy.Count;
                     break;
                 default:
                     rowCount = 0;

@@ -1,6 +1,5 @@
 // Stand-in for the report renderer (Microsoft ReportViewer for WinForms): a report processed on a
-// report server. There is no server here, so it only keeps the address, path and parameters;
-// the ReportViewer shows them on its page.
+// report server. There is no server here, so it only keeps the address and path it is given.
 using System;
 using System.Collections.Generic;
 
@@ -8,23 +7,13 @@ namespace Microsoft.Reporting.WinForms
 {
     public class ServerReport
     {
-        private readonly List<ReportParameter> _parameters = new List<ReportParameter>();
-
         public Uri? ReportServerUrl { get; set; }
 
         public string? ReportPath { get; set; }
 
-        /// <summary>The parameters last given to SetParameters.</summary>
-        public IReadOnlyList<ReportParameter> Parameters => _parameters;
-
-        /// <summary>Sets report parameters; a parameter given again replaces the earlier value.</summary>
+        /// <summary>There is no server to pass report parameters to, so they are not kept.</summary>
         public void SetParameters(IEnumerable<ReportParameter> parameters)
         {
-            foreach (var parameter in parameters)
-            {
-                _parameters.RemoveAll(p => string.Equals(p.Name, parameter.Name, StringComparison.OrdinalIgnoreCase));
-                _parameters.Add(parameter);
-            }
         }
     }
 
