@@ -13,7 +13,7 @@ namespace BioMetrixCore
 {
     public class ZkemClient
     {
-        public const string DeviceLogVariable = "BIOMETRIX_DEVICE_LOG";
+        private const string DeviceLogVariable = "BIOMETRIX_DEVICE_LOG";
 
         private readonly Action<object, string> _raiseDeviceEvent;
 
@@ -28,9 +28,9 @@ namespace BioMetrixCore
         /// <summary>Path of the punch log of the connected device, null when not connected.</summary>
         public string? LogFilePath { get; private set; }
 
-        public string? IPAddress { get; private set; }
+        private string? IPAddress { get; set; }
 
-        public int Port { get; private set; }
+        private int Port { get; set; }
 
         public bool Connect_Net(string IPAdd, int Port)
         {
