@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using ObvoTix.DTOs.Assessment;
 using ObvoTix.DTOs.Finance;
+using ObvoTix.Services.Finance.PdfReports;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -261,9 +262,9 @@ namespace ObvoTix.Helpers
                             BodyCell(table, s.StudentName, bg);
                             BodyCell(table, s.ClassName, bg);
                             BodyCell(table, s.PaymentCode, bg);
-                            BodyCell(table, Money(s.TotalExpected), bg, right: true);
-                            BodyCell(table, Money(s.TotalPaid), bg, right: true);
-                            BodyCell(table, Money(s.OutstandingBalance), bg, right: true);
+                            BodyCell(table, PaymentsLedgerPdfService.Money(s.TotalExpected), bg, right: true);
+                            BodyCell(table, PaymentsLedgerPdfService.Money(s.TotalPaid), bg, right: true);
+                            BodyCell(table, PaymentsLedgerPdfService.Money(s.OutstandingBalance), bg, right: true);
                             BodyCell(table, (s.PaymentStatus ?? "").Trim().ToUpperInvariant(), bg, center: true);
                         }
 
@@ -274,7 +275,7 @@ namespace ObvoTix.Helpers
                         {
                             table.Cell().Border(0.5f).BorderColor(Border).Background("#DBEAFE")
                                 .PaddingVertical(4).PaddingHorizontal(3).AlignRight()
-                                .Text(Money(amount)).Bold().FontColor(Primary);
+                                .Text(PaymentsLedgerPdfService.Money(amount)).Bold().FontColor(Primary);
                         }
                         table.Cell().Border(0.5f).BorderColor(Border).Background("#DBEAFE");
                     });
@@ -339,16 +340,8 @@ namespace ObvoTix.Helpers
             container.Background(bg).Border(0.8f).BorderColor("#C7D2FE").Padding(6).Column(x =>
             {
                 x.Item().Text(title).FontSize(7).Bold().FontColor(color);
-                x.Item().Text(Money(value)).FontSize(12).Bold().FontColor(color);
+                x.Item().Text(PaymentsLedgerPdfService.Money(value)).FontSize(12).Bold().FontColor(color);
             });
-        }
-
-        /// <summary>
-        /// Whole units with thousands separators, as the finance ledgers print money.
-        /// </summary>
-        private static string Money(decimal value)
-        {
-            return value.ToString("#,##0");
         }
     }
 }
