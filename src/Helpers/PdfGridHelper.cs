@@ -224,10 +224,10 @@ namespace ObvoTix.Helpers
 
                         col.Item().PaddingTop(6).Row(row =>
                         {
-                            row.RelativeItem().Element(c => SummaryBox(c, "TOTAL EXPECTED", totalExpected, "#EFF6FF", "#1D4ED8"));
-                            row.RelativeItem().PaddingLeft(6).Element(c => SummaryBox(c, "TOTAL COLLECTED", totalCollected, "#ECFDF5", "#047857"));
-                            row.RelativeItem().PaddingLeft(6).Element(c => SummaryBox(c, "TOTAL OUTSTANDING", totalOutstanding, "#FFF7ED", "#C2410C"));
-                            row.RelativeItem().PaddingLeft(6).Element(c => SummaryBox(c, "TOTAL OVERDUE", totalOverdue, "#FEF2F2", "#B91C1C"));
+                            row.RelativeItem().Element(c => PaymentsLedgerPdfService.SummaryBox(c, "TOTAL EXPECTED", totalExpected, "#EFF6FF", "#1D4ED8"));
+                            row.RelativeItem().PaddingLeft(6).Element(c => PaymentsLedgerPdfService.SummaryBox(c, "TOTAL COLLECTED", totalCollected, "#ECFDF5", "#047857"));
+                            row.RelativeItem().PaddingLeft(6).Element(c => PaymentsLedgerPdfService.SummaryBox(c, "TOTAL OUTSTANDING", totalOutstanding, "#FFF7ED", "#C2410C"));
+                            row.RelativeItem().PaddingLeft(6).Element(c => PaymentsLedgerPdfService.SummaryBox(c, "TOTAL OVERDUE", totalOverdue, "#FEF2F2", "#B91C1C"));
                         });
                     });
 
@@ -333,15 +333,6 @@ namespace ObvoTix.Helpers
                 cell.AlignCenter().Text(text ?? "").FontSize(7);
             else
                 cell.Text(text ?? "").FontSize(7);
-        }
-
-        private static void SummaryBox(IContainer container, string title, decimal value, string bg, string color)
-        {
-            container.Background(bg).Border(0.8f).BorderColor("#C7D2FE").Padding(6).Column(x =>
-            {
-                x.Item().Text(title).FontSize(7).Bold().FontColor(color);
-                x.Item().Text(PaymentsLedgerPdfService.Money(value)).FontSize(12).Bold().FontColor(color);
-            });
         }
     }
 }
