@@ -103,9 +103,7 @@ public sealed class ComponentRecord
     public int ComponentId { get; set; }
     public int PaperId { get; set; }
     public string ComponentCode { get; set; } = "";
-    public string? ComponentName { get; set; }
     public decimal? MaxScore { get; set; }
-    public int ComponentOrder { get; set; }
     public bool IsActive { get; set; } = true;
     public DateTime CreatedDate { get; set; }
     public DateTime? ModifiedDate { get; set; }

@@ -5,17 +5,14 @@ namespace SchoolApi.Endpoints;
 
 /// <summary>
 /// Stand-in for the server's assessment routes: marks (api/Marks), papers, components and
-/// subjects (api/Paper, api/Components), optional subjects and class-subject configuration
-/// (api/OptionalSubjects, api/Students/…/optional-subjects, api/Students/marks/*), and a plain
-/// page in place of the report server's report pages (/ReportServer).
+/// subjects (api/Paper), optional subjects and class-subject configuration (api/OptionalSubjects,
+/// api/Students/optional-subjects/bulk-per-student), and a plain page in place of the report
+/// server's report pages (/ReportServer).
 /// </summary>
 public static class AssessmentEndpoints
 {
     /// <summary>The report paths the Reports window asks for.</summary>
     private static readonly string[] ReportPaths = { "/AsstLowerAll", "/AsstLowerAllNSS", "/AsstLowerNSS", "/AsstUpperNSS", "/AsstAdvanced" };
-
-    /// <summary>StudentMarksDto columns, filled from the components of the same code.</summary>
-    private static readonly string[] MarkColumns = { "P1", "P2", "P3", "P4", "P5", "A", "C", "E", "T", "G", "R", "I" };
 
     public static void MapAssessmentEndpoints(this WebApplication app)
     {
@@ -99,50 +96,6 @@ public static class AssessmentEndpoints
                 return Results.Ok(new { success = true, message = $"{saved} mark(s) saved, {cleared} cleared." });
             }
         });
-
-        // Subjects offered to the class (its configuration) or marked for its students.
-        app.MapGet("api/Students/marks/subjects", (SchoolStore db, string? academicYear, string? term, string? @class, string? stream) =>
-        {
-            lock (db.Sync)
-            {
-                var termIds = db.Enrolled(academicYear, term, @class, stream).Select(e => e.Term.StudentTermId).ToHashSet();
-                var marked = db.Marks.Where(k => termIds.Contains(k.StudentTermId))
-                    .Select(k => db.Components.FirstOrDefault(c => c.ComponentId == k.ComponentId))
-                    .Select(c => c == null ? null : db.Papers.FirstOrDefault(p => p.PaperId == c.PaperId)?.SubjectCode);
-                var config = db.ClassConfig(academicYear, term, @class);
-                var codes = config.Select(c => c.SubjectCode).Concat(marked)
-                    .Where(c => !string.IsNullOrWhiteSpace(c)).Select(c => c!.ToUpperInvariant()).Distinct().OrderBy(c => c);
-                return Results.Ok(codes.Select(c => new
-                {
-                    subjectCode = c,
-                    subjectName = config.FirstOrDefault(x => SchoolStore.Same(x.SubjectCode, c))?.SubjectName ?? db.FindSubject(c)?.SubjectName ?? c
-                }).ToList());
-            }
-        });
-
-        // One row per student; P1…P5, A, C, E, T, G, R, I from the components of those codes.
-        app.MapGet("api/Students/marks/by-subject", (SchoolStore db, string? subject, string? year, string? term, string? @class, string? stream) =>
-        {
-            lock (db.Sync)
-            {
-                var components = SubjectComponents(db, subject);
-                return Results.Ok(db.Enrolled(year, term, @class, stream, activeOnly: true).Select(e =>
-                {
-                    var d = new Dictionary<string, object?>
-                    {
-                        ["studentTermId"] = e.Term.StudentTermId, ["studentNumber"] = e.Term.StudentNumber,
-                        ["firstName"] = e.Master?.FirstName, ["lastName"] = e.Master?.LastName, ["otherName"] = e.Master?.OtherName
-                    };
-                    foreach (var col in MarkColumns)
-                    {
-                        var c = components.Select(x => x.Component).FirstOrDefault(x => SchoolStore.Same(x.ComponentCode, col));
-                        var mark = c == null ? null : db.Marks.FirstOrDefault(k => k.StudentTermId == e.Term.StudentTermId && k.ComponentId == c.ComponentId)?.Mark;
-                        d[col.ToLowerInvariant()] = mark == null ? null : (int)Math.Round(mark.Value);
-                    }
-                    return d;
-                }).ToList());
-            }
-        });
     }
 
     private static void MapPapers(WebApplication app)
@@ -208,10 +161,10 @@ public static class AssessmentEndpoints
             }
         });
 
-        // Paper components (PaperComponent shape, wrapped) and the same table as bare SubjectComponent rows.
+        // Paper components (PaperComponent shape, wrapped).
         app.MapGet("api/Paper/components", (SchoolStore db) =>
         {
-            lock (db.Sync) return Results.Ok(Wrap(db.Components.OrderBy(c => c.PaperId).ThenBy(c => c.ComponentId).Select(c => ComponentDto(db, c)).ToList()));
+            lock (db.Sync) return Results.Ok(Wrap(db.Components.OrderBy(c => c.PaperId).ThenBy(c => c.ComponentId).Select(ComponentDto).ToList()));
         });
         app.MapGet("api/Paper/components/search", (SchoolStore db, int? paperId, string? componentCode) =>
         {
@@ -219,34 +172,18 @@ public static class AssessmentEndpoints
                 return Results.Ok(Wrap(db.Components
                     .Where(c => paperId == null || c.PaperId == paperId)
                     .Where(c => string.IsNullOrWhiteSpace(componentCode) || SchoolStore.Same(c.ComponentCode, componentCode))
-                    .OrderBy(c => c.PaperId).ThenBy(c => c.ComponentId).Select(c => ComponentDto(db, c)).ToList()));
+                    .OrderBy(c => c.PaperId).ThenBy(c => c.ComponentId).Select(ComponentDto).ToList()));
         });
         app.MapGet("api/Paper/components/{id:int}", (SchoolStore db, int id) =>
         {
             lock (db.Sync)
             {
                 var c = db.Components.FirstOrDefault(x => x.ComponentId == id);
-                return c == null ? Results.NotFound(Wrap(null, "Component not found.", false)) : Results.Ok(Wrap(ComponentDto(db, c)));
-            }
-        });
-        app.MapGet("api/Components", (SchoolStore db) =>
-        {
-            lock (db.Sync) return Results.Ok(db.Components.OrderBy(c => c.PaperId).ThenBy(c => c.ComponentOrder).Select(c => ComponentDto(db, c)).ToList());
-        });
-        app.MapGet("api/Components/paper/{paperId:int}", (SchoolStore db, int paperId) =>
-        {
-            lock (db.Sync) return Results.Ok(db.Components.Where(c => c.PaperId == paperId).OrderBy(c => c.ComponentOrder).Select(c => ComponentDto(db, c)).ToList());
-        });
-        app.MapGet("api/Components/{id:int}", (SchoolStore db, int id) =>
-        {
-            lock (db.Sync)
-            {
-                var c = db.Components.FirstOrDefault(x => x.ComponentId == id);
-                return c == null ? Results.NotFound() : Results.Ok(ComponentDto(db, c));
+                return c == null ? Results.NotFound(Wrap(null, "Component not found.", false)) : Results.Ok(Wrap(ComponentDto(c)));
             }
         });
 
-        IResult CreateComponent(SchoolStore db, ComponentBody b, bool wrapped)
+        IResult CreateComponent(SchoolStore db, ComponentBody b)
         {
             lock (db.Sync)
             {
@@ -254,10 +191,10 @@ public static class AssessmentEndpoints
                     return Results.BadRequest(Wrap(null, "An existing paper and a component code are required.", false));
                 var c = db.AddComponent(new ComponentRecord { CreatedDate = DateTime.Now });
                 ApplyComponent(c, b);
-                return Results.Ok(wrapped ? Wrap(ComponentDto(db, c), "Component created.") : ComponentDto(db, c));
+                return Results.Ok(Wrap(ComponentDto(c), "Component created."));
             }
         }
-        IResult UpdateComponent(SchoolStore db, int id, ComponentBody b, bool wrapped)
+        IResult UpdateComponent(SchoolStore db, int id, ComponentBody b)
         {
             lock (db.Sync)
             {
@@ -265,7 +202,7 @@ public static class AssessmentEndpoints
                 if (c == null) return Results.NotFound(Wrap(null, "Component not found.", false));
                 ApplyComponent(c, b);
                 c.ModifiedDate = DateTime.Now;
-                return Results.Ok(wrapped ? Wrap(ComponentDto(db, c), "Component updated.") : ComponentDto(db, c));
+                return Results.Ok(Wrap(ComponentDto(c), "Component updated."));
             }
         }
         IResult DeleteComponent(SchoolStore db, int id)
@@ -273,12 +210,9 @@ public static class AssessmentEndpoints
             lock (db.Sync)
                 return RemoveComponent(db, id) ? Results.Ok(Wrap(null, "Component deleted.")) : Results.NotFound(Wrap(null, "Component not found.", false));
         }
-        app.MapPost("api/Paper/components", (SchoolStore db, ComponentBody b) => CreateComponent(db, b, true));
-        app.MapPut("api/Paper/components/{id:int}", (SchoolStore db, int id, ComponentBody b) => UpdateComponent(db, id, b, true));
+        app.MapPost("api/Paper/components", CreateComponent);
+        app.MapPut("api/Paper/components/{id:int}", UpdateComponent);
         app.MapDelete("api/Paper/components/{id:int}", DeleteComponent);
-        app.MapPost("api/Components", (SchoolStore db, ComponentBody b) => CreateComponent(db, b, false));
-        app.MapPut("api/Components/{id:int}", (SchoolStore db, int id, ComponentBody b) => UpdateComponent(db, id, b, false));
-        app.MapDelete("api/Components/{id:int}", DeleteComponent);
     }
 
     private static void MapOptionalSubjects(WebApplication app)
@@ -356,29 +290,7 @@ public static class AssessmentEndpoints
             }
         });
 
-        app.MapGet("api/Students/{studentNumber}/optional-subjects", (SchoolStore db, string studentNumber, string? academicYear, string? term, string? @class, string? stream) =>
-        {
-            lock (db.Sync)
-            {
-                var row = FindTermRow(db, studentNumber, academicYear, term);
-                var selected = row == null ? new List<string>() : SchoolStore.OptionalCodes(row);
-                return Results.Ok(OptionalChoices(db, academicYear, term, @class ?? row?.Class, selected)
-                    .Select(c => new { subjectCode = c.Code, subjectName = c.Name, isSelected = c.Selected }).ToList());
-            }
-        });
-
-        app.MapPut("api/Students/{studentNumber}/optional-subjects", (SchoolStore db, string studentNumber, string? academicYear, string? term, OptionalSubjectsRequest req) =>
-        {
-            lock (db.Sync)
-            {
-                var row = FindTermRow(db, studentNumber, academicYear, term);
-                if (row == null) return Results.NotFound(new { success = false, message = $"{studentNumber} is not in {term} {academicYear}." });
-                SetSelections(row, (req.Subjects ?? new()).Select(s => (s.SubjectCode, s.IsSelected)));
-                return Results.Ok(new { success = true, message = "Optional subjects saved." });
-            }
-        });
-
-        // students[] (code per selected subject: replaces each listed student's set) or rows[] (set/unset each code).
+        // students[]: a code per selected subject; replaces each listed student's set.
         app.MapPut("api/Students/optional-subjects/bulk-per-student", (SchoolStore db, BulkOptionalRequest req) =>
         {
             lock (db.Sync)
@@ -397,8 +309,6 @@ public static class AssessmentEndpoints
                 }
                 Each((req.Students ?? new()).Where(s => !string.IsNullOrWhiteSpace(s.StudentNumber)).GroupBy(s => s.StudentNumber!.Trim()),
                     (row, items) => SchoolStore.SetOptionalCodes(row, items.Where(i => i.Confirm != false).Select(i => i.SubjectCode ?? "")));
-                Each((req.Rows ?? new()).Where(s => !string.IsNullOrWhiteSpace(s.StudentNumber)).GroupBy(s => s.StudentNumber!.Trim()),
-                    (row, items) => SetSelections(row, items.Select(i => (i.SubjectCode, i.IsSelected))));
                 return Results.Ok(new
                 {
                     success = missing.Count == 0,
@@ -414,19 +324,6 @@ public static class AssessmentEndpoints
 
     private static TermRow? FindTermRow(SchoolStore db, string? studentNumber, string? year, string? term) =>
         db.TermRows.FirstOrDefault(r => SchoolStore.Same(r.StudentNumber, studentNumber) && SchoolStore.Same(r.AcademicYear, year) && SchoolStore.Same(r.Term, term));
-
-    /// <summary>Sets or unsets each code in a term row's optional slots.</summary>
-    private static void SetSelections(TermRow row, IEnumerable<(string? Code, bool Selected)> changes)
-    {
-        var codes = SchoolStore.OptionalCodes(row);
-        foreach (var (code, selected) in changes.Where(c => !string.IsNullOrWhiteSpace(c.Code)))
-        {
-            var c = code!.Trim().ToUpperInvariant();
-            codes.Remove(c);
-            if (selected) codes.Add(c);
-        }
-        SchoolStore.SetOptionalCodes(row, codes);
-    }
 
     /// <summary>
     /// The optional subjects open to a class (its configured optional rows, or the school's
@@ -459,15 +356,13 @@ public static class AssessmentEndpoints
     {
         paperId = p.PaperId, subjectCode = p.SubjectCode, paperName = p.PaperName, paperOrder = p.PaperOrder, isActive = p.IsActive,
         createdDate = p.CreatedDate, modifiedDate = p.ModifiedDate, username = p.Username ?? "",
-        paperComponents = db.Components.Where(c => c.PaperId == p.PaperId).OrderBy(c => c.ComponentId).Select(c => ComponentDto(db, c)).ToList()
+        paperComponents = db.Components.Where(c => c.PaperId == p.PaperId).OrderBy(c => c.ComponentId).Select(ComponentDto).ToList()
     };
 
-    /// <summary>Both PaperComponent and SubjectComponent shapes (a missing max score reads as 100 for the latter).</summary>
-    private static object ComponentDto(SchoolStore db, ComponentRecord c) => new
+    /// <summary>The PaperComponent shape.</summary>
+    private static object ComponentDto(ComponentRecord c) => new
     {
-        componentId = c.ComponentId, paperId = c.PaperId, componentCode = c.ComponentCode, componentName = c.ComponentName ?? c.ComponentCode,
-        paperName = db.Papers.FirstOrDefault(p => p.PaperId == c.PaperId)?.PaperName ?? "",
-        maxScore = c.MaxScore, componentOrder = c.ComponentOrder, isActive = c.IsActive,
+        componentId = c.ComponentId, paperId = c.PaperId, componentCode = c.ComponentCode, maxScore = c.MaxScore, isActive = c.IsActive,
         createdDate = c.CreatedDate, modifiedDate = c.ModifiedDate, username = c.Username ?? ""
     };
 
@@ -484,9 +379,7 @@ public static class AssessmentEndpoints
     {
         c.PaperId = b.PaperId ?? c.PaperId;
         c.ComponentCode = (b.ComponentCode ?? c.ComponentCode).Trim().ToUpperInvariant();
-        c.ComponentName = b.ComponentName ?? c.ComponentName;
         c.MaxScore = b.MaxScore ?? c.MaxScore;
-        c.ComponentOrder = b.ComponentOrder ?? c.ComponentOrder;
         c.IsActive = b.IsActive ?? c.IsActive;
         c.Username = string.IsNullOrWhiteSpace(b.Username) ? c.Username : b.Username;
     }
@@ -528,9 +421,7 @@ public static class AssessmentEndpoints
     {
         public int? PaperId { get; set; }
         public string? ComponentCode { get; set; }
-        public string? ComponentName { get; set; }
         public decimal? MaxScore { get; set; }
-        public int? ComponentOrder { get; set; }
         public bool? IsActive { get; set; }
         public string? Username { get; set; }
     }
@@ -558,12 +449,6 @@ public static class AssessmentEndpoints
         public List<string>? SubjectCodes { get; set; }
     }
 
-    public sealed class OptionalSubjectsRequest
-    {
-        public string? StudentNumber { get; set; }
-        public List<OptionalRow>? Subjects { get; set; }
-    }
-
     public sealed class BulkOptionalRequest
     {
         public string? AcademicYear { get; set; }
@@ -571,14 +456,12 @@ public static class AssessmentEndpoints
         public string? Class { get; set; }
         public string? Stream { get; set; }
         public List<OptionalRow>? Students { get; set; }
-        public List<OptionalRow>? Rows { get; set; }
     }
 
     public sealed class OptionalRow
     {
         public string? StudentNumber { get; set; }
         public string? SubjectCode { get; set; }
-        public bool IsSelected { get; set; }
         public bool? Confirm { get; set; }
     }
 }

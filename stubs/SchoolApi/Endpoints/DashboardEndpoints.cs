@@ -97,21 +97,6 @@ public static class DashboardEndpoints
                     .GroupBy(e => (Class: Up(e.Term.Class), Section: Up(e.Term.Section ?? e.Master?.DefaultSection))).OrderBy(g => g.Key)
                     .Select(g => new { @class = g.Key.Class, section = g.Key.Section, studentCount = g.Count() }).ToList());
         });
-
-        app.MapGet("api/students/dashboard/day-boarding-summary", (SchoolStore db, string? academicYear, string? term) =>
-        {
-            lock (db.Sync)
-            {
-                var sections = db.Enrolled(academicYear, term, activeOnly: true).Select(e => e.Term.Section ?? e.Master?.DefaultSection).ToList();
-                return Results.Ok(new
-                {
-                    academicYear, term,
-                    dayStudents = sections.Count(s => SchoolStore.Same(s, "DAY")),
-                    boardingStudents = sections.Count(s => SchoolStore.Same(s, "BOARDING")),
-                    totalStudents = sections.Count
-                });
-            }
-        });
     }
 
     private static string Up(string? s) => (s ?? "").Trim().ToUpperInvariant();

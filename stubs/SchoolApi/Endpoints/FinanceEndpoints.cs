@@ -208,27 +208,6 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- student fees (#20, #21)
-        api.MapGet("student-fees", (SchoolStore db, string? academicYear, string? term, string? className, string? stream, string? category) =>
-        {
-            lock (db.Sync)
-            {
-                var list = db.Enrolled(academicYear, term, className, stream)
-                    .Where(e => string.IsNullOrWhiteSpace(category) || SchoolStore.Same(e.Term.Category ?? e.Master?.Category, category))
-                    .Select(e => StudentFee(db, e.Term, e.Master)).ToList();
-                return Results.Ok(Ok(list));
-            }
-        });
-
-        api.MapGet("student-fee-details", (SchoolStore db, int? studentTermId) =>
-        {
-            lock (db.Sync)
-            {
-                var row = studentTermId.HasValue ? db.FindTermRow(studentTermId.Value) : null;
-                return Results.Ok(row == null ? Ok<object?>(null, "Student not found.") : Ok<object?>(StudentFee(db, row, db.FindStudent(row.StudentNumber))));
-            }
-        });
-
         // ---- discounts (#14, #15)
         api.MapGet("student-discount-ledger", (SchoolStore db, string? academicYear, string? term, string? className, string? status,
             string? section, string? searchTerm) =>
@@ -380,31 +359,6 @@ public static class FinanceEndpoints
             PaymentStatus = pos.Status,
             Charges = pos.Charges.Select(c => new { row.StudentTermId, c.FeeStructureId, c.FeeTypeId, c.FeeName, c.Description, c.Amount }).ToList(),
             Payments = db.FeePayments.Where(p => p.StudentTermId == row.StudentTermId).OrderBy(p => p.TransactionId).Select(PaymentLine).ToList()
-        };
-    }
-
-    private static object StudentFee(SchoolStore db, TermRow row, MasterStudent? m)
-    {
-        var pos = db.PositionOf(row);
-        return new
-        {
-            row.StudentTermId,
-            row.StudentNumber,
-            FirstName = m?.FirstName ?? "",
-            LastName = m?.LastName ?? "",
-            OtherName = m?.OtherName ?? "",
-            ClassName = row.Class ?? "",
-            Class = row.Class ?? "",
-            Stream = row.Stream ?? "",
-            Section = db.SectionOf(row),
-            Category = row.Category ?? m?.Category ?? "",
-            PaymentCode = PaymentCodeOf(row, m),
-            ExpectedFee = pos.Expected,
-            PaidAmount = pos.Paid,
-            OutstandingBalance = pos.Outstanding,
-            PaymentStatus = pos.Status,
-            row.AcademicYear,
-            row.Term
         };
     }
 

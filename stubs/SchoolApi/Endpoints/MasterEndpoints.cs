@@ -64,7 +64,6 @@ public static class MasterEndpoints
             }
         }
         app.MapDelete("api/students/master/by-number/{studentNumber}", (SchoolStore db, string studentNumber) => SetStatus(db, studentNumber, "INACTIVE"));
-        app.MapDelete("api/Master/{studentNumber}", (SchoolStore db, string studentNumber) => SetStatus(db, studentNumber, "INACTIVE"));
         app.MapPut("api/Students/master/activate/by-number/{studentNumber}", (SchoolStore db, string studentNumber) => SetStatus(db, studentNumber, "ACTIVE"));
 
         // Bulk master save: blank status and null fields are left as they are.
@@ -86,27 +85,6 @@ public static class MasterEndpoints
                     success = errors.Count == 0,
                     message = $"{created} created, {updated} updated" + (errors.Count > 0 ? "; " + string.Join(" ", errors) : ".")
                 });
-            }
-        });
-
-        // Status of the master record, and of its term rows (all, or the given year and term).
-        app.MapPost("api/students/master/update-status", (SchoolStore db, StatusBody body) =>
-        {
-            lock (db.Sync)
-            {
-                var m = db.FindStudent(body.StudentNumber);
-                if (m == null || string.IsNullOrWhiteSpace(body.Status))
-                    return Results.Ok(new { success = false, message = m == null ? $"Student {body.StudentNumber} not found." : "Status is required." });
-                var status = body.Status.Trim().ToUpperInvariant();
-                m.Status = status;
-                foreach (var r in db.TermRows.Where(r => SchoolStore.Same(r.StudentNumber, m.StudentNumber)
-                             && (string.IsNullOrWhiteSpace(body.AcademicYear) || SchoolStore.Same(r.AcademicYear, body.AcademicYear))
-                             && (string.IsNullOrWhiteSpace(body.Term) || SchoolStore.Same(r.Term, body.Term))))
-                {
-                    r.Status = status;
-                    r.ModifiedDate = DateTime.Now;
-                }
-                return Results.Ok(new { success = true, message = $"Student {m.StudentNumber} is now {status}." });
             }
         });
 
@@ -143,13 +121,5 @@ public static class MasterEndpoints
     public sealed class BulkStudents
     {
         public List<StudentBody>? Rows { get; set; }
-    }
-
-    public sealed class StatusBody
-    {
-        public string? StudentNumber { get; set; }
-        public string? Status { get; set; }
-        public string? AcademicYear { get; set; }
-        public string? Term { get; set; }
     }
 }
