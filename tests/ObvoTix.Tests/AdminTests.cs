@@ -57,7 +57,8 @@ public class AdminTests
         var code = "S" + Unique();
         await _admin.SaveSubjectCategoryAsync(0, code, "Geography", false, true);
         var added = Assert.Single(await _admin.GetSubjectCategoriesAsync(), s => s.SubjectCode == code);
-        await Assert.ThrowsAnyAsync<Exception>(() => _admin.SaveSubjectCategoryAsync(0, code, "Again", false, true));
+        var refused = await Assert.ThrowsAnyAsync<Exception>(() => _admin.SaveSubjectCategoryAsync(0, code, "Again", false, true));
+        Assert.Equal($"Subject code {code} already exists.", refused.Message);
 
         await _admin.SaveSubjectCategoryAsync(added.SubjectId, code, "Physical Geography", false, true);
         Assert.Contains(await PaperApiClient.CreateDefault().GetAllSubjectsAsync(), s => s.SubjectCode == code && s.SubjectName == "Physical Geography");

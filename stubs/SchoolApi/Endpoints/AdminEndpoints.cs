@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using SchoolApi.Data;
+using static SchoolApi.Endpoints.StudentRows;
 
 namespace SchoolApi.Endpoints;
 
@@ -263,10 +264,4 @@ public static class AdminEndpoints
 
     private static IResult Removed(int count, string what, int id) =>
         count == 0 ? Results.NotFound(Fail($"{what} {id} not found.")) : Results.Ok(Ok(true, $"{what} deleted."));
-
-    private static object Ok<T>(T data, string message = "") =>
-        new { success = true, message, data, errors = (List<string>?)null, timestamp = DateTime.Now };
-
-    private static object Fail(string message) =>
-        new { success = false, message, data = (object?)null, errors = new List<string> { message }, timestamp = DateTime.Now };
 }

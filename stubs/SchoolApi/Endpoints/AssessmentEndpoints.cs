@@ -103,7 +103,7 @@ public static class AssessmentEndpoints
         app.MapGet("api/Paper/subjects", (SchoolStore db) =>
         {
             lock (db.Sync)
-                return Results.Ok(Wrap(db.Subjects.Where(s => s.IsActive).OrderBy(s => s.SubjectCode).Select(s => new
+                return Results.Ok(Ok(db.Subjects.Where(s => s.IsActive).OrderBy(s => s.SubjectCode).Select(s => new
                 {
                     subjectId = s.SubjectId, subjectCode = s.SubjectCode.ToUpperInvariant(), subjectName = s.SubjectName,
                     isCompulsory = s.IsCompulsory, isActive = s.IsActive, schoolLevel = s.SchoolLevel ?? ""
@@ -112,12 +112,12 @@ public static class AssessmentEndpoints
 
         app.MapGet("api/Paper/subject-papers", (SchoolStore db) =>
         {
-            lock (db.Sync) return Results.Ok(Wrap(db.Papers.OrderBy(p => p.SubjectCode).ThenBy(p => p.PaperOrder).Select(p => PaperDto(db, p)).ToList()));
+            lock (db.Sync) return Results.Ok(Ok(db.Papers.OrderBy(p => p.SubjectCode).ThenBy(p => p.PaperOrder).Select(p => PaperDto(db, p)).ToList()));
         });
         app.MapGet("api/Paper/subject-papers/search", (SchoolStore db, string? subjectCode) =>
         {
             lock (db.Sync)
-                return Results.Ok(Wrap(db.Papers.Where(p => string.IsNullOrWhiteSpace(subjectCode) || SchoolStore.Same(p.SubjectCode, subjectCode))
+                return Results.Ok(Ok(db.Papers.Where(p => string.IsNullOrWhiteSpace(subjectCode) || SchoolStore.Same(p.SubjectCode, subjectCode))
                     .OrderBy(p => p.PaperOrder).ThenBy(p => p.PaperId).Select(p => PaperDto(db, p)).ToList()));
         });
         app.MapGet("api/Paper/subject-papers/{id:int}", (SchoolStore db, int id) =>
@@ -125,7 +125,7 @@ public static class AssessmentEndpoints
             lock (db.Sync)
             {
                 var p = db.Papers.FirstOrDefault(x => x.PaperId == id);
-                return p == null ? Results.NotFound(Wrap(null, "Paper not found.", false)) : Results.Ok(Wrap(PaperDto(db, p)));
+                return p == null ? Results.NotFound(Fail("Paper not found.")) : Results.Ok(Ok(PaperDto(db, p)));
             }
         });
         app.MapPost("api/Paper/subject-papers", (SchoolStore db, PaperBody b) =>
@@ -133,10 +133,10 @@ public static class AssessmentEndpoints
             lock (db.Sync)
             {
                 if (string.IsNullOrWhiteSpace(b.SubjectCode) || string.IsNullOrWhiteSpace(b.PaperName))
-                    return Results.BadRequest(Wrap(null, "Subject code and paper name are required.", false));
+                    return Results.BadRequest(Fail("Subject code and paper name are required."));
                 var p = db.AddPaper(new PaperRecord { CreatedDate = DateTime.Now });
                 ApplyPaper(p, b);
-                return Results.Ok(Wrap(PaperDto(db, p), "Paper created."));
+                return Results.Ok(Ok(PaperDto(db, p), "Paper created."));
             }
         });
         app.MapPut("api/Paper/subject-papers/{id:int}", (SchoolStore db, int id, PaperBody b) =>
@@ -144,10 +144,10 @@ public static class AssessmentEndpoints
             lock (db.Sync)
             {
                 var p = db.Papers.FirstOrDefault(x => x.PaperId == id);
-                if (p == null) return Results.NotFound(Wrap(null, "Paper not found.", false));
+                if (p == null) return Results.NotFound(Fail("Paper not found."));
                 ApplyPaper(p, b);
                 p.ModifiedDate = DateTime.Now;
-                return Results.Ok(Wrap(PaperDto(db, p), "Paper updated."));
+                return Results.Ok(Ok(PaperDto(db, p), "Paper updated."));
             }
         });
         // Deleting a paper deletes its components and their marks.
@@ -155,21 +155,21 @@ public static class AssessmentEndpoints
         {
             lock (db.Sync)
             {
-                if (db.Papers.RemoveAll(x => x.PaperId == id) == 0) return Results.NotFound(Wrap(null, "Paper not found.", false));
+                if (db.Papers.RemoveAll(x => x.PaperId == id) == 0) return Results.NotFound(Fail("Paper not found."));
                 foreach (var c in db.Components.Where(c => c.PaperId == id).ToList()) RemoveComponent(db, c.ComponentId);
-                return Results.Ok(Wrap(null, "Paper deleted."));
+                return Results.Ok(Ok<object?>(null, "Paper deleted."));
             }
         });
 
         // Paper components (PaperComponent shape, wrapped).
         app.MapGet("api/Paper/components", (SchoolStore db) =>
         {
-            lock (db.Sync) return Results.Ok(Wrap(db.Components.OrderBy(c => c.PaperId).ThenBy(c => c.ComponentId).Select(ComponentDto).ToList()));
+            lock (db.Sync) return Results.Ok(Ok(db.Components.OrderBy(c => c.PaperId).ThenBy(c => c.ComponentId).Select(ComponentDto).ToList()));
         });
         app.MapGet("api/Paper/components/search", (SchoolStore db, int? paperId, string? componentCode) =>
         {
             lock (db.Sync)
-                return Results.Ok(Wrap(db.Components
+                return Results.Ok(Ok(db.Components
                     .Where(c => paperId == null || c.PaperId == paperId)
                     .Where(c => string.IsNullOrWhiteSpace(componentCode) || SchoolStore.Same(c.ComponentCode, componentCode))
                     .OrderBy(c => c.PaperId).ThenBy(c => c.ComponentId).Select(ComponentDto).ToList()));
@@ -179,7 +179,7 @@ public static class AssessmentEndpoints
             lock (db.Sync)
             {
                 var c = db.Components.FirstOrDefault(x => x.ComponentId == id);
-                return c == null ? Results.NotFound(Wrap(null, "Component not found.", false)) : Results.Ok(Wrap(ComponentDto(c)));
+                return c == null ? Results.NotFound(Fail("Component not found.")) : Results.Ok(Ok(ComponentDto(c)));
             }
         });
 
@@ -188,10 +188,10 @@ public static class AssessmentEndpoints
             lock (db.Sync)
             {
                 if (!db.Papers.Any(p => p.PaperId == b.PaperId) || string.IsNullOrWhiteSpace(b.ComponentCode))
-                    return Results.BadRequest(Wrap(null, "An existing paper and a component code are required.", false));
+                    return Results.BadRequest(Fail("An existing paper and a component code are required."));
                 var c = db.AddComponent(new ComponentRecord { CreatedDate = DateTime.Now });
                 ApplyComponent(c, b);
-                return Results.Ok(Wrap(ComponentDto(c), "Component created."));
+                return Results.Ok(Ok(ComponentDto(c), "Component created."));
             }
         }
         IResult UpdateComponent(SchoolStore db, int id, ComponentBody b)
@@ -199,16 +199,16 @@ public static class AssessmentEndpoints
             lock (db.Sync)
             {
                 var c = db.Components.FirstOrDefault(x => x.ComponentId == id);
-                if (c == null) return Results.NotFound(Wrap(null, "Component not found.", false));
+                if (c == null) return Results.NotFound(Fail("Component not found."));
                 ApplyComponent(c, b);
                 c.ModifiedDate = DateTime.Now;
-                return Results.Ok(Wrap(ComponentDto(c), "Component updated."));
+                return Results.Ok(Ok(ComponentDto(c), "Component updated."));
             }
         }
         IResult DeleteComponent(SchoolStore db, int id)
         {
             lock (db.Sync)
-                return RemoveComponent(db, id) ? Results.Ok(Wrap(null, "Component deleted.")) : Results.NotFound(Wrap(null, "Component not found.", false));
+                return RemoveComponent(db, id) ? Results.Ok(Ok<object?>(null, "Component deleted.")) : Results.NotFound(Fail("Component not found."));
         }
         app.MapPost("api/Paper/components", CreateComponent);
         app.MapPut("api/Paper/components/{id:int}", UpdateComponent);

@@ -1,4 +1,5 @@
 using SchoolApi.Data;
+using static SchoolApi.Endpoints.StudentRows;
 
 namespace SchoolApi.Endpoints;
 
@@ -124,12 +125,6 @@ public static class AttendanceAutoEndpoints
              (!string.IsNullOrWhiteSpace(m.RFIDUID) && SchoolStore.Same(m.RFIDUID, log.RFIDUID))));
         return map == null ? null : db.FindStudent(map.StudentNumber);
     }
-
-    private static object Ok<T>(T data, string message = "") =>
-        new { success = true, message, data, errors = (List<string>?)null, timestamp = DateTime.Now };
-
-    private static object Fail(string message) =>
-        new { success = false, message, data = (object?)null, errors = new List<string> { message }, timestamp = DateTime.Now };
 
     public sealed class ProcessBody
     {

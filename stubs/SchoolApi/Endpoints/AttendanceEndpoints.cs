@@ -1,5 +1,6 @@
 using System.Globalization;
 using SchoolApi.Data;
+using static SchoolApi.Endpoints.StudentRows;
 
 namespace SchoolApi.Endpoints;
 
@@ -236,12 +237,6 @@ public static class AttendanceEndpoints
     {
         SessionNo = s.SessionNo, SessionName = s.SessionName, StartTime = s.StartTime, EndTime = s.EndTime, IsActive = s.IsActive
     };
-
-    private static object Ok<T>(T data, string message = "") =>
-        new { success = true, message, data, errors = (List<string>?)null, timestamp = DateTime.Now };
-
-    private static object Fail(string message) =>
-        new { success = false, message, data = (object?)null, errors = new List<string> { message }, timestamp = DateTime.Now };
 
     public sealed class SessionBody
     {

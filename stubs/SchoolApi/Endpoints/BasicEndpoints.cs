@@ -23,7 +23,7 @@ public static class BasicEndpoints
                     .Where(e => StudentRows.StatusMatches(StudentRows.TermStatus(e.Term, e.Master), status))
                     .Where(e => StudentRows.MatchesSearch(e.Master, e.Term.StudentNumber, search))
                     .Select(e => StudentRows.TermDto(e.Term, e.Master, ++n)).ToList();
-                return Results.Ok(StudentRows.Wrap(rows, $"{rows.Count} student(s) found."));
+                return Results.Ok(StudentRows.Ok(rows, $"{rows.Count} student(s) found."));
             }
         });
 
@@ -33,8 +33,8 @@ public static class BasicEndpoints
             {
                 var e = db.Enrolled(academicYear, term, className).FirstOrDefault(x => SchoolStore.Same(x.Term.StudentNumber, studentNumber));
                 return Results.Ok(e.Term == null
-                    ? StudentRows.Wrap(null, "Student not found in this term.", false)
-                    : StudentRows.Wrap(StudentRows.TermDto(e.Term, e.Master, 1)));
+                    ? StudentRows.Fail("Student not found in this term.")
+                    : StudentRows.Ok(StudentRows.TermDto(e.Term, e.Master, 1)));
             }
         });
 
@@ -79,7 +79,7 @@ public static class BasicEndpoints
                     .Where(e => !db.TermRows.Any(r => SchoolStore.Same(r.StudentNumber, e.Term.StudentNumber)
                         && SchoolStore.Same(r.AcademicYear, academicYear) && SchoolStore.Same(r.Term, targetTerm)))
                     .Select(e => StudentRows.TermDto(e.Term, e.Master, ++n)).ToList();
-                return Results.Ok(StudentRows.Wrap(rows, $"{rows.Count} student(s) missing from {targetTerm}."));
+                return Results.Ok(StudentRows.Ok(rows, $"{rows.Count} student(s) missing from {targetTerm}."));
             }
         });
 
@@ -104,7 +104,7 @@ public static class BasicEndpoints
                         d["studentTermId"] = 0;
                         return d;
                     }).ToList();
-                return Results.Ok(StudentRows.Wrap(rows, $"{rows.Count} student(s) not in {term}."));
+                return Results.Ok(StudentRows.Ok(rows, $"{rows.Count} student(s) not in {term}."));
             }
         });
 

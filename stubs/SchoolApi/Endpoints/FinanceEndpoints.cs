@@ -1,4 +1,5 @@
 using SchoolApi.Data;
+using static SchoolApi.Endpoints.StudentRows;
 
 namespace SchoolApi.Endpoints;
 
@@ -414,12 +415,6 @@ public static class FinanceEndpoints
 
     private static string FullName(MasterStudent? m) =>
         string.Join(" ", new[] { m?.LastName, m?.FirstName, m?.OtherName }.Where(s => !string.IsNullOrWhiteSpace(s)));
-
-    private static object Ok<T>(T data, string message = "") =>
-        new { success = true, message, data, errors = (List<string>?)null, timestamp = DateTime.Now };
-
-    private static object Fail(string message) =>
-        new { success = false, message, data = (object?)null, errors = new List<string> { message }, timestamp = DateTime.Now };
 
     public sealed class PaymentBody
     {

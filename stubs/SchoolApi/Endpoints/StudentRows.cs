@@ -1,5 +1,5 @@
 // Stand-in for the school API server: the request bodies and row shapes that the Master, Basic,
-// Dashboard and Assessment endpoints share.
+// Dashboard and Assessment endpoints share, and the reply envelope of every endpoint file.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using SchoolApi.Data;
@@ -10,8 +10,12 @@ namespace SchoolApi.Endpoints;
 public static class StudentRows
 {
     /// <summary>The {success,message,data,errors,timestamp} envelope.</summary>
-    public static object Wrap(object? data, string message = "", bool success = true) =>
-        new { success, message, data, errors = (string[]?)null, timestamp = DateTime.UtcNow };
+    public static object Ok<T>(T data, string message = "") =>
+        new { success = true, message, data, errors = (List<string>?)null, timestamp = DateTime.Now };
+
+    /// <summary>A refusal: no data key, so a client reading Data as a value type can still read it.</summary>
+    public static object Fail(string message) =>
+        new { success = false, message, errors = new List<string> { message }, timestamp = DateTime.Now };
 
     /// <summary>A blank filter matches all; ACTIVE also matches a blank stored status.</summary>
     public static bool StatusMatches(string? stored, string? wanted) =>
