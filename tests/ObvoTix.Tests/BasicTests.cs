@@ -178,6 +178,9 @@ public class BasicTests
             new() { StudentNumber = a, AcademicYear = year, Term = T2, Class = S1, Stream = "EAST", Status = "ACTIVE", LIN = "" }
         }));
 
+        // A new student with no names is refused, so the page does not report the save as done.
+        Assert.False(await _api.BulkUpsertStudentsAsync(new() { new() { StudentNumber = NewNumber(), AcademicYear = year, Term = T1, Class = S1 } }));
+
         var saved = Assert.Single(await _api.LoadStudentsYearTermClassAsync(year, T1, S1));
         Assert.Equal(("DAY", "L9"), (saved.Section, saved.LIN));
         Assert.Equal(a, Assert.Single(await _api.LoadStudentsYearTermClassAsync(year, T2, S1)).StudentNumber);

@@ -164,7 +164,8 @@ public static class BasicEndpoints
             lock (db.Sync)
             {
                 int n = SaveBasicRows(db, rows, null, null, out var errors);
-                return Results.Ok(new { success = errors.Count == 0, message = $"{n} row(s) saved." + string.Join(" ", errors) });
+                // The client reads only the status code, so a refused row makes it a 400.
+                return Results.Json(new { success = errors.Count == 0, message = $"{n} row(s) saved." + string.Join(" ", errors) }, statusCode: errors.Count == 0 ? 200 : 400);
             }
         });
 
