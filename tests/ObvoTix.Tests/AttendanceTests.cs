@@ -32,7 +32,7 @@ public class AttendanceTests
     }
 
     private Task<ApiResponse<List<AttendanceRegisterRecordDTO>>> RegisterAsync(string stream, DateTime date) =>
-        _api.LoadRegisterAsync(Year, Term, Class, stream, "", "", date);
+        _api.LoadRegisterAsync(Year, Term, Class, stream, "ALL", "", date);
 
     private Task SaveAsync(DateTime date, int sessionNo, params (string Sn, string Status)[] marks)
     {

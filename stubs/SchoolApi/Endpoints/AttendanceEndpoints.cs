@@ -87,7 +87,7 @@ public static class AttendanceEndpoints
                 {
                     var rowSection = row.Section ?? master?.DefaultSection ?? master?.Section;
                     var rowCategory = row.Category ?? master?.Category;
-                    if (!string.IsNullOrWhiteSpace(section) && !SchoolStore.Same(rowSection, section)) continue;
+                    if (!string.IsNullOrWhiteSpace(section) && !SchoolStore.Same(section, "ALL") && !SchoolStore.Same(rowSection, section)) continue;
                     if (!string.IsNullOrWhiteSpace(category) && !SchoolStore.Same(rowCategory, category)) continue;
 
                     var marks = db.AttendanceMarks
