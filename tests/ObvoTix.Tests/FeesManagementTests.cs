@@ -141,6 +141,7 @@ public class FeesManagementTests
         var cls = NewClass();
         var carried = await EnrolAsync(cls, "DAY", "TERM ONE", "TERM TWO");
         var writtenOff = await EnrolAsync(cls, "DAY", "TERM ONE", "TERM TWO");
+        var unticked = await EnrolAsync(cls, "DAY", "TERM ONE", "TERM TWO");
         await ChargeAsync(cls, "TERM ONE", "ALL", "Tuition", 400_000m);
         await _fees.ProcessPaymentAsync(new PaymentDTO { StudentTermId = (await RowAsync(cls, carried)).StudentTermId, Amount = 100_000m, PaymentMethod = "Cash" });
 
@@ -149,22 +150,30 @@ public class FeesManagementTests
         Assert.Equal(300_000m, first.PreviousBalance);
         Assert.Equal((await RowAsync(cls, carried, "TERM TWO")).StudentTermId, first.ToStudentTermId);
 
-        var other = balances.Single(b => b.StudentNumber == writtenOff);
-        await _api.SavePreviousTermBalanceActionAsync(new PreviousTermBalanceActionClientRequestDto
+        Task Act(string actionCode, string number)
         {
-            AcademicYear = Year, FromTerm = "TERM ONE", ToTerm = "TERM TWO", ActionCode = "WRITTEN_OFF", Reason = "Hardship", ApprovedBy = "bursar",
-            Students = { new PreviousTermBalanceActionStudentClientDto { StudentNumber = other.StudentNumber, FromStudentTermId = other.FromStudentTermId, ToStudentTermId = other.ToStudentTermId, ClassName = cls, Section = other.Section, PreviousBalance = other.PreviousBalance } }
-        });
+            var other = balances.Single(b => b.StudentNumber == number);
+            return _api.SavePreviousTermBalanceActionAsync(new PreviousTermBalanceActionClientRequestDto
+            {
+                AcademicYear = Year, FromTerm = "TERM ONE", ToTerm = "TERM TWO", ActionCode = actionCode, Reason = "Hardship", ApprovedBy = "bursar",
+                Students = { new PreviousTermBalanceActionStudentClientDto { StudentNumber = other.StudentNumber, FromStudentTermId = other.FromStudentTermId, ToStudentTermId = other.ToStudentTermId, ClassName = cls, Section = other.Section, PreviousBalance = other.PreviousBalance } }
+            });
+        }
+        var post = new PostPreviousTermBalancesRequestDTO { AcademicYear = Year, FromTerm = "TERM ONE", ToTerm = "TERM TWO", Class = cls, ApprovedBy = "bursar" };
 
-        Assert.True(await _fees.PostPreviousTermBalancesToNewTermAsync(new PostPreviousTermBalancesRequestDTO
-        {
-            AcademicYear = Year, FromTerm = "TERM ONE", ToTerm = "TERM TWO", Class = cls, ApprovedBy = "bursar"
-        }));
+        // With no action every balance is posted; a later write-off, and "carry selected only"
+        // for one student, hold the other two and take back what they were posted.
+        Assert.True(await _fees.PostPreviousTermBalancesToNewTermAsync(post));
+        Assert.All(await _fees.GetStudentFeeLedgerAsync(Year, "TERM TWO", cls), r => Assert.NotEqual(0m, r.CarriedForwardAmount));
+        await Act("WRITTEN_OFF", writtenOff);
+        await Act("CARRY_FORWARD_SELECTED", carried);
+        Assert.True(await _fees.PostPreviousTermBalancesToNewTermAsync(post));
 
         var termTwo = await _fees.GetStudentFeeLedgerAsync(Year, "TERM TWO", cls);
         Assert.Equal(300_000m, termTwo.Single(r => r.StudentNumber == carried).CarriedForwardAmount);
         Assert.Equal(300_000m, termTwo.Single(r => r.StudentNumber == carried).OutstandingBalance);
         Assert.Equal(0m, termTwo.Single(r => r.StudentNumber == writtenOff).CarriedForwardAmount);
+        Assert.Equal(0m, termTwo.Single(r => r.StudentNumber == unticked).CarriedForwardAmount);
     }
 
     [Fact]

@@ -304,14 +304,22 @@ public static class FinanceEndpoints
             {
                 var toYear = TargetYear(body.AcademicYear, body.FromTerm, body.ToTerm);
                 int posted = 0, held = 0, noTarget = 0;
+                var actions = db.BalanceActions.Where(a => SchoolStore.Same(a.AcademicYear, body.AcademicYear) && SchoolStore.Same(a.FromTerm, body.FromTerm)
+                                                           && SchoolStore.Same(a.ToTerm, body.ToTerm)).ToList();
+                var selectedOnly = actions.Any(a => a.ActionCode == "CARRY_FORWARD_SELECTED");
                 foreach (var (row, _) in db.Enrolled(body.AcademicYear, body.FromTerm, body.Class))
                 {
                     if (!string.IsNullOrWhiteSpace(body.Section) && !SchoolStore.Same(body.Section, "ALL") && !SchoolStore.Same(db.SectionOf(row), body.Section)) continue;
-                    var action = db.BalanceActions.LastOrDefault(a => SchoolStore.Same(a.AcademicYear, body.AcademicYear) && SchoolStore.Same(a.FromTerm, body.FromTerm)
-                                                                      && SchoolStore.Same(a.ToTerm, body.ToTerm) && SchoolStore.Same(a.StudentNumber, row.StudentNumber));
-                    // No recorded action means carry forward; only the CARRY_FORWARD actions carry otherwise.
-                    if (action != null && !action.ActionCode.StartsWith("CARRY_FORWARD")) { held++; continue; }
+                    var action = actions.LastOrDefault(a => SchoolStore.Same(a.StudentNumber, row.StudentNumber));
                     var target = db.TermRows.FirstOrDefault(r => SchoolStore.Same(r.StudentNumber, row.StudentNumber) && SchoolStore.Same(r.AcademicYear, toYear) && SchoolStore.Same(r.Term, body.ToTerm));
+                    // No recorded action carries forward unless some students were carried selectively;
+                    // otherwise only the CARRY_FORWARD actions carry. A held student loses an earlier posting.
+                    if (action == null ? selectedOnly : !action.ActionCode.StartsWith("CARRY_FORWARD"))
+                    {
+                        if (target != null) db.CarriedForward.Remove(target.StudentTermId);
+                        held++;
+                        continue;
+                    }
                     if (target == null) { noTarget++; continue; }
                     var balance = db.PositionOf(row).Outstanding;
                     if (balance == 0) db.CarriedForward.Remove(target.StudentTermId);
