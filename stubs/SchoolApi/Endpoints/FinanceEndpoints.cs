@@ -14,7 +14,7 @@ public static class FinanceEndpoints
     {
         var api = app.MapGroup("api/Finance");
 
-        // ---- fee types (#1-#4)
+        // ---- fee types
         api.MapGet("fee-types", (SchoolStore db) =>
         {
             lock (db.Sync) return Results.Ok(Ok(db.FeeTypes.OrderBy(f => f.FeeName).ToList()));
@@ -52,7 +52,7 @@ public static class FinanceEndpoints
                     : Results.Ok(Ok(true, "Fee type deleted."));
         });
 
-        // ---- fee structures (#5-#7)
+        // ---- fee structures
         api.MapGet("fees/structure", (SchoolStore db) =>
         {
             lock (db.Sync) return Results.Ok(Ok(db.FeeStructures.OrderBy(f => f.FeeStructureId).ToList()));
@@ -82,7 +82,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- ledger, charges, payments (#8-#12)
+        // ---- ledger, charges, payments
         api.MapGet("student-fee-ledger", (SchoolStore db, string? academicYear, string? term, string? className, string? section,
             string? paymentCode, string? searchTerm, string? status) =>
         {
@@ -164,7 +164,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- receipts (#13, #19, #22)
+        // ---- receipts
         api.MapGet("receipt-by-number", (SchoolStore db, string? receiptNumber) =>
         {
             lock (db.Sync)
@@ -209,7 +209,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- discounts (#14, #15)
+        // ---- discounts
         api.MapGet("student-discount-ledger", (SchoolStore db, string? academicYear, string? term, string? className, string? status,
             string? section, string? searchTerm) =>
         {
@@ -249,7 +249,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- previous-term balances (#16-#18)
+        // ---- previous-term balances
         api.MapGet("previous-term-balances", (SchoolStore db, string? academicYear, string? fromTerm, string? toTerm, string? className,
             string? status, string? searchTerm) =>
         {
