@@ -1,3 +1,4 @@
+// Stand-in for the school API server's admin tables; part of the in-memory store of stubs/SchoolApi.
 namespace SchoolApi.Data;
 
 /// <summary>

@@ -1,3 +1,4 @@
+// Stand-in for the school API server's attendance tables; part of the in-memory store of stubs/SchoolApi.
 namespace SchoolApi.Data;
 
 /// <summary>Attendance tables: register sessions, register marks and the biometric device data.</summary>

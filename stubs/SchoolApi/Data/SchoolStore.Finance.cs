@@ -1,3 +1,4 @@
+// Stand-in for the school API server's finance tables; part of the in-memory store of stubs/SchoolApi.
 using System.Security.Cryptography;
 using System.Text;
 

@@ -1,3 +1,5 @@
+// Stand-in for the school API server's database: the in-memory store of stubs/SchoolApi, with
+// the student master and term register.
 namespace SchoolApi.Data;
 
 /// <summary>
