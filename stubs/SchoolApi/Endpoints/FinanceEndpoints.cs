@@ -312,8 +312,8 @@ public static class FinanceEndpoints
                     if (!string.IsNullOrWhiteSpace(body.Section) && !SchoolStore.Same(body.Section, "ALL") && !SchoolStore.Same(db.SectionOf(row), body.Section)) continue;
                     var action = actions.LastOrDefault(a => SchoolStore.Same(a.StudentNumber, row.StudentNumber));
                     var target = db.TermRows.FirstOrDefault(r => SchoolStore.Same(r.StudentNumber, row.StudentNumber) && SchoolStore.Same(r.AcademicYear, toYear) && SchoolStore.Same(r.Term, body.ToTerm));
-                    // No recorded action carries forward unless some students were carried selectively;
-                    // otherwise only the CARRY_FORWARD actions carry. A held student loses an earlier posting.
+                    // With no recorded action a student carries, unless "carry selected only" was chosen for
+                    // these terms; with one, only the CARRY_FORWARD actions carry. A hold takes back an earlier posting.
                     if (action == null ? selectedOnly : !action.ActionCode.StartsWith("CARRY_FORWARD"))
                     {
                         if (target != null) db.CarriedForward.Remove(target.StudentTermId);
