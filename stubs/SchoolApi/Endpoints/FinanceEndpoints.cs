@@ -1,4 +1,5 @@
 using SchoolApi.Data;
+using static SchoolApi.Endpoints.StudentRows;
 
 namespace SchoolApi.Endpoints;
 
@@ -13,7 +14,7 @@ public static class FinanceEndpoints
     {
         var api = app.MapGroup("api/Finance");
 
-        // ---- fee types (#1-#4)
+        // ---- fee types
         api.MapGet("fee-types", (SchoolStore db) =>
         {
             lock (db.Sync) return Results.Ok(Ok(db.FeeTypes.OrderBy(f => f.FeeName).ToList()));
@@ -51,7 +52,7 @@ public static class FinanceEndpoints
                     : Results.Ok(Ok(true, "Fee type deleted."));
         });
 
-        // ---- fee structures (#5-#7)
+        // ---- fee structures
         api.MapGet("fees/structure", (SchoolStore db) =>
         {
             lock (db.Sync) return Results.Ok(Ok(db.FeeStructures.OrderBy(f => f.FeeStructureId).ToList()));
@@ -81,7 +82,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- ledger, charges, payments (#8-#12)
+        // ---- ledger, charges, payments
         api.MapGet("student-fee-ledger", (SchoolStore db, string? academicYear, string? term, string? className, string? section,
             string? paymentCode, string? searchTerm, string? status) =>
         {
@@ -163,7 +164,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- receipts (#13, #19, #22)
+        // ---- receipts
         api.MapGet("receipt-by-number", (SchoolStore db, string? receiptNumber) =>
         {
             lock (db.Sync)
@@ -208,28 +209,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- student fees (#20, #21)
-        api.MapGet("student-fees", (SchoolStore db, string? academicYear, string? term, string? className, string? stream, string? category) =>
-        {
-            lock (db.Sync)
-            {
-                var list = db.Enrolled(academicYear, term, className, stream)
-                    .Where(e => string.IsNullOrWhiteSpace(category) || SchoolStore.Same(e.Term.Category ?? e.Master?.Category, category))
-                    .Select(e => StudentFee(db, e.Term, e.Master)).ToList();
-                return Results.Ok(Ok(list));
-            }
-        });
-
-        api.MapGet("student-fee-details", (SchoolStore db, int? studentTermId) =>
-        {
-            lock (db.Sync)
-            {
-                var row = studentTermId.HasValue ? db.FindTermRow(studentTermId.Value) : null;
-                return Results.Ok(row == null ? Ok<object?>(null, "Student not found.") : Ok<object?>(StudentFee(db, row, db.FindStudent(row.StudentNumber))));
-            }
-        });
-
-        // ---- discounts (#14, #15)
+        // ---- discounts
         api.MapGet("student-discount-ledger", (SchoolStore db, string? academicYear, string? term, string? className, string? status,
             string? section, string? searchTerm) =>
         {
@@ -269,7 +249,7 @@ public static class FinanceEndpoints
             }
         });
 
-        // ---- previous-term balances (#16-#18)
+        // ---- previous-term balances
         api.MapGet("previous-term-balances", (SchoolStore db, string? academicYear, string? fromTerm, string? toTerm, string? className,
             string? status, string? searchTerm) =>
         {
@@ -324,14 +304,22 @@ public static class FinanceEndpoints
             {
                 var toYear = TargetYear(body.AcademicYear, body.FromTerm, body.ToTerm);
                 int posted = 0, held = 0, noTarget = 0;
+                var actions = db.BalanceActions.Where(a => SchoolStore.Same(a.AcademicYear, body.AcademicYear) && SchoolStore.Same(a.FromTerm, body.FromTerm)
+                                                           && SchoolStore.Same(a.ToTerm, body.ToTerm)).ToList();
+                var selectedOnly = actions.Any(a => a.ActionCode == "CARRY_FORWARD_SELECTED");
                 foreach (var (row, _) in db.Enrolled(body.AcademicYear, body.FromTerm, body.Class))
                 {
                     if (!string.IsNullOrWhiteSpace(body.Section) && !SchoolStore.Same(body.Section, "ALL") && !SchoolStore.Same(db.SectionOf(row), body.Section)) continue;
-                    var action = db.BalanceActions.LastOrDefault(a => SchoolStore.Same(a.AcademicYear, body.AcademicYear) && SchoolStore.Same(a.FromTerm, body.FromTerm)
-                                                                      && SchoolStore.Same(a.ToTerm, body.ToTerm) && SchoolStore.Same(a.StudentNumber, row.StudentNumber));
-                    // No recorded action means carry forward; only the CARRY_FORWARD actions carry otherwise.
-                    if (action != null && !action.ActionCode.StartsWith("CARRY_FORWARD")) { held++; continue; }
+                    var action = actions.LastOrDefault(a => SchoolStore.Same(a.StudentNumber, row.StudentNumber));
                     var target = db.TermRows.FirstOrDefault(r => SchoolStore.Same(r.StudentNumber, row.StudentNumber) && SchoolStore.Same(r.AcademicYear, toYear) && SchoolStore.Same(r.Term, body.ToTerm));
+                    // With no recorded action a student carries, unless "carry selected only" was chosen for
+                    // these terms; with one, only the CARRY_FORWARD actions carry. A hold takes back an earlier posting.
+                    if (action == null ? selectedOnly : !action.ActionCode.StartsWith("CARRY_FORWARD"))
+                    {
+                        if (target != null) db.CarriedForward.Remove(target.StudentTermId);
+                        held++;
+                        continue;
+                    }
                     if (target == null) { noTarget++; continue; }
                     var balance = db.PositionOf(row).Outstanding;
                     if (balance == 0) db.CarriedForward.Remove(target.StudentTermId);
@@ -380,31 +368,6 @@ public static class FinanceEndpoints
             PaymentStatus = pos.Status,
             Charges = pos.Charges.Select(c => new { row.StudentTermId, c.FeeStructureId, c.FeeTypeId, c.FeeName, c.Description, c.Amount }).ToList(),
             Payments = db.FeePayments.Where(p => p.StudentTermId == row.StudentTermId).OrderBy(p => p.TransactionId).Select(PaymentLine).ToList()
-        };
-    }
-
-    private static object StudentFee(SchoolStore db, TermRow row, MasterStudent? m)
-    {
-        var pos = db.PositionOf(row);
-        return new
-        {
-            row.StudentTermId,
-            row.StudentNumber,
-            FirstName = m?.FirstName ?? "",
-            LastName = m?.LastName ?? "",
-            OtherName = m?.OtherName ?? "",
-            ClassName = row.Class ?? "",
-            Class = row.Class ?? "",
-            Stream = row.Stream ?? "",
-            Section = db.SectionOf(row),
-            Category = row.Category ?? m?.Category ?? "",
-            PaymentCode = PaymentCodeOf(row, m),
-            ExpectedFee = pos.Expected,
-            PaidAmount = pos.Paid,
-            OutstandingBalance = pos.Outstanding,
-            PaymentStatus = pos.Status,
-            row.AcademicYear,
-            row.Term
         };
     }
 
@@ -460,12 +423,6 @@ public static class FinanceEndpoints
 
     private static string FullName(MasterStudent? m) =>
         string.Join(" ", new[] { m?.LastName, m?.FirstName, m?.OtherName }.Where(s => !string.IsNullOrWhiteSpace(s)));
-
-    private static object Ok<T>(T data, string message = "") =>
-        new { success = true, message, data, errors = (List<string>?)null, timestamp = DateTime.Now };
-
-    private static object Fail(string message) =>
-        new { success = false, message, data = (object?)null, errors = new List<string> { message }, timestamp = DateTime.Now };
 
     public sealed class PaymentBody
     {
