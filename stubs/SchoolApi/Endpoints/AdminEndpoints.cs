@@ -1,3 +1,4 @@
+// Stand-in for the school's HTTP API server (stubs/SchoolApi): its admin routes and the update server.
 using System.Text.RegularExpressions;
 using SchoolApi.Data;
 using static SchoolApi.Endpoints.StudentRows;

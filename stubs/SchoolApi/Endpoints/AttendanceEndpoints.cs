@@ -1,3 +1,4 @@
+// Stand-in for the school's HTTP API server (stubs/SchoolApi): its attendance register and dashboard routes.
 using System.Globalization;
 using SchoolApi.Data;
 using static SchoolApi.Endpoints.StudentRows;

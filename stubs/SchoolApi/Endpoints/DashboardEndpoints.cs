@@ -1,3 +1,4 @@
+// Stand-in for the school's HTTP API server (stubs/SchoolApi): its dashboard routes.
 using SchoolApi.Data;
 
 namespace SchoolApi.Endpoints;

@@ -1,3 +1,4 @@
+// Stand-in for the school's HTTP API server (stubs/SchoolApi): its finance routes.
 using SchoolApi.Data;
 using static SchoolApi.Endpoints.StudentRows;
 
