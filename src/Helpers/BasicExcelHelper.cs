@@ -4,6 +4,7 @@ using ObvoTix.Models.Enrollment;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -190,8 +191,8 @@ namespace ObvoTix.Helpers
                 {
                     // A missing header gives the default value 0, which the > 0 checks below treat
                     // as "no column".
-                    var studentNumberCol = headers.FirstOrDefault(h => h.Key.Contains("STUDENT NUMBER", StringComparison.OrdinalIgnoreCase)).Value;
-                    var lastNameCol = headers.FirstOrDefault(h => h.Key.Contains("LAST NAME", StringComparison.OrdinalIgnoreCase)).Value;
+                    var studentNumberCol = headers.FirstOrDefault(h => h.Key.Contains("STUDENT NUMBER", StringComparison.OrdinalIgnoreCase) || h.Key.Contains("ADMISSION NUMBER", StringComparison.OrdinalIgnoreCase)).Value;
+                    var lastNameCol = headers.FirstOrDefault(h => h.Key.Contains("LAST NAME", StringComparison.OrdinalIgnoreCase) || h.Key.Contains("SURNAME", StringComparison.OrdinalIgnoreCase)).Value;
 
                     string studentNumber = studentNumberCol > 0 ? row.Cell(studentNumberCol).GetString().Trim() : "";
                     string lastName = lastNameCol > 0 ? row.Cell(lastNameCol).GetString().Trim() : "";
@@ -207,8 +208,8 @@ namespace ObvoTix.Helpers
                         studentNumber.Contains("Edited", StringComparison.OrdinalIgnoreCase) ||
                         studentNumber.Contains("Unchanged", StringComparison.OrdinalIgnoreCase) ||
                         studentNumber.Contains("Click", StringComparison.OrdinalIgnoreCase) ||
-                        lastName.Contains("Total", StringComparison.OrdinalIgnoreCase) ||
-                        lastName.Contains("rows", StringComparison.OrdinalIgnoreCase))
+                        Regex.IsMatch(lastName, @"\bTotal\b", RegexOptions.IgnoreCase) ||
+                        Regex.IsMatch(lastName, @"\brows\b", RegexOptions.IgnoreCase))
                         continue;
 
                     var item = new StudentBasicClientModel();
