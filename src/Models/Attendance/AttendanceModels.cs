@@ -173,6 +173,7 @@ namespace ObvoTix.Models.Attendance
                 // Every day property is read relative to WeekStartDate, so all of them must be
                 // re-read after it moves.
                 RaiseAllDayProperties();
+                RaiseCurrentSessionDayProperties();
             }
         }
 
