@@ -749,6 +749,15 @@ namespace ObvoTix.Pages.Admin
             }
         }
 
+        // A holiday takes the academic year of the latest term that starts on or before its
+        // start date, or "2026" when no such term is set.
+        private string HolidayAcademicYear(DateTime startDate) =>
+            _termSettings?
+                .Where(t => !string.IsNullOrWhiteSpace(t.AcademicYear) && t.StartDate <= startDate)
+                .OrderByDescending(t => t.StartDate)
+                .Select(t => t.AcademicYear)
+                .FirstOrDefault() ?? "2026";
+
         private async void AddHoliday_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new HolidayDialog();
@@ -758,9 +767,7 @@ namespace ObvoTix.Pages.Admin
             {
                 try
                 {
-                    // Holidays added here are always saved under academic year "2026", whatever
-                    // the dates say.
-                    string academicYear = "2026";
+                    string academicYear = HolidayAcademicYear(dialog.HolidayStartDate);
                     
                     await _adminApi.SaveHolidayAsync(
                         0, 
@@ -804,7 +811,7 @@ namespace ObvoTix.Pages.Admin
                 {
                     try
                     {
-                        string academicYear = "2026";
+                        string academicYear = HolidayAcademicYear(dialog.HolidayStartDate);
                         
                         // The id from the selected row is kept, so the server updates that
                         // holiday. Adding a holiday uses 0 instead.
