@@ -532,7 +532,8 @@ namespace ObvoTix.Pages.Admin
                     { 
                         SubjectId = subject.SubjectId,
                         SubjectCode = subject.SubjectCode, 
-                        SubjectName = subject.SubjectName
+                        SubjectName = subject.SubjectName,
+                        IsCompulsory = subject.IsCompulsory
                     };
                     var dialog = new SubjectCategoryDialog(subjectToEdit);
                     dialog.Owner = this;

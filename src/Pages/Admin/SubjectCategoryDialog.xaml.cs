@@ -53,25 +53,26 @@ namespace ObvoTix.Pages.Admin
                 // A subjectId of 0 marks a new subject when it is passed to
                 // SaveSubjectCategoryAsync.
                 int subjectId = _isEditMode ? _subject!.SubjectId : 0;
+                bool isCompulsory = _isEditMode && _subject!.IsCompulsory;
 
                 var adminClient = ApiClientFactory.CreateAdminClient();
-                // The two trailing flags are always sent as false and true, whatever subject is
-                // being saved. The code is upper-cased, so "mat" and "MAT" are stored the same
+                // The compulsory flag keeps an edited subject's setting (false for a new one); the
+                // last flag is always sent as true. The code is upper-cased, so "mat" and "MAT" are stored the same
                 // way.
                 await adminClient.SaveSubjectCategoryAsync(subjectId,
                     txtSubjectCode.Text.Trim().ToUpper(),
                     txtSubjectName.Text.Trim(),
-                    false,
+                    isCompulsory,
                     true);
 
                 // Set only after the service call returns without throwing. IsCompulsory matches
-                // the false flag sent to the service.
+                // the compulsory flag sent to the service.
                 Result = new SubjectCategory
                 {
                     SubjectId = subjectId,
                     SubjectCode = txtSubjectCode.Text.Trim().ToUpper(),
                     SubjectName = txtSubjectName.Text.Trim(),
-                    IsCompulsory = false
+                    IsCompulsory = isCompulsory
                 };
                 DialogResult = true;
                 Close();
