@@ -27,6 +27,7 @@ namespace ObvoTix.Pages.Assessment
         private ObservableCollection<ClassStudentDistribution>? _studentsByClass;
         private DashboardData? _dashboardData;
         private DashboardFilter? _currentFilter;
+        private int _loadVersion;
         // Summary stat backing fields
         private int _s1Total;
         private int _s2Total;
@@ -535,10 +536,10 @@ namespace ObvoTix.Pages.Assessment
                 var classSummaries = summaries.Where(s => s.ClassName == className).ToList();
                 var classTotal = classSummaries.Sum(x => x.TotalStudents);
                 var accentBrush = ResolveClassAccentBrush(className);
-                // ToDictionary throws on a duplicate key, so this relies on at most one summary
-                // per stream within a class. A null Stream would also throw, which is why the
-                // summary builders turn a null stream into "".
-                var streamCounts = classSummaries.ToDictionary(s => s.Stream, s => s.TotalStudents);
+                // Summaries that share a stream within a class are summed into one entry. A null
+                // Stream would still throw, which is why the summary builders turn a null stream
+                // into "".
+                var streamCounts = classSummaries.GroupBy(s => s.Stream).ToDictionary(g => g.Key, g => g.Sum(x => x.TotalStudents));
 
                 var distribution = new ClassStudentDistribution
                 {
@@ -740,10 +741,12 @@ namespace ObvoTix.Pages.Assessment
             // The filter is stored before the first await, so the combo-box handlers see the new
             // year and term even if this load later fails.
             _currentFilter = new DashboardFilter { AcademicYear = academicYear, Term = term };
+            var version = ++_loadVersion;
 
             // Primary: use the student count by year/term API
             var countApi = StudentsBasicApiClient.CreateDefault();
             var countResponse = await countApi.GetStudentCountByYearTermAsync(academicYear, term);
+            if (version != _loadVersion) return;
 
             // The count endpoint is tried first. The per-class student lists below are only loaded
             // when it fails or returns no data.
@@ -781,6 +784,7 @@ namespace ObvoTix.Pages.Assessment
             // Fallback: aggregate from student list API
             var api = StudentsApiClient.CreateDefault();
             var students = await LoadAllStudentsForDashboardAsync(api, academicYear, term);
+            if (version != _loadVersion) return;
 
             _classStreamSummaries = AggregateClassStreamSummary(students);
             // The total passed in is the number of students after de-duplication, which is also
