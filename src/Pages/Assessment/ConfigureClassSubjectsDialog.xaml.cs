@@ -318,9 +318,8 @@ namespace ObvoTix.Pages.Assessment
                 int count = 0;
                 foreach (var wr in rows)
                 {
-                    // Codes are trimmed and upper-cased before matching, but the lookup below
-                    // compares with ==, so a grid row whose SubjectCode has lower case or spaces
-                    // is never matched and the sheet row is skipped without counting.
+                    // Codes are trimmed and upper-cased before matching, and the lookup below
+                    // normalises the grid's SubjectCode the same way before comparing.
                     string code = wr.Cell(2).GetString()?.Trim().ToUpperInvariant();
                     bool offer = wr.Cell(1).GetString()?.Trim().Equals("YES", StringComparison.OrdinalIgnoreCase) ?? false;
                     bool compulsory = wr.Cell(4).GetString()?.Trim().Equals("YES", StringComparison.OrdinalIgnoreCase) ?? false;
@@ -333,7 +332,7 @@ namespace ObvoTix.Pages.Assessment
 
                     // On duplicate codes in the sheet, the last row wins because each one
                     // overwrites the same grid item.
-                    var match = vm.Subjects.FirstOrDefault(s => s.SubjectCode == code);
+                    var match = vm.Subjects.FirstOrDefault(s => s.SubjectCode?.Trim().ToUpperInvariant() == code);
                     if (match != null)
                     {
                         match.IsOffered = offer;
