@@ -1040,12 +1040,13 @@ namespace ObvoTix.Pages.Assessment
                 .Where(x => x != CollectionView.NewItemPlaceholder)
                 .ToList();
 
-            // Existing rows with an empty key are left out. Two existing rows with the same key
-            // make ToDictionary throw. Key matching is case-sensitive.
+            // Existing rows with an empty key are left out. When existing rows share a key, the
+            // first one is kept. Key matching is case-sensitive.
             var existingByKey = existing
                 .Select(x => new { Obj = x, Key = GetPropertyValue(x, keyProp)?.ToString()?.Trim() })
                 .Where(x => !string.IsNullOrEmpty(x.Key))
-                .ToDictionary(x => x.Key!, x => x.Obj);
+                .GroupBy(x => x.Key!)
+                .ToDictionary(g => g.Key, g => g.First().Obj);
 
             // ✅ Clear previous statuses
             ImportStatusStore.Clear();

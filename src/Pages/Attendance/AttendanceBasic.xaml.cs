@@ -1173,9 +1173,9 @@ public partial class AttendanceBasic : Window
         // The key is StudentNumber when it is mapped, otherwise the first mapped property.
         string keyProp = gridMap.Values.Contains("StudentNumber") ? "StudentNumber" : gridMap.Values.First();
         var existingList = dg.ItemsSource.Cast<object>().Where(x => x != CollectionView.NewItemPlaceholder).ToList();
-        // Rows with an empty key are left out, and two existing rows with the same key make
-        // ToDictionary throw.
-        var existingDict = existingList.Select(x => new { Obj = x, Key = GetPropertyValue(x, keyProp)?.ToString()?.Trim() }).Where(x => !string.IsNullOrEmpty(x.Key)).ToDictionary(x => x.Key, x => x.Obj);
+        // Rows with an empty key are left out. When existing rows share a key, the first one is
+        // kept.
+        var existingDict = existingList.Select(x => new { Obj = x, Key = GetPropertyValue(x, keyProp)?.ToString()?.Trim() }).Where(x => !string.IsNullOrEmpty(x.Key)).GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.First().Obj);
 
         ImportStatusStore.Clear();
         foreach (var obj in imported)
