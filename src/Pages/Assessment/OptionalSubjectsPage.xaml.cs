@@ -340,7 +340,7 @@ namespace ObvoTix.Pages.Assessment
                     if (student != null)
                     {
                         // Store in preview
-                        if (student.SelectedOptionalSubjects?.Trim() != newSubjects?.Trim())
+                        if ((student.SelectedOptionalSubjects ?? string.Empty).Trim() != (newSubjects ?? string.Empty).Trim())
                         {
                             _previewData.Add(new StudentEnrollmentDTO
                             {
