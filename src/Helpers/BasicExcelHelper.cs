@@ -101,7 +101,15 @@ namespace ObvoTix.Helpers
                 ProtectMasterDataColumns(ws, used);
             }
 
-            wb.SaveAs(dlg.FileName);
+            try
+            {
+                wb.SaveAs(dlg.FileName);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             MessageBox.Show($"Excel export completed successfully.\n{dlg.FileName}",
                 "Export Excel", MessageBoxButton.OK, MessageBoxImage.Information);
         }

@@ -9,6 +9,7 @@ public partial class AttendanceBasic : Window
     private bool _initialLoadStarted = false;
     private List<AttendanceRegisterRow> _backupItemsSource;
     private List<AttendanceRegisterRow> _importPreviewItems;
+    private bool _importSaveSucceeded;
     private bool _isDragging = false;
     private bool _dragValue = false;
     private IList _backupList;
@@ -441,7 +442,15 @@ public partial class AttendanceBasic : Window
         ws.Cell(footerRow, 1).Style.Font.FontColor = XLColor.DarkGray;
         ws.Range(footerRow, 1, footerRow, totalColumns).Merge().Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
 
-        wb.SaveAs(dialog.FileName);
+        try
+        {
+            wb.SaveAs(dialog.FileName);
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
 
         MessageBox.Show($"Attendance exported successfully ✅\n" +
                        $"Date: {exportDate:dd MMM yyyy}\n" +
@@ -838,6 +847,7 @@ public partial class AttendanceBasic : Window
         // The merged rows must already be in RegisterRows, and this method only decides whether to
         // call it. It requires a session from 1 to 4 and at least one row with a code in that
         // session's column. If saving fails, the pre-import rows are put back.
+        _importSaveSucceeded = false;
         if (!vm.CurrentSessionNo.HasValue)
         {
             MessageBox.Show("No active session. Cannot save attendance data.", "Save Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -892,6 +902,7 @@ public partial class AttendanceBasic : Window
 
             // Save to server - only for current session
             await vm.SaveCurrentSessionAsync();
+            _importSaveSucceeded = true;
 
             MessageBox.Show($"✅ Attendance data saved successfully!\n\n" +
                            $"Session: {vm.CurrentSessionName}\n" +
@@ -1030,6 +1041,7 @@ public partial class AttendanceBasic : Window
         if (msg == MessageBoxResult.Yes)
         {
             await SaveImportedDataAsync(vm, _importPreviewItems);
+            if (!_importSaveSucceeded) return;
             _backupItemsSource = null;
             _importPreviewItems = null;
             MessageBox.Show("Import applied successfully!", "Apply Import", MessageBoxButton.OK, MessageBoxImage.Information);

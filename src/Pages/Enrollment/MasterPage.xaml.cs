@@ -399,7 +399,15 @@ namespace ObvoTix.Pages.Enrollment
                     xlTable.Theme = XLTableTheme.TableStyleMedium9;
                 }
 
-                wb.SaveAs(sfd.FileName);
+                try
+                {
+                    wb.SaveAs(sfd.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
             }
 
             MessageBox.Show("Master Data Excel export completed ✅", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Information);
