@@ -401,6 +401,7 @@ namespace ObvoTix.Pages
             };
             _refreshTimer.Tick += RefreshTimer_Tick;
             _refreshTimer.Start();
+            Closed += (s, e) => _refreshTimer.Stop();
         }
 
         /// <summary>
@@ -511,13 +512,11 @@ namespace ObvoTix.Pages
         }
 
         /// <summary>
-        /// The tiles are cleared before any await, so they stay empty while the requests run. They
-        /// also stay empty if any request fails, because the catch adds no tiles.
+        /// The tiles are cleared after the last await, just before the new tiles are added. They
+        /// stay empty if any request fails, because the catch clears them and adds no tiles.
         /// </summary>
         private async Task LoadOverallStatsAsync()
         {
-            OverallStats.Clear();
-
             try
             {
                 // Load total students using the by-class endpoint for accuracy
@@ -549,6 +548,8 @@ namespace ObvoTix.Pages
                 );
 
                 var summary = response.Summary;
+
+                OverallStats.Clear();
 
                 OverallStats.Add(new OverallStat { Icon = "👥", IconBackground = "#DBEAFE", 
                     Value = summary.TotalStudents.ToString("N0"), Label = "Total Students", 
@@ -593,6 +594,7 @@ namespace ObvoTix.Pages
                 // Failures are written only to the console. The totals fall back to zero and the
                 // status line reports the failure.
                 Console.WriteLine("Error loading dashboard total: " + ex.Message);
+                OverallStats.Clear();
                 // fallback
                 TotalStudentsValue = "0";
                 TotalStudentsChange = "+0";
