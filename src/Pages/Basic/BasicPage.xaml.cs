@@ -776,8 +776,9 @@ namespace ObvoTix.Pages.Basic
         // Preview overlay buttons
         private void ImportOnlyBtn_Click(object sender, RoutedEventArgs e)
         {
-            // Redirects to ApplyImport_Click
-            ApplyImport_Click(sender, e);
+            // Keeps the previewed rows staged in the grid without saving them.
+            ImportPreviewOverlay.Visibility = Visibility.Collapsed;
+            (DataContext as StudentBasicViewModel)?.ShowToast("Import staged in grid", "info", 2000);
         }
 
         private void ImportSaveBtn_Click(object sender, RoutedEventArgs e)
