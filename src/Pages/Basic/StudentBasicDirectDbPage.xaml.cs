@@ -196,7 +196,8 @@ public partial class StudentBasicDirectDbPage : Window, INotifyPropertyChanged
 
     private void DataGrid_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
     {
-        if (e.Key == System.Windows.Input.Key.Delete && previewDataGrid.SelectedItems.Count > 0)
+        if (e.Key == System.Windows.Input.Key.Delete && previewDataGrid.SelectedItems.Count > 0
+            && !(e.OriginalSource is System.Windows.Controls.TextBox))
         {
             // The selection is copied first because removing items from Rows changes SelectedItems
             // while it is being walked.
