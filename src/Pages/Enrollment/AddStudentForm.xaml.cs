@@ -92,8 +92,8 @@ namespace ObvoTix.Pages.Enrollment
                 if (comboBox.Items.Count > 0)
                 {
                     // The placeholder is added only when real values exist. Selecting it makes
-                    // SelectedItem non-null, so the Class check in ValidateForm passes even while
-                    // "-- Select --" is showing.
+                    // SelectedItem non-null, so the Class check in ValidateForm compares the value
+                    // instead, which stays empty while "-- Select --" is showing.
                     comboBox.Items.Insert(0, new ComboBoxItem { Content = "-- Select --" });
                     comboBox.SelectedIndex = 0;
                 }
@@ -112,7 +112,7 @@ namespace ObvoTix.Pages.Enrollment
                           !string.IsNullOrWhiteSpace(txtFirstName.Text) &&
                           !string.IsNullOrWhiteSpace(txtLastName.Text) &&
                           cmbGender.SelectedItem != null &&
-                          cmbClass.SelectedItem != null;
+                          GetComboBoxValue(cmbClass) != "";
 
             btnSave.IsEnabled = isValid;
         }
@@ -147,7 +147,7 @@ namespace ObvoTix.Pages.Enrollment
                 txtStatus.Text = "Saving student to database...";
 
                 // Save to database
-                await Task.Run(() => SaveStudentToDatabase());
+                SaveStudentToDatabase();
 
                 MessageBox.Show("Student saved successfully!", "Success", 
                     MessageBoxButton.OK, MessageBoxImage.Information);
