@@ -113,15 +113,15 @@ namespace ObvoTix.Pages.Enrollment
 
         private void UpdateGenderPieChart(EnrollmentDashboardStats stats)
         {
-            // Counts of zero or less are replaced by 580 and 520, so the pie always has two
-            // slices.
-            var maleCount = stats.MaleStudents > 0 ? stats.MaleStudents : 580;
-            var femaleCount = stats.FemaleStudents > 0 ? stats.FemaleStudents : 520;
+            // Counts of zero or less are treated as zero, so the pie shows only real enrollment
+            // data.
+            var maleCount = stats.MaleStudents > 0 ? stats.MaleStudents : 0;
+            var femaleCount = stats.FemaleStudents > 0 ? stats.FemaleStudents : 0;
 
             if (maleCount == 0 && femaleCount == 0)
             {
-                maleCount = 580;
-                femaleCount = 520;
+                GenderPieChart.Series = new List<ISeries>();
+                return;
             }
 
             var series = new List<ISeries>();
