@@ -373,7 +373,7 @@ namespace ObvoTix.Pages.Finance
 
             // Get fee info from loaded data
             var feeInfo = _feeSmsData.FirstOrDefault(f =>
-                f.StudentName.Contains(record.StudentName.Split().Last()));
+                string.Equals(f.StudentName?.Trim(), record.StudentName?.Trim(), StringComparison.OrdinalIgnoreCase));
 
             // When no entry matches or there is no phone number, the method returns false without
             // calling the SMS service.
