@@ -68,6 +68,9 @@ namespace ObvoTix.Pages.Finance.Printouts
             if (dialog.ShowDialog() != true)
                 return;
 
+            // The pages leave the preview while they are placed on fixed pages for printing.
+            PagesHost.ItemsSource = null;
+
             var fixedDoc = new FixedDocument();
 
             foreach (var page in _pages)
@@ -89,7 +92,7 @@ namespace ObvoTix.Pages.Finance.Printouts
                 page.Width = 1122;
                 page.Height = 793;
 
-                // Adding a page here re-parents the same instance that the preview is showing.
+                // The page was detached from the preview above, so it can be parented here.
                 fixedPage.Children.Add(page);
 
                 var content = new PageContent();
@@ -99,6 +102,11 @@ namespace ObvoTix.Pages.Finance.Printouts
             }
 
             dialog.PrintDocument(fixedDoc.DocumentPaginator, "Payments Ledger");
+
+            foreach (var page in _pages)
+                (page.Parent as FixedPage)?.Children.Remove(page);
+
+            PagesHost.ItemsSource = _pages;
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)
