@@ -29,7 +29,7 @@ namespace ObvoTix.Pages.Reports
         {
             reportViewer = new ReportViewer();
             formsHost.Child = reportViewer;
-            LoadBlankReport();
+            LoadReport();
         }
 
         private void LoadBlankReport()
