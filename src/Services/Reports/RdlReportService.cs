@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace ObvoTix.Services.Reports
@@ -107,7 +108,7 @@ namespace ObvoTix.Services.Reports
                 }
 
                 var content = await response.Content.ReadAsStringAsync();
-                return new List<string> { content };
+                return JsonSerializer.Deserialize<List<string>>(content) ?? new List<string>();
             }
             catch (Exception ex)
             {
