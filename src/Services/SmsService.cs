@@ -137,11 +137,11 @@ namespace ObvoTix.Services
         public string GenerateFeeReminderMessage(FeeSmsInfo feeInfo)
         {
             // Days counts whole days from midnight today, so a due date later today still gives 0.
-            // A past due date gives a negative number and reads as "in -2 days", since only 0 and
-            // 1 have wording.
+            // A past due date gives a negative number and is worded as overdue by that many days.
             var daysUntilDue = (feeInfo.DueDate - DateTime.Today).Days;
             var dueText = daysUntilDue switch
             {
+                < 0 => $"now (overdue by {-daysUntilDue} days)",
                 0 => "today",
                 1 => "tomorrow",
                 _ => $"in {daysUntilDue} days"
@@ -364,6 +364,8 @@ namespace ObvoTix.Services
             int successCount = 0;
             int failCount = 0;
             int processed = 0;
+            int baseSent = TotalSent;
+            int baseFailed = TotalFailed;
 
             // Calculate delay between messages based on rate limit
             int delayMs = 1000 / Math.Max(1, _settings.SmsRateLimitPerSecond);
@@ -393,11 +395,9 @@ namespace ObvoTix.Services
                 }
 
                 processed++;
-                // These counters are overwritten with this batch's own counts, not added to the
-                // running totals, so after a batch TotalSent and TotalFailed reflect only that
-                // batch and earlier single-send counts are lost.
-                TotalSent = successCount;
-                TotalFailed = failCount;
+                // This batch's counts are added to the running totals held before the batch began.
+                TotalSent = baseSent + successCount;
+                TotalFailed = baseFailed + failCount;
                 StatusMessage = $"Processed {processed}/{messageList.Count} - {successCount} success, {failCount} failed";
 
                 // Rate limiting - wait between messages
