@@ -530,12 +530,12 @@ namespace ObvoTix.Services
                 var body = await resp.Content.ReadAsStringAsync(ct).ConfigureAwait(false);
 
                 // Typed deserialization runs first. A JSON object without either count property
-                // still deserializes to a non-null DTO and returns here, so the property-name
-                // fallbacks below only run when this step throws.
+                // still deserializes to a non-null DTO; a zero count goes on to the property-name
+                // fallbacks below, which also run when this step throws.
                 try
                 {
                     var obj = JsonSerializer.Deserialize<DashboardTotalResponseDTO>(body, JsonOptions);
-                    if (obj != null) return obj;
+                    if (obj != null && obj.totalStudents != 0) return obj;
                 }
                 catch (JsonException) { /* not an object, try other formats */ }
 
