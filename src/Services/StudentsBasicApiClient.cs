@@ -482,11 +482,11 @@ namespace ObvoTix.Services
                 // Try deserializing to the expected DTO first
                 try
                 {
-                    // A JSON object parses here even if its property names differ, so later
-                    // branches run only when this throws or yields null. A bare number such as 9
-                    // throws JsonException here; a literal null yields null.
+                    // A JSON object parses here even if its property names differ, so a zero count is
+                    // passed on to the later branches, as are throws and null. A bare number such
+                    // as 9 throws JsonException here; a literal null yields null.
                     var dto = JsonSerializer.Deserialize<DashboardTotalResponseDTO>(bodyText, JsonOptions);
-                    if (dto != null) return dto;
+                    if (dto != null && dto.totalStudents != 0) return dto;
                 }
                 catch (JsonException)
                 {
