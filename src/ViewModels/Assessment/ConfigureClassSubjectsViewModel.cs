@@ -67,6 +67,11 @@ public class ConfigureClassSubjectsViewModel : INotifyPropertyChanged
     }
 
     public PickerDataService PickerDataService { get; } = new();
+
+    // Year, term and class whose subjects are currently held in Subjects.
+    private string _loadedYear = "";
+    private string _loadedTerm = "";
+    private string _loadedClass = "";
     private readonly OptionalSubjectsApiClient _optionalSubjectsApi =
         OptionalSubjectsApiClient.CreateDefault();
 
@@ -304,6 +309,10 @@ public class ConfigureClassSubjectsViewModel : INotifyPropertyChanged
                 return;
             }
 
+            _loadedYear = year;
+            _loadedTerm = term;
+            _loadedClass = className;
+
             // The API takes lower-case keys, while the rows keep the displayed casing in their
             // year, term and class.
             var apiYear = year.ToLower();
@@ -383,9 +392,9 @@ public class ConfigureClassSubjectsViewModel : INotifyPropertyChanged
             return false;
         }
 
-        var year = string.IsNullOrWhiteSpace(SelectedYear) ? PickerDataService.DefaultYear : SelectedYear;
-        var term = string.IsNullOrWhiteSpace(SelectedTerm) ? PickerDataService.DefaultTerm : SelectedTerm;
-        var className = string.IsNullOrWhiteSpace(SelectedClass) ? PickerDataService.DefaultClass : SelectedClass;
+        var year = !string.IsNullOrWhiteSpace(_loadedYear) ? _loadedYear : string.IsNullOrWhiteSpace(SelectedYear) ? PickerDataService.DefaultYear : SelectedYear;
+        var term = !string.IsNullOrWhiteSpace(_loadedTerm) ? _loadedTerm : string.IsNullOrWhiteSpace(SelectedTerm) ? PickerDataService.DefaultTerm : SelectedTerm;
+        var className = !string.IsNullOrWhiteSpace(_loadedClass) ? _loadedClass : string.IsNullOrWhiteSpace(SelectedClass) ? PickerDataService.DefaultClass : SelectedClass;
 
         var config = new ClassSubjectConfigDTO
         {
