@@ -444,8 +444,8 @@ namespace ObvoTix.ViewModels.Assessment
         }
 
         /// <summary>
-        /// Builds the request from AvailableSubjects, the filtered list. A selected subject hidden
-        /// by the current category or text filter is not included.
+        /// Builds the request from the full available-subject list, so a selected subject hidden
+        /// by the current category or text filter is still included.
         /// </summary>
         private async Task SaveStudentSubjectsAsync()
         {
@@ -458,7 +458,7 @@ namespace ObvoTix.ViewModels.Assessment
             try
             {
                 IsLoading = true;
-                var selectedSubjects = AvailableSubjects.Where(x => x.IsSelected).ToList();
+                var selectedSubjects = _allAvailableSubjects.Where(x => x.IsSelected).ToList();
 
                 var request = new StudentOptionalSubjectsRequestDTO
                 {
