@@ -442,11 +442,13 @@ namespace ObvoTix.ViewModels.Assessment
                 }
 
                 IsEditingPaper = false;
+                var saveStatus = StatusMessage;
                 // The reload replaces SubjectPapers, AllComponents and FilteredSubjectPapers, so
                 // the local insert or replace above is overwritten by server data.
                 // FilteredSubjectPapers is reset to every paper while SelectedSubjectCategory and
                 // SelectedSchoolLevel keep their values.
                 await LoadDataAsync();
+                if (saveStatus.StartsWith("Failed")) StatusMessage = saveStatus;
             }
             catch (Exception ex)
             {
@@ -583,6 +585,7 @@ namespace ObvoTix.ViewModels.Assessment
                 }
 
                 IsEditingComponent = false;
+                var saveStatus = StatusMessage;
                 // This replaces AllComponents and the paper collections, which overwrites the
                 // local add or replace above.
                 await LoadDataAsync();
@@ -590,6 +593,7 @@ namespace ObvoTix.ViewModels.Assessment
                 // paper's list is rebuilt from it. SelectedPaper still holds the object from
                 // before the reload, which works because components are matched on PaperId.
                 LoadSelectedPaperComponents();
+                if (saveStatus.StartsWith("Failed")) StatusMessage = saveStatus;
             }
             catch (Exception ex)
             {
