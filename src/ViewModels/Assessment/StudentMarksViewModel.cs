@@ -705,11 +705,11 @@ namespace ObvoTix.ViewModels.Assessment
                 // Convert subject name to code for API call
                 var subjectCode = ConvertToSubjectCode(SelectedSubject);
                 var papers = await _paperApi.SearchSubjectPapersByCodeAsync(subjectCode);
-                // Auto-selecting happens only when no paper is chosen yet. After a subject change,
-                // the previous SelectedPaper is kept even if it belongs to another subject.
+                // The first paper is auto-selected when no paper is chosen yet or the chosen paper
+                // is not among this subject's papers.
                 PaperOptions = new ObservableCollection<SubjectPaper>(papers);
 
-                if (PaperOptions.Any() && SelectedPaper == null)
+                if (SelectedPaper == null || !PaperOptions.Any(p => p.PaperId == SelectedPaper.PaperId))
                 {
                     SelectedPaper = PaperOptions.FirstOrDefault();
                 }
@@ -735,8 +735,9 @@ namespace ObvoTix.ViewModels.Assessment
                 var components = await _paperApi.SearchComponentsAsync(paperId: SelectedPaper.PaperId, componentCode: null);
                 ComponentOptions = new ObservableCollection<PaperComponent>(components);
 
-                // Like papers, an existing SelectedComponent is kept when the paper changes.
-                if (ComponentOptions.Any() && SelectedComponent == null)
+                // Like papers, the first component is selected when none is chosen or the chosen
+                // one is not in this paper's list.
+                if (SelectedComponent == null || !ComponentOptions.Any(c => c.ComponentId == SelectedComponent.ComponentId))
                 {
                     SelectedComponent = ComponentOptions.FirstOrDefault();
                 }
