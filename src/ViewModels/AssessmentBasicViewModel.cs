@@ -411,7 +411,12 @@ namespace ObvoTix.ViewModels
                 return;
             }
 
-            await StudentsApiClient.CreateDefault().BulkUpsertStudentTermAsync(dirtyRows);
+            var ok = await StudentsApiClient.CreateDefault().BulkUpsertStudentTermAsync(dirtyRows);
+            if (!ok)
+            {
+                StatusMessage = "Save failed: changes were not saved";
+                return;
+            }
 
             // Clear dirty flags after successful save
             foreach (var s in _allStudentAssessments)
@@ -559,7 +564,7 @@ namespace ObvoTix.ViewModels
                         worksheet.Cell(row, 6).Value = student.Gender;
                         worksheet.Cell(row, 7).Value = student.Class;
                         worksheet.Cell(row, 8).Value = student.Stream;
-                        worksheet.Cell(row, 9).Value = student.DefaultHouse;
+                        worksheet.Cell(row, 9).Value = student.House;
                         worksheet.Cell(row, 10).Value = student.LIN;
                         // A missing entry date becomes a blank cell. A present one is written as
                         // text, not as a date value.
