@@ -425,10 +425,14 @@ namespace ObvoTix.ViewModels
                 var api = StudentsApiClient.CreateDefault();
                 var students = await api.LoadStudentsAsync(SelectedYear, SelectedTerm, SelectedClass);
 
-                // With no students the early return leaves the earlier store, page and totals in
-                // place, so the grid keeps showing the previous class.
+                // With no students the early return empties the store, page and totals, so the
+                // grid no longer shows the previous class.
                 if (students.Count == 0)
                 {
+                    _allStudentAssessments = new ObservableCollection<AssessmentSubjectsModel>();
+                    TotalRecords = 0;
+                    TotalPages = PageSize > 0 ? (int)Math.Ceiling((double)TotalRecords / PageSize) : 1;
+                    CurrentPage = 1;
                     // friendly status instead of popup (prevents annoying spam during typing)
                     StatusMessage = "No students returned. Check SelectedYear/Term/Class or API filtering.";
                     IsLoading = false;
