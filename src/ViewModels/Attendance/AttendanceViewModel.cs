@@ -1307,9 +1307,9 @@ public string SundayHeader =>
 
                 var students = new Dictionary<string, WeeklyAttendanceRow>();
 
-                // Only Monday to Saturday are fetched (offsets 0 to 5), so Sun is never filled
-                // from the server here, while the weekly save sends all seven days.
-                for (int dayOffset = 0; dayOffset < 6; dayOffset++)
+                // All seven days, Monday to Sunday, are fetched (offsets 0 to 6), matching the
+                // seven days the weekly save sends.
+                for (int dayOffset = 0; dayOffset < 7; dayOffset++)
                 {
                     var date = weekStart.AddDays(dayOffset);
 
@@ -1367,6 +1367,7 @@ public string SundayHeader =>
                                 case 3: row.Thu = code; break;
                                 case 4: row.Fri = code; break;
                                 case 5: row.Sat = code; break;
+                                case 6: row.Sun = code; break;
                             }
 
                             // A loaded value counts as unchanged, so filling cells from the server
