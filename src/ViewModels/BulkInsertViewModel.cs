@@ -295,7 +295,7 @@ namespace ObvoTix.ViewModels
 
         /// <summary>
         /// The query runs on a thread-pool thread so the UI thread is not blocked by the connection
-        /// and query. Any failure is logged and falls back to 1.
+        /// and query. Any failure is logged and rethrown.
         /// </summary>
         private async Task<int> LoadNextStudentNumberSequenceFromDatabaseAsync()
         {
@@ -334,7 +334,7 @@ namespace ObvoTix.ViewModels
                 catch (Exception ex)
                 {
                     Logger.LogError(ex);
-                    return 1; // Default to 1 if query fails
+                    throw;
                 }
             });
         }
