@@ -819,7 +819,7 @@ namespace ObvoTix.ViewModels
                                 table.Cell().Element(c => BodyCellStyle(c, alt)).AlignLeft().Text((i + 1).ToString()).FontSize(8).ClampLines(1);
                                 table.Cell().Element(c => BodyCellStyle(c, alt)).AlignLeft().Text(student.StudentId.ToString() ?? "").FontSize(8).ClampLines(1);
                                 table.Cell().Element(c => BodyCellStyle(c, alt)).Text(student.StudentNumber ?? "").FontSize(8).ClampLines(1);
-                                table.Cell().Element(c => BodyCellStyle(c, alt)).Text(student.Class ?? "").FontSize(8).ClampLines(0);
+                                table.Cell().Element(c => BodyCellStyle(c, alt)).Text(student.Class ?? "").FontSize(8).ClampLines(1);
                                 table.Cell().Element(c => BodyCellStyle(c, alt)).Text(student.Stream ?? "").FontSize(8).ClampLines(1);
                                 table.Cell().Element(c => BodyCellStyle(c, alt)).Text(fullName).FontSize(8).ClampLines(1);
                                 table.Cell().Element(c => BodyCellStyle(c, alt)).Text(student.DefaultHouse ?? "").FontSize(8).ClampLines(1);
