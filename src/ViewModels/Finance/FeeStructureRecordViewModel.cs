@@ -176,18 +176,16 @@ namespace ObvoTix.ViewModels.Finance
         private string _section = "ALL";
 
         /// <summary>
-        /// Unlike the other fields, this setter does not check IsLoadingRow or whether the value
-        /// changed. Any assignment marks the row dirty, including the ones made while mapping a
-        /// loaded row.
+        /// Like the other tracked fields, this setter marks the row dirty only when the value
+        /// changes and IsLoadingRow is false.
         /// </summary>
         public string Section
         {
             get => _section;
             set
             {
-                _section = value;
-                IsDirty = true;
-                OnPropertyChanged(nameof(Section));
+                if (SetProperty(ref _section, value))
+                    MarkDirty();
             }
         }
         /// <summary>
