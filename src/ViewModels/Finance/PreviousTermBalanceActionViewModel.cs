@@ -240,6 +240,8 @@ namespace ObvoTix.ViewModels.Finance
             {
                 _isCarryForwardAll = value;
                 OnPropertyChanged(nameof(IsCarryForwardAll));
+                OnPropertyChanged(nameof(PreviewTotal));
+                OnPropertyChanged(nameof(PreviewStudents));
                 OnPropertyChanged(nameof(WarningMessage));
             }
         }
@@ -251,6 +253,8 @@ namespace ObvoTix.ViewModels.Finance
             {
                 _isDoNotCarryForward = value;
                 OnPropertyChanged(nameof(IsDoNotCarryForward));
+                OnPropertyChanged(nameof(PreviewTotal));
+                OnPropertyChanged(nameof(PreviewStudents));
                 OnPropertyChanged(nameof(WarningMessage));
             }
         }
