@@ -440,8 +440,8 @@ namespace ObvoTix.ViewModels
         }
 
         /// <summary>
-        /// Always inserts a new row with Status 'ACTIVE'; the edit-mode student id is not used in
-        /// this statement. Reads the view-model properties from the background thread, so they are
+        /// Inserts a new row with Status 'ACTIVE' for new students; in edit mode updates the row with
+        /// the same student number. Reads the view-model properties from the background thread, so they are
         /// captured as they stand when the task runs.
         /// </summary>
         private async Task SaveStudentToDatabaseAsync(string studentNumber)
@@ -455,7 +455,13 @@ namespace ObvoTix.ViewModels
                     connection.Open();
 
                     // Insert student
-                    var query = @"
+                    var query = IsEditMode ? @"
+                        UPDATE asst_StudentMaster SET
+                         FirstName = @FirstName, LastName = @LastName, OtherName = @OtherName, Gender = @Gender,
+                         DefaultClass = @DefaultClass, DefaultStream = @DefaultStream, DefaultSection = @DefaultSection,
+                         DefaultHouse = @DefaultHouse, LIN = @LIN, PaymentCode = @PaymentCode, Category = @Category,
+                         Username = @Username, ModifiedDate = @ModifiedDate
+                        WHERE StudentNumber = @StudentNumber" : @"
                         INSERT INTO asst_StudentMaster 
                         (StudentNumber, FirstName, LastName, OtherName, Gender, DefaultClass, DefaultStream, 
                          DefaultSection, DefaultHouse, LIN, PaymentCode, Category, Status, Username, EntryDate, ModifiedDate)
