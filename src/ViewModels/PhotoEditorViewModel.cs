@@ -209,7 +209,15 @@ namespace ObvoTix.ViewModels
             {
                 // The image is set before the path so the title update below sees the new file; a
                 // file that cannot be decoded throws here and leaves the path unchanged.
-                ImageSource = new BitmapImage(new Uri(dialog.FileName));
+                try
+                {
+                    ImageSource = new BitmapImage(new Uri(dialog.FileName));
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error loading image: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 _currentImagePath = dialog.FileName;
                 UpdateWindowTitle();
             }
@@ -220,21 +228,21 @@ namespace ObvoTix.ViewModels
             if (ImageSource == null)
                 return;
 
-            // The class name becomes a subfolder; CreateDirectory also builds the root if it does
-            // not exist.
-            var folder = System.IO.Path.Combine("D:\\SCHOOLEASY_PHOTOS", _className);
-            if (!Directory.Exists(folder))
-            {
-                Directory.CreateDirectory(folder);
-            }
-
-            // Names are joined with no separator, e.g. "Doe"+"Jane"+"" gives DoeJane.png, and a
-            // photo saved again under the same names overwrites the file through FileMode.Create.
-            var fileName = _lastName + _firstName + _otherName + ".png";
-            var filePath = System.IO.Path.Combine(folder, fileName);
-
             try
             {
+                // The class name becomes a subfolder; CreateDirectory also builds the root if it does
+                // not exist.
+                var folder = System.IO.Path.Combine("D:\\SCHOOLEASY_PHOTOS", _className);
+                if (!Directory.Exists(folder))
+                {
+                    Directory.CreateDirectory(folder);
+                }
+
+                // Names are joined with no separator, e.g. "Doe"+"Jane"+"" gives DoeJane.png, and a
+                // photo saved again under the same names overwrites the file through FileMode.Create.
+                var fileName = _lastName + _firstName + _otherName + ".png";
+                var filePath = System.IO.Path.Combine(folder, fileName);
+
                 var encoder = new PngBitmapEncoder();
                 // The PNG is encoded from the bitmap as held in memory, whatever format the source
                 // file was in.
