@@ -495,7 +495,12 @@ namespace ObvoTix.ViewModels
             };
             // If this call throws, the exception leaves the method before the flags below are
             // cleared. Edited rows then stay dirty and will be sent again on the next save.
-            await _studentsApi.BulkUpsertBasicStudentsAsync(request);
+            var res = await _studentsApi.BulkUpsertBasicStudentsAsync(request);
+            if (!res.Success)
+            {
+                StatusMessage = "❌ Bulk save failed";
+                return;
+            }
 
             // Every row is cleared, not only the ones sent. This matches because only dirty rows
             // were sent.
@@ -747,11 +752,12 @@ namespace ObvoTix.ViewModels
                     DefaultSection = s.DefaultSection,
                     DefaultHouse = s.DefaultHouse,
                     Stream = s.Stream,
-                    Class = s.Class,
+                    Class = !string.IsNullOrWhiteSpace(s.Class) ? s.Class : defaultClass,
                     Section = s.Section,
                     LIN = s.LIN,
                     PaymentCode = s.PaymentCode,
                     Status = s.Status,
+                    Category = s.Category,
                     EntryDate = s.EntryDate?.ToString("yyyy-MM-dd"),
                     AcademicYear = !string.IsNullOrWhiteSpace(s.AcademicYear) ? s.AcademicYear : defaultYear,
                     Term = !string.IsNullOrWhiteSpace(s.Term) ? s.Term : defaultTerm
