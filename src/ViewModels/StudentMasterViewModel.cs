@@ -28,6 +28,9 @@ namespace ObvoTix.ViewModels
         // Cursor for keyset pagination
         private int? _lastStudentId;
 
+        // Incremented by each LoadStudentsAsync call; only the latest call fills the grid
+        private int _loadVersion;
+
         // ================================
         // CONSTRUCTOR
         // ================================
@@ -439,6 +442,7 @@ namespace ObvoTix.ViewModels
         // ================================
         public async Task LoadStudentsAsync()
         {
+            var version = ++_loadVersion;
             try
             {
                 IsLoading = true;
@@ -467,6 +471,10 @@ namespace ObvoTix.ViewModels
                     HasPreviousPage = false;
                 }
 
+                // A load that a newer one has overtaken leaves the grid to it.
+                if (version != _loadVersion)
+                    return;
+
                 // The grid is emptied after the fetch, just before the rows are added, so two
                 // overlapping loads cannot both add their rows.
                 Students.Clear();
@@ -491,7 +499,8 @@ namespace ObvoTix.ViewModels
             }
             finally
             {
-                IsLoading = false;
+                if (version == _loadVersion)
+                    IsLoading = false;
             }
         }
 
