@@ -145,7 +145,7 @@ public class BasicTests
     public async Task ImportedNewAndEditedRowsAreSaved()
     {
         var year = NewYear();
-        string a = NewNumber(), n = NewNumber();
+        string a = NewNumber(), n = NewNumber(), c = NewNumber();
         await Seed(year, T1, new StudentBasicBulkRowDTO { StudentNumber = a });
         var vm = Register(year);
         await vm.LoadDataAsync();
@@ -153,13 +153,17 @@ public class BasicTests
         // Rows as BasicExcelHelper.ImportFromExcel reads them and PreviewAndHighlight marks them.
         var edited = new StudentBasicClientModel { StudentTermId = vm.PagedStudentBasic[0].StudentTermId, StudentNumber = a, AcademicYear = year, Term = T1, Class = S1, Stream = "SOUTH" };
         var added = new StudentBasicClientModel { StudentNumber = n, FirstName = "Peter", LastName = "Mugisha", AcademicYear = year, Term = T1, Class = S1, Stream = "EAST" };
+        // A sheet row with a blank class takes the selected class and keeps its category.
+        var noClass = new StudentBasicClientModel { StudentNumber = c, FirstName = "Ruth", LastName = "Nakato", AcademicYear = year, Term = T1, Class = "", Stream = "EAST", Category = "ARTS" };
         ImportStatusStore.SetStatus(edited, "EDITED");
         ImportStatusStore.SetStatus(added, "NEW");
-        await vm.ApplyImportedRowsAsync(new() { edited, added });
+        ImportStatusStore.SetStatus(noClass, "NEW");
+        await vm.ApplyImportedRowsAsync(new() { edited, added, noClass });
 
         var rows = await _api.LoadStudentsYearTermClassAsync(year, T1, S1);
         Assert.Equal("SOUTH", rows.Single(r => r.StudentNumber == a).Stream);
         Assert.Equal("Mugisha", rows.Single(r => r.StudentNumber == n).LastName);
+        Assert.Equal("ARTS", rows.Single(r => r.StudentNumber == c).Category);
     }
 
     [Fact]
