@@ -237,13 +237,13 @@ namespace ObvoTix.ViewModels
         #region Constructor
         public AssessmentBasicViewModel()
         {
-            #region === P73 — Ensure loader hidden on startup ===
+            #region === Ensure loader hidden on startup ===
             // The field is set directly, so no change notice fires while the object is being
             // built.
             _isLoading = false;
             #endregion
 
-            #region === P75 — Default picker values from PickerDataService ===
+            #region === Default picker values from PickerDataService ===
             // Year, term and class start from the picker defaults. Stream and the status filter
             // are left as they are, so the first load uses a null stream and "ACTIVE".
             SelectedYear = PickerDataService.DefaultYear;
@@ -391,7 +391,7 @@ namespace ObvoTix.ViewModels
         /// </summary>
         public async Task SaveDataAsync()
         {
-            // P73: Save ONLY dirty rows — edits in place + bulk UPSERT
+            // Save ONLY dirty rows — edits in place + bulk UPSERT
             var dirtyRows = _allStudentAssessments
                 .Where(s => s.IsDirty)
                 .Select(s => new StudentAssessmentEditDto
