@@ -237,13 +237,13 @@ namespace ObvoTix.ViewModels
         #region Constructor
         public AssessmentBasicViewModel()
         {
-            #region === P73 — Ensure loader hidden on startup ===
+            #region === Ensure loader hidden on startup ===
             // The field is set directly, so no change notice fires while the object is being
             // built.
             _isLoading = false;
             #endregion
 
-            #region === P75 — Default picker values from PickerDataService ===
+            #region === Default picker values from PickerDataService ===
             // Year, term and class start from the picker defaults. Stream and the status filter
             // are left as they are, so the first load uses a null stream and "ACTIVE".
             SelectedYear = PickerDataService.DefaultYear;
@@ -391,7 +391,7 @@ namespace ObvoTix.ViewModels
         /// </summary>
         public async Task SaveDataAsync()
         {
-            // P73: Save ONLY dirty rows — edits in place + bulk UPSERT
+            // Save ONLY dirty rows — edits in place + bulk UPSERT
             var dirtyRows = _allStudentAssessments
                 .Where(s => s.IsDirty)
                 .Select(s => new StudentAssessmentEditDto
@@ -411,7 +411,12 @@ namespace ObvoTix.ViewModels
                 return;
             }
 
-            await StudentsApiClient.CreateDefault().BulkUpsertStudentTermAsync(dirtyRows);
+            var ok = await StudentsApiClient.CreateDefault().BulkUpsertStudentTermAsync(dirtyRows);
+            if (!ok)
+            {
+                StatusMessage = "Save failed: changes were not saved";
+                return;
+            }
 
             // Clear dirty flags after successful save
             foreach (var s in _allStudentAssessments)
@@ -559,7 +564,7 @@ namespace ObvoTix.ViewModels
                         worksheet.Cell(row, 6).Value = student.Gender;
                         worksheet.Cell(row, 7).Value = student.Class;
                         worksheet.Cell(row, 8).Value = student.Stream;
-                        worksheet.Cell(row, 9).Value = student.DefaultHouse;
+                        worksheet.Cell(row, 9).Value = student.House;
                         worksheet.Cell(row, 10).Value = student.LIN;
                         // A missing entry date becomes a blank cell. A present one is written as
                         // text, not as a date value.

@@ -9,6 +9,7 @@ public partial class AttendanceBasic : Window
     private bool _initialLoadStarted = false;
     private List<AttendanceRegisterRow> _backupItemsSource;
     private List<AttendanceRegisterRow> _importPreviewItems;
+    private bool _importSaveSucceeded;
     private bool _isDragging = false;
     private bool _dragValue = false;
     private IList _backupList;
@@ -441,7 +442,15 @@ public partial class AttendanceBasic : Window
         ws.Cell(footerRow, 1).Style.Font.FontColor = XLColor.DarkGray;
         ws.Range(footerRow, 1, footerRow, totalColumns).Merge().Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
 
-        wb.SaveAs(dialog.FileName);
+        try
+        {
+            wb.SaveAs(dialog.FileName);
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
 
         MessageBox.Show($"Attendance exported successfully ✅\n" +
                        $"Date: {exportDate:dd MMM yyyy}\n" +
@@ -838,6 +847,7 @@ public partial class AttendanceBasic : Window
         // The merged rows must already be in RegisterRows, and this method only decides whether to
         // call it. It requires a session from 1 to 4 and at least one row with a code in that
         // session's column. If saving fails, the pre-import rows are put back.
+        _importSaveSucceeded = false;
         if (!vm.CurrentSessionNo.HasValue)
         {
             MessageBox.Show("No active session. Cannot save attendance data.", "Save Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -892,6 +902,7 @@ public partial class AttendanceBasic : Window
 
             // Save to server - only for current session
             await vm.SaveCurrentSessionAsync();
+            _importSaveSucceeded = true;
 
             MessageBox.Show($"✅ Attendance data saved successfully!\n\n" +
                            $"Session: {vm.CurrentSessionName}\n" +
@@ -1030,6 +1041,7 @@ public partial class AttendanceBasic : Window
         if (msg == MessageBoxResult.Yes)
         {
             await SaveImportedDataAsync(vm, _importPreviewItems);
+            if (!_importSaveSucceeded) return;
             _backupItemsSource = null;
             _importPreviewItems = null;
             MessageBox.Show("Import applied successfully!", "Apply Import", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1173,9 +1185,9 @@ public partial class AttendanceBasic : Window
         // The key is StudentNumber when it is mapped, otherwise the first mapped property.
         string keyProp = gridMap.Values.Contains("StudentNumber") ? "StudentNumber" : gridMap.Values.First();
         var existingList = dg.ItemsSource.Cast<object>().Where(x => x != CollectionView.NewItemPlaceholder).ToList();
-        // Rows with an empty key are left out, and two existing rows with the same key make
-        // ToDictionary throw.
-        var existingDict = existingList.Select(x => new { Obj = x, Key = GetPropertyValue(x, keyProp)?.ToString()?.Trim() }).Where(x => !string.IsNullOrEmpty(x.Key)).ToDictionary(x => x.Key, x => x.Obj);
+        // Rows with an empty key are left out. When existing rows share a key, the first one is
+        // kept.
+        var existingDict = existingList.Select(x => new { Obj = x, Key = GetPropertyValue(x, keyProp)?.ToString()?.Trim() }).Where(x => !string.IsNullOrEmpty(x.Key)).GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.First().Obj);
 
         ImportStatusStore.Clear();
         foreach (var obj in imported)
