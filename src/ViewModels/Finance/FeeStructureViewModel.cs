@@ -408,9 +408,9 @@ namespace ObvoTix.ViewModels.Finance
                         ? await _api.CreateFeeStructureAsync(MapRowToDto(row))
                         : await _api.UpdateFeeStructureAsync(row.FeeStructureId, MapRowToDto(row));
 
-                    // The row is overwritten with what the server returned. These assignments mark
-                    // it dirty again, because IsLoadingRow is true here. IsDirty is cleared only
-                    // after all of them.
+                    // The row is overwritten with what the server returned. IsLoadingRow keeps
+                    // these assignments from marking it dirty, and IsDirty is cleared after all of
+                    // them.
                     row.FeeStructureId = saved.FeeStructureId;
                     row.AcademicYear = saved.AcademicYear ?? "";
                     row.Term = saved.Term ?? "";
