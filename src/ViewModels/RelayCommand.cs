@@ -17,7 +17,7 @@ namespace ObvoTix.ViewModels
         public RelayCommand(Action execute, Func<bool>? canExecute = null)
             : this(_ => execute(), canExecute == null ? null : _ => canExecute())
         {
-            // Not reached when execute is null, because the chained constructor throws first.
+            // The chained constructor is handed a non-null lambda, so a null execute is caught here.
             if (execute == null)
                 throw new ArgumentNullException(nameof(execute));
         }
