@@ -499,13 +499,13 @@ namespace ObvoTix.ViewModels.Assessment
 
                 // Term text is lower-cased before it is sent. A null term is sent as an empty
                 // string.
-                var termNumber = SelectedTerm?.ToLowerInvariant() ?? "";
+                var term = SelectedTerm?.ToLowerInvariant() ?? "";
                 // Convert subject selection to correct subject code
                 var subjectCode = ConvertToSubjectCode(SelectedSubject);
                 
                 var apiRows = await _api.LoadMarksGridAsync(
                     SelectedYear,
-                    termNumber,
+                    term,
                     SelectedClass,
                     SelectedStream,
                     subjectCode,
