@@ -42,20 +42,20 @@ namespace ObvoTix.Enrollment
             {
                 // Only a row loaded through LoadStudentData can be saved here; the form's values
                 // are copied onto that row, which is then upserted.
-                if (this.DataContext is not NewStudentViewModel form || _student is not StudentMasterClientModel viewModel) return;
-                viewModel.FirstName = form.FirstName;
-                viewModel.LastName = form.LastName;
-                viewModel.OtherName = form.OtherName;
-                viewModel.Gender = form.SelectedGender;
-                viewModel.DefaultClass = form.SelectedClass;
-                viewModel.DefaultStream = form.SelectedStream;
-                viewModel.DefaultSection = form.Section;
-                viewModel.DefaultHouse = form.DefaultHouse;
-                viewModel.PaymentCode = form.PaymentCode;
-                viewModel.LIN = form.LIN;
-                viewModel.Username = form.Username;
+                if (this.DataContext is not NewStudentViewModel form || _student is not StudentMasterClientModel student) return;
+                student.FirstName = form.FirstName;
+                student.LastName = form.LastName;
+                student.OtherName = form.OtherName;
+                student.Gender = form.SelectedGender;
+                student.DefaultClass = form.SelectedClass;
+                student.DefaultStream = form.SelectedStream;
+                student.DefaultSection = form.Section;
+                student.DefaultHouse = form.DefaultHouse;
+                student.PaymentCode = form.PaymentCode;
+                student.LIN = form.LIN;
+                student.Username = form.Username;
                 var masterViewModel = new StudentMasterViewModel();
-                await masterViewModel.SaveStudentAsync(viewModel);
+                await masterViewModel.SaveStudentAsync(student);
                 MessageBox.Show("Student saved successfully",
                     "Save", MessageBoxButton.OK, MessageBoxImage.Information);
 

@@ -537,12 +537,12 @@ namespace ObvoTix.Services
             // Window is inclusive at both ends: with 7 days and today being the 1st, fees due from
             // the 1st through the 8th qualify. Fees due today are included here and excluded from
             // the overdue list below, so the two lists never overlap.
-            var reminderStartDate = today.AddDays(_settings.FeeReminderDaysBeforeDue);
+            var latestDueDate = today.AddDays(_settings.FeeReminderDaysBeforeDue);
 
             return allFeeInfos
                 .Where(f => f.Balance > 0 && 
                            f.DueDate >= today && 
-                           f.DueDate <= reminderStartDate)
+                           f.DueDate <= latestDueDate)
                 .ToList();
         }
 
@@ -614,19 +614,19 @@ namespace ObvoTix.Services
         {
             try
             {
-                var appData = Path.Combine(
+                var settingsPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                     "ObvoTix",
                     "smssettings.json");
 
-                Directory.CreateDirectory(Path.GetDirectoryName(appData) ?? ".");
+                Directory.CreateDirectory(Path.GetDirectoryName(settingsPath) ?? ".");
 
                 var json = JsonSerializer.Serialize(_settings, new JsonSerializerOptions
                 {
                     WriteIndented = true
                 });
 
-                File.WriteAllText(appData, json);
+                File.WriteAllText(settingsPath, json);
             }
             catch (Exception ex)
             {
@@ -641,14 +641,14 @@ namespace ObvoTix.Services
         {
             try
             {
-                var appData = Path.Combine(
+                var settingsPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                     "ObvoTix",
                     "smssettings.json");
 
-                if (File.Exists(appData))
+                if (File.Exists(settingsPath))
                 {
-                    var json = File.ReadAllText(appData);
+                    var json = File.ReadAllText(settingsPath);
                     var loaded = JsonSerializer.Deserialize<SmsSettings>(json);
                     // Values are copied onto the existing settings object instead of replacing it,
                     // so bindings held on Settings keep seeing updates. Any setting not in this

@@ -690,9 +690,9 @@ namespace ObvoTix.Services
                 using var resp = await _http.GetAsync(Rel(endpoint), ct).ConfigureAwait(false);
                 await EnsureSuccessWithBodyAsync(resp, ct).ConfigureAwait(false);
 
-                using var streamReader = await resp.Content.ReadAsStreamAsync(ct).ConfigureAwait(false);
+                using var responseStream = await resp.Content.ReadAsStreamAsync(ct).ConfigureAwait(false);
                 var result = await JsonSerializer.DeserializeAsync<List<StudentMarksDto>>(
-                    streamReader, JsonOptions, ct).ConfigureAwait(false);
+                    responseStream, JsonOptions, ct).ConfigureAwait(false);
 
                 // The response is a bare array of marks; null gives an empty list.
                 return result ?? new List<StudentMarksDto>();

@@ -19,7 +19,7 @@ namespace ObvoTix.Services.AttendanceAuto
 
         public async Task<int> SyncDeviceLogsAsync(BiometricDeviceDTO device)
         {
-            var bioMetrixCore = new BioMetrixCore.DeviceManipulator();
+            var deviceManipulator = new BioMetrixCore.DeviceManipulator();
             var zkClient = new BioMetrixCore.ZkemClient(OnDeviceEvent);
 
             // Connecting happens before the try block, so a failed connect throws without calling
@@ -29,7 +29,7 @@ namespace ObvoTix.Services.AttendanceAuto
 
             try
             {
-                var logs = bioMetrixCore.GetLogData(zkClient, device.MachineNo);
+                var logs = deviceManipulator.GetLogData(zkClient, device.MachineNo);
 
                 var rows = logs.Select(log =>
                 {

@@ -332,12 +332,12 @@ namespace ObvoTix.Services.Finance
             // a non-JSON error body throws from the JSON reader instead of producing a failed
             // result.
             var response = await _http.PutAsJsonAsync("api/finance/fees/student-fee", dto);
-            var resultJson = await response.Content.ReadFromJsonAsync<ApiResponseDTO<object>>();
+            var result = await response.Content.ReadFromJsonAsync<ApiResponseDTO<object>>();
 
-            if (resultJson == null)
+            if (result == null)
                 return new ApiResponseDTO<object> { Success = false, Message = "No response from server." };
 
-            return resultJson;
+            return result;
         }
 
         public async Task<List<LatestPaymentDto>> GetLatestPaymentsAsync(int top = 10, CancellationToken ct = default)

@@ -64,12 +64,12 @@ public static class UpdateService
             }
 
             // 2. Get current application version
-            var currentVersionText = Assembly.GetExecutingAssembly().GetName().Version ?? new Version("0.0.0.0");
+            var currentVersion = Assembly.GetExecutingAssembly().GetName().Version ?? new Version("0.0.0.0");
 
             // 3. Compare versions
             var latestVersion = NormalizeVersion(updateInfo.LatestVersion);
             
-            if (latestVersion > currentVersionText)
+            if (latestVersion > currentVersion)
             {
                 return updateInfo;
             }
