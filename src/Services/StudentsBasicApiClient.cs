@@ -34,7 +34,7 @@ namespace ObvoTix.Services
 
         public StudentsBasicApiClient(HttpClient http) => _http = http ?? throw new ArgumentNullException(nameof(http));
 
-        /// <summary>Uses ApiClientFactory with ApiSettings.ApiBase from JSON config.</summary>
+        /// <summary>Uses ApiClientFactory's current endpoint (ApiSettings:LocalApiBaseUrl or WebApiBaseUrl in appsettings.json).</summary>
         public static StudentsBasicApiClient CreateDefault() => ApiClientFactory.CreateBasicClient();
 
         /// <summary>Creates client pointing to local API</summary>
