@@ -504,7 +504,7 @@ namespace ObvoTix.Services.Attendance.PdfReports
 
             t.Cell()
                 .Border(1)
-                .BorderColor("#CBD5E1")
+                .BorderColor(Border)
                 .Background(statusBg)
                 .MinHeight(15)
                 .AlignCenter()

@@ -52,7 +52,7 @@ namespace ObvoTix.Services.Attendance.PdfReports
                         {
                             row.RelativeItem().Column(x =>
                             {
-                                x.Item().LineHorizontal(1).LineColor("#CBD5E1");
+                                x.Item().LineHorizontal(1).LineColor(Border);
                                 x.Item().AlignCenter().Text("Class Teacher")
                                     .FontSize(7).FontColor("#475569");
                             });
@@ -61,7 +61,7 @@ namespace ObvoTix.Services.Attendance.PdfReports
                             row.ConstantItem(40);
                             row.RelativeItem().Column(x =>
                             {
-                                x.Item().LineHorizontal(1).LineColor("#CBD5E1");
+                                x.Item().LineHorizontal(1).LineColor(Border);
                                 x.Item().AlignCenter().Text("Head Teacher")
                                     .FontSize(7).FontColor("#475569");
                             });
@@ -101,7 +101,7 @@ namespace ObvoTix.Services.Attendance.PdfReports
                 col.Item()
                     .Border(1)
                     .BorderColor("#BFDBFE")
-                    .Background("#EFF6FF")
+                    .Background(LightBlue)
                     .Padding(12)
                     .Row(row =>
                 {
@@ -111,13 +111,13 @@ namespace ObvoTix.Services.Attendance.PdfReports
                             .Text(schoolName.ToUpper())
                             .FontSize(16)
                             .Bold()
-                            .FontColor("#1D4ED8");
+                            .FontColor(Blue);
 
                         left.Item()
                             .Text("WEEKLY ATTENDANCE REGISTER")
                             .FontSize(10)
                             .Bold()
-                            .FontColor("#0F172A");
+                            .FontColor(Text);
 
                         left.Item()
                             .Text($"Week: {weekStartDate:dd MMM yyyy} - {weekEnd:dd MMM yyyy}")
@@ -169,7 +169,7 @@ namespace ObvoTix.Services.Attendance.PdfReports
                     .Text(value ?? "")
                     .FontSize(8)
                     .SemiBold()
-                    .FontColor("#1D4ED8");
+                    .FontColor(Blue);
             });
         }
 
@@ -248,7 +248,7 @@ namespace ObvoTix.Services.Attendance.PdfReports
             c.Cell()
                 .Border(1)
                 .BorderColor("#93C5FD")
-                .Background("#1D4ED8")
+                .Background(Blue)
                 .PaddingVertical(5)
                 .PaddingHorizontal(2)
                 .AlignCenter()
@@ -273,11 +273,11 @@ namespace ObvoTix.Services.Attendance.PdfReports
             if (center)
                 cell.AlignCenter().Text(text ?? "")
                     .FontSize(8)
-                    .FontColor("#0F172A");
+                    .FontColor(Text);
             else
                 cell.Text(text ?? "")
                     .FontSize(8)
-                    .FontColor("#0F172A");
+                    .FontColor(Text);
         }
 
         // Empty capture cell (no text, filled in manually)
@@ -285,7 +285,7 @@ namespace ObvoTix.Services.Attendance.PdfReports
         {
             t.Cell()
                 .Border(1)
-                .BorderColor("#CBD5E1")
+                .BorderColor(Border)
                 .Background(bg)
                 .MinHeight(22)
                 .PaddingTop(8) // Give space to write in pen
