@@ -26,8 +26,7 @@ namespace ObvoTix.Enrollment
         {
             // Load student into the form
             _student = student;
-            var viewModel = new NewStudentViewModel(student);
-            this.DataContext = viewModel;
+            this.DataContext = new NewStudentViewModel(student);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -62,8 +61,7 @@ namespace ObvoTix.Enrollment
               
 
                 // Close the hosting window
-                var window = Window.GetWindow(this);
-                window?.Close();
+                Window.GetWindow(this)?.Close();
             }
             catch (Exception ex)
             {

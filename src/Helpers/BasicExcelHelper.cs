@@ -192,7 +192,6 @@ namespace ObvoTix.Helpers
                         headers[h] = c;
                 }
 
-                int rowNumber = 2;
                 bool hasValidData = false;
 
                 foreach (var row in firstRow.RowsUsed().Skip(1))
@@ -300,8 +299,6 @@ namespace ObvoTix.Helpers
                     {
                         imported.Add(item);
                     }
-
-                    rowNumber++;
                 }
 
                 if (!hasValidData)
@@ -334,7 +331,7 @@ namespace ObvoTix.Helpers
 
             // ItemsSource must be non-null and hold only StudentBasicClientModel items, or Cast
             // throws.
-            var currentData = ((System.Collections.IEnumerable)dg.ItemsSource).Cast<StudentBasicClientModel>().Where(x => (object)x != System.Windows.Data.CollectionView.NewItemPlaceholder).ToList();
+            var currentData = dg.ItemsSource.Cast<StudentBasicClientModel>().Where(x => x != System.Windows.Data.CollectionView.NewItemPlaceholder).ToList();
             // Only positive IDs are keyed. Two grid rows with the same positive ID make
             // ToDictionary throw.
             var existingByTermId = currentData.Where(x => x.StudentTermId > 0).ToDictionary(x => x.StudentTermId, x => x);

@@ -98,7 +98,7 @@ namespace ObvoTix.Models
         {
             // A missing key reads as null, the same as a stored null, so callers cannot tell
             // "never entered" from "cleared".
-            get => Marks.TryGetValue(componentId, out var v) ? v : (decimal?)null;
+            get => Marks.TryGetValue(componentId, out var v) ? v : null;
             set
             {
                 // The indexer does not touch DirtyComponents or IsDirty. Use SetMark when the edit

@@ -329,7 +329,6 @@ namespace ObvoTix.Services
             try
             {
                 var relative = Rel("api/OptionalSubjects/configure-class");
-                var json = System.Text.Json.JsonSerializer.Serialize(config, JsonOptions);
                 using var resp = await _http.PostAsJsonAsync(relative, config, JsonOptions, ct).ConfigureAwait(false);
                 // The body is read before the status check so it can go into the error message.
                 var respBody = await resp.Content.ReadAsStringAsync(ct);

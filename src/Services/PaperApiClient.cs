@@ -28,8 +28,7 @@ namespace ObvoTix.Services
         {
             // Uses whatever client the factory holds at this moment. A later change to the shared
             // client does not reach an instance that is already built.
-            var client = ApiClientFactory.GetCurrentClient();
-            return new PaperApiClient(client);
+            return new PaperApiClient(ApiClientFactory.GetCurrentClient());
         }
 
         // Get all subject papers
@@ -205,9 +204,7 @@ else
 {
     if (responseData?.Data is not null)
     {
-        var subjects = responseData.Data.ToList();
-
-        return subjects;
+        return responseData.Data.ToList();
     }
 
     return new List<Subject>();
