@@ -176,11 +176,11 @@ namespace ObvoTix.Helpers
                 if (ws == null)
                     throw new Exception("No worksheet found in Excel file.");
 
-                var firstRow = ws.RangeUsed();
-                if (firstRow == null)
+                var usedRange = ws.RangeUsed();
+                if (usedRange == null)
                     throw new Exception("No data found in Excel file.");
 
-                var headerRow = firstRow.FirstRowUsed();
+                var headerRow = usedRange.FirstRowUsed();
                 var headers = new Dictionary<string, int>();
 
                 // Indexes are relative to the used range, matching row.Cell below. Blank headers
@@ -194,7 +194,7 @@ namespace ObvoTix.Helpers
 
                 bool hasValidData = false;
 
-                foreach (var row in firstRow.RowsUsed().Skip(1))
+                foreach (var row in usedRange.RowsUsed().Skip(1))
                 {
                     // A missing header gives the default value 0, which the > 0 checks below treat
                     // as "no column".
