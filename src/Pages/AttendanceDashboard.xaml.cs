@@ -1134,9 +1134,8 @@ namespace ObvoTix.Pages
         /// </summary>
         private void cmbYear_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var combo = cmbYear as ComboBox;
             // The combo items are expected to be strings. Any other item type is ignored.
-            var selectedYear = combo?.SelectedItem as string;
+            var selectedYear = cmbYear?.SelectedItem as string;
             if (selectedYear != null)
             {
                 SelectedYear = selectedYear;
@@ -1146,8 +1145,7 @@ namespace ObvoTix.Pages
 
         private void cmbTerm_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var combo = cmbTerm as ComboBox;
-            var selectedTerm = combo?.SelectedItem as string;
+            var selectedTerm = cmbTerm?.SelectedItem as string;
             if (selectedTerm != null)
             {
                 SelectedTerm = selectedTerm;
@@ -1192,7 +1190,7 @@ namespace ObvoTix.Pages
             // Owner plus ShowDialog keeps the device page modal over the dashboard.
             var page = new AttendanceAutoDevicePage
             {
-                Owner = this as Window
+                Owner = this
             };
 
             page.ShowDialog();

@@ -93,8 +93,7 @@ namespace ObvoTix.Pages.Assessment
 
         private async void Save_Click(object sender, RoutedEventArgs e)
         {
-            var context = DataContext;
-            if (context is not ConfigureClassSubjectsViewModel vm)
+            if (DataContext is not ConfigureClassSubjectsViewModel vm)
             {
                 MessageBox.Show("ViewModel not found.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -137,8 +136,7 @@ namespace ObvoTix.Pages.Assessment
 
         private async void ImportToNewTerm_Click(object sender, RoutedEventArgs e)
         {
-            var context = DataContext;
-            if (context is not ConfigureClassSubjectsViewModel vm)
+            if (DataContext is not ConfigureClassSubjectsViewModel vm)
             {
                 MessageBox.Show("ViewModel not found.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;

@@ -327,8 +327,7 @@ namespace ObvoTix.Pages.Assessment
                     // Cell positions 2 and 5 must match the column order written by the export.
                     // The student number is the match key, and column 5 holds the edited subjects.
                     var studentNumber = row.Cell(2).GetString();
-                    var selectedSubjectsRaw = row.Cell(5).GetString();
-                    var newSubjects = selectedSubjectsRaw;
+                    var newSubjects = row.Cell(5).GetString();
                     // Empty pieces are dropped, so "Math,,Art" counts as 2 here. Whitespace-only
                     // pieces such as " " still count.
                     var optionalCount = string.IsNullOrWhiteSpace(newSubjects) ? 0 : newSubjects.Split(',', StringSplitOptions.RemoveEmptyEntries).Length;
