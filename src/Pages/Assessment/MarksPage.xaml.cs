@@ -64,8 +64,8 @@ namespace ObvoTix.Pages.Assessment
 
             var vm = (StudentMarksViewModel)DataContext;
 
-            Loaded += BasicPage_Loaded;
-            Closed += BasicPage_Closed;
+            Loaded += MarksPage_Loaded;
+            Closed += MarksPage_Closed;
 
             // ✅ لما Components يتغير أعيدي الأعمدة
             vm.PropertyChanged += Vm_PropertyChanged;
@@ -87,7 +87,7 @@ namespace ObvoTix.Pages.Assessment
         /// Loaded can be raised more than once for the same window, so this flag makes the initial
         /// load run only on the first one.
         /// </summary>
-        private async void BasicPage_Loaded(object sender, RoutedEventArgs e)
+        private async void MarksPage_Loaded(object sender, RoutedEventArgs e)
         {
             if (_initialLoadStarted)
                 return;
@@ -101,7 +101,7 @@ namespace ObvoTix.Pages.Assessment
             }
         }
 
-        private void BasicPage_Closed(object? sender, EventArgs e)
+        private void MarksPage_Closed(object? sender, EventArgs e)
         {
             if (DataContext is not StudentMarksViewModel vm)
                 return;
@@ -242,10 +242,10 @@ namespace ObvoTix.Pages.Assessment
         private string KeyToChar(Key key)
         {
             if (key >= Key.D0 && key <= Key.D9)
-                return ((int)(key - Key.D0)).ToString();
+                return (key - Key.D0).ToString();
 
             if (key >= Key.NumPad0 && key <= Key.NumPad9)
-                return ((int)(key - Key.NumPad0)).ToString();
+                return (key - Key.NumPad0).ToString();
 
             if (key == Key.Decimal || key == Key.OemPeriod)
                 return ".";
@@ -560,10 +560,10 @@ namespace ObvoTix.Pages.Assessment
             var grid = sender as DataGrid;
             if (grid == null) return;
 
-            var firstCell = FindVisualParent<DataGridCell>(e.OriginalSource as DependencyObject);
-            if (firstCell == null || firstCell.IsReadOnly) return;
+            var cell = FindVisualParent<DataGridCell>(e.OriginalSource as DependencyObject);
+            if (cell == null || cell.IsReadOnly) return;
 
-            grid.CurrentCell = new DataGridCellInfo(firstCell);
+            grid.CurrentCell = new DataGridCellInfo(cell);
             FocusEditingElement(grid);
         }
         private void ScrollLeft_Click(object sender, RoutedEventArgs e)
@@ -1044,7 +1044,7 @@ namespace ObvoTix.Pages.Assessment
                 gridMap.Values.Contains("StudentNumber") ? "StudentNumber" :
                 gridMap.Values.First();
 
-            var existing = ((IEnumerable)dg.ItemsSource).Cast<object>()
+            var existing = dg.ItemsSource.Cast<object>()
                 .Where(x => x != CollectionView.NewItemPlaceholder)
                 .ToList();
 

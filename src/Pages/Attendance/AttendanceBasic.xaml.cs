@@ -89,9 +89,9 @@ public partial class AttendanceBasic : Window
         // Does nothing when no element named ribbonTabControl is found.
         if (FindName("ribbonTabControl") is TabControl ribbon && sender is Button btn)
         {
-            bool c = ribbon.Visibility == Visibility.Visible;
-            ribbon.Visibility = c ? Visibility.Collapsed : Visibility.Visible;
-            btn.Content = c ? "Show Ribbon" : "Hide Ribbon";
+            bool isVisible = ribbon.Visibility == Visibility.Visible;
+            ribbon.Visibility = isVisible ? Visibility.Collapsed : Visibility.Visible;
+            btn.Content = isVisible ? "Show Ribbon" : "Hide Ribbon";
         }
     }
 
@@ -163,10 +163,10 @@ public partial class AttendanceBasic : Window
     private void SaveButton_Click(object sender, RoutedEventArgs e)
     {
         // Try to find SubjectsViewModel
-        var subjectsVm = (FindName("MainContentControl") as ContentControl)?.Content as FrameworkElement;
+        var hostedContent = (FindName("MainContentControl") as ContentControl)?.Content as FrameworkElement;
         // The command is looked up on the content's view model first, then on DataContext. It runs
         // only if one is found and CanExecute allows it.
-        ICommand saveCmd = (subjectsVm?.DataContext as AssessmentSubjectsViewModel)?.SaveCommand;
+        ICommand saveCmd = (hostedContent?.DataContext as AssessmentSubjectsViewModel)?.SaveCommand;
         saveCmd ??= (DataContext as AttendanceViewModel)?.SaveCommand;
 
         if (saveCmd != null && saveCmd.CanExecute(null))
@@ -612,7 +612,7 @@ public partial class AttendanceBasic : Window
                     foreach (var col in excelColumnMap)
                     {
                         int colIndex = col.Key;
-                        string columnHeader = col.Value;
+                        string propertyName = col.Value;
                         string cellValue = row.Cell(colIndex).GetValue<string>()?.Trim() ?? "";
 
                         // Blank or unrecognised cell values are left out of rowData, so they never
@@ -622,7 +622,7 @@ public partial class AttendanceBasic : Window
                             string mappedValue = ConvertExcelToUiCode(cellValue);
                             if (!string.IsNullOrWhiteSpace(mappedValue))
                             {
-                                rowData[columnHeader] = mappedValue;
+                                rowData[propertyName] = mappedValue;
                             }
                         }
                     }
@@ -1210,7 +1210,7 @@ public partial class AttendanceBasic : Window
         if (tempList != null)
         {
             foreach (var item in imported) tempList.Add(item);
-            dg.ItemsSource = tempList as System.Collections.IEnumerable;
+            dg.ItemsSource = tempList;
         }
     }
 
@@ -1359,10 +1359,10 @@ public partial class AttendanceBasic : Window
         try
         {
             Mouse.OverrideCursor = Cursors.Wait;
-            var augmentedRows = vm.WeeklyRows.ToList();
+            var weeklyRows = vm.WeeklyRows.ToList();
             string streamOrCategory = (vm.SelectedClass == "SENIOR FIVE" || vm.SelectedClass == "SENIOR SIX") ? vm.SelectedCategory : vm.SelectedStream;
 
-            WeeklyAttendanceRegisterPdfService.Generate(dialog.FileName, augmentedRows, SchoolName, vm.SelectedYear, vm.SelectedTerm, vm.SelectedClass, streamOrCategory, weekStart, vm.WeeklySessionTitle);
+            WeeklyAttendanceRegisterPdfService.Generate(dialog.FileName, weeklyRows, SchoolName, vm.SelectedYear, vm.SelectedTerm, vm.SelectedClass, streamOrCategory, weekStart, vm.WeeklySessionTitle);
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = dialog.FileName, UseShellExecute = true });
             MessageBox.Show($"Weekly attendance PDF generated successfully.\n\nFile: {Path.GetFileName(dialog.FileName)}", "Export Complete", MessageBoxButton.OK, MessageBoxImage.Information);
         }
@@ -1928,17 +1928,17 @@ public partial class AttendanceBasic : Window
         // Stream and senior five and six show Category in all three grids. Any other class hides
         // both.
         string selectedClass = (vm.SelectedClass ?? "").Trim().ToUpperInvariant();
-        bool isALevel = selectedClass == "SENIOR ONE" || selectedClass == "SENIOR TWO" || selectedClass == "SENIOR THREE" || selectedClass == "SENIOR FOUR";
-        bool isULevel = selectedClass == "SENIOR FIVE" || selectedClass == "SENIOR SIX";
+        bool isOLevel = selectedClass == "SENIOR ONE" || selectedClass == "SENIOR TWO" || selectedClass == "SENIOR THREE" || selectedClass == "SENIOR FOUR";
+        bool isALevel = selectedClass == "SENIOR FIVE" || selectedClass == "SENIOR SIX";
 
-        Visibility aVis = isALevel ? Visibility.Visible : Visibility.Collapsed;
-        Visibility uVis = isULevel ? Visibility.Visible : Visibility.Collapsed;
+        Visibility oLevelVisibility = isOLevel ? Visibility.Visible : Visibility.Collapsed;
+        Visibility aLevelVisibility = isALevel ? Visibility.Visible : Visibility.Collapsed;
 
-        if (colStream != null) colStream.Visibility = aVis;
-        if (colCategory != null) colCategory.Visibility = uVis;
-        if (colWeeklyStream != null) colWeeklyStream.Visibility = aVis;
-        if (colWeeklyCategory != null) colWeeklyCategory.Visibility = uVis;
-        if (colMonthlyStream != null) colMonthlyStream.Visibility = aVis;
-        if (colMonthlyCategory != null) colMonthlyCategory.Visibility = uVis;
+        if (colStream != null) colStream.Visibility = oLevelVisibility;
+        if (colCategory != null) colCategory.Visibility = aLevelVisibility;
+        if (colWeeklyStream != null) colWeeklyStream.Visibility = oLevelVisibility;
+        if (colWeeklyCategory != null) colWeeklyCategory.Visibility = aLevelVisibility;
+        if (colMonthlyStream != null) colMonthlyStream.Visibility = oLevelVisibility;
+        if (colMonthlyCategory != null) colMonthlyCategory.Visibility = aLevelVisibility;
     }
 }

@@ -622,10 +622,10 @@ namespace ObvoTix.Pages.Basic
             catch (Exception ex)
             {
                 // Errors go to the status line rather than a message box.
-                var showDialog = ((FrameworkElement)this).DataContext as StudentBasicViewModel;
-                if (showDialog != null)
+                var vm = DataContext as StudentBasicViewModel;
+                if (vm != null)
                 {
-                    showDialog.StatusMessage = "Missing-students dialog error: " + ex.Message;
+                    vm.StatusMessage = "Missing-students dialog error: " + ex.Message;
                 }
             }
             finally

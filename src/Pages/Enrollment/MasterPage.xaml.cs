@@ -44,12 +44,12 @@ namespace ObvoTix.Pages.Enrollment
         
         private void OnEditStudentRequested(ObvoTix.Models.Enrollment.StudentMasterClientModel student)
         {
-            var editWindow = new ObvoTix.Enrollment.EditStudentForm();
-            editWindow.LoadStudentData(student);
+            var editForm = new ObvoTix.Enrollment.EditStudentForm();
+            editForm.LoadStudentData(student);
             var window = new Window
             {
                 Title = $"Edit Student - {student.FirstName} {student.LastName}",
-                Content = editWindow,
+                Content = editForm,
                 SizeToContent = SizeToContent.WidthAndHeight,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Owner = this,
@@ -92,13 +92,13 @@ namespace ObvoTix.Pages.Enrollment
         private void OnEditStudentRequestedOld(ObvoTix.Models.AssessmentBasicModel student)
         {
             // Create and show the edit form in a new window
-            var editWindow = new ObvoTix.Assessment.AssessmentBasicForm();
-            editWindow.LoadStudentData(student);
+            var editForm = new ObvoTix.Assessment.AssessmentBasicForm();
+            editForm.LoadStudentData(student);
             
             var window = new Window
             {
                 Title = $"Edit Student - {student.FirstName} {student.LastName}",
-                Content = editWindow,
+                Content = editForm,
                 SizeToContent = SizeToContent.WidthAndHeight,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Owner = this,
@@ -457,7 +457,7 @@ namespace ObvoTix.Pages.Enrollment
             }
 
             // Store original state for Cancel option
-            _backupItemsSource = dg.ItemsSource as System.Collections.IEnumerable;
+            _backupItemsSource = dg.ItemsSource;
             _importPreviewItems = imported;
 
             // Apply directly in DataGrid and highlight rows (NEW/EDITED)
@@ -520,7 +520,7 @@ namespace ObvoTix.Pages.Enrollment
                 }
 
                 // Store backup and preview rows
-                _backupItemsSource = dg.ItemsSource as System.Collections.IEnumerable;
+                _backupItemsSource = dg.ItemsSource;
                 _importPreviewItems = imported;
 
                 // Show rows inside DataGrid with highlighting (NEW/EDITED/UNCHANGED)
