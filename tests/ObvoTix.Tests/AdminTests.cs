@@ -21,8 +21,7 @@ public class AdminTests
     public async Task UsersFilterBySearchRoleAndDepartmentThenApprove()
     {
         // The page lower-cases the search text; the users come from SchoolApi's settings file.
-        var found = await _admin.GetUserAccountsAsync("mugisha", null, null);
-        var pending = Assert.Single(found);
+        var pending = Assert.Single(await _admin.GetUserAccountsAsync("mugisha", null, null));
         Assert.Equal("newteacher", pending.Username);
 
         var teachers = await _admin.GetUserAccountsAsync("", "Teacher", "Academics");

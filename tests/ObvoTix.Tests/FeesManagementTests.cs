@@ -152,11 +152,11 @@ public class FeesManagementTests
 
         Task Act(string actionCode, string number)
         {
-            var other = balances.Single(b => b.StudentNumber == number);
+            var balance = balances.Single(b => b.StudentNumber == number);
             return _api.SavePreviousTermBalanceActionAsync(new PreviousTermBalanceActionClientRequestDto
             {
                 AcademicYear = Year, FromTerm = "TERM ONE", ToTerm = "TERM TWO", ActionCode = actionCode, Reason = "Hardship", ApprovedBy = "bursar",
-                Students = { new PreviousTermBalanceActionStudentClientDto { StudentNumber = other.StudentNumber, FromStudentTermId = other.FromStudentTermId, ToStudentTermId = other.ToStudentTermId, ClassName = cls, Section = other.Section, PreviousBalance = other.PreviousBalance } }
+                Students = { new PreviousTermBalanceActionStudentClientDto { StudentNumber = balance.StudentNumber, FromStudentTermId = balance.FromStudentTermId, ToStudentTermId = balance.ToStudentTermId, ClassName = cls, Section = balance.Section, PreviousBalance = balance.PreviousBalance } }
             });
         }
         var post = new PostPreviousTermBalancesRequestDTO { AcademicYear = Year, FromTerm = "TERM ONE", ToTerm = "TERM TWO", Class = cls, ApprovedBy = "bursar" };

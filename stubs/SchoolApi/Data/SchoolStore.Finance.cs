@@ -50,7 +50,7 @@ public sealed partial class SchoolStore
         var charges = ChargesFor(row.AcademicYear, row.Term, row.Class, SectionOf(row));
         var gross = charges.Sum(c => c.Amount);
         var discount = FeeDiscounts.TryGetValue(row.StudentTermId, out var d) ? d.Amount : 0m;
-        var carried = CarriedForward.TryGetValue(row.StudentTermId, out var c2) ? c2 : 0m;
+        var carried = CarriedForward.TryGetValue(row.StudentTermId, out var carriedIn) ? carriedIn : 0m;
         var paid = FeePayments.Where(p => p.StudentTermId == row.StudentTermId).Sum(p => p.Amount);
         var expected = gross - discount + carried;
         var outstanding = expected - paid;
