@@ -9,7 +9,6 @@ public partial class AttendanceBasic : Window
     private bool _initialLoadStarted = false;
     private List<AttendanceRegisterRow> _backupItemsSource;
     private List<AttendanceRegisterRow> _importPreviewItems;
-    private bool _importSaveSucceeded;
     private bool _isDragging = false;
     private bool _dragValue = false;
     private IList _backupList;
@@ -841,17 +840,16 @@ public partial class AttendanceBasic : Window
     // ---------------------------------------------------------------
     // SAVE IMPORTED DATA TO DATABASE
     // ---------------------------------------------------------------
-    private async Task SaveImportedDataAsync(AttendanceViewModel vm, List<AttendanceRegisterRow> importedRows)
+    private async Task<bool> SaveImportedDataAsync(AttendanceViewModel vm, List<AttendanceRegisterRow> importedRows)
     {
         // No rows are passed to SaveCurrentSessionAsync, so it works from the view model's state.
         // The merged rows must already be in RegisterRows, and this method only decides whether to
         // call it. It requires a session from 1 to 4 and at least one row with a code in that
         // session's column. If saving fails, the pre-import rows are put back.
-        _importSaveSucceeded = false;
         if (!vm.CurrentSessionNo.HasValue)
         {
             MessageBox.Show("No active session. Cannot save attendance data.", "Save Error", MessageBoxButton.OK, MessageBoxImage.Error);
-            return;
+            return false;
         }
 
         try
@@ -869,7 +867,7 @@ public partial class AttendanceBasic : Window
             if (currentSessionIndex == 0)
             {
                 MessageBox.Show("Invalid session number. Cannot determine which column to save.", "Save Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                return;
+                return false;
             }
 
             // Check if we have attendance data for the current session
@@ -897,12 +895,11 @@ public partial class AttendanceBasic : Window
             {
                 MessageBox.Show("No attendance data found in imported rows for the current session.",
                     "Save Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
+                return false;
             }
 
             // Save to server - only for current session
             await vm.SaveCurrentSessionAsync();
-            _importSaveSucceeded = true;
 
             MessageBox.Show($"✅ Attendance data saved successfully!\n\n" +
                            $"Session: {vm.CurrentSessionName}\n" +
@@ -915,6 +912,7 @@ public partial class AttendanceBasic : Window
             // to roll back.
             _backupItemsSource = null;
             _importPreviewItems = null;
+            return true;
         }
         catch (Exception ex)
         {
@@ -925,6 +923,7 @@ public partial class AttendanceBasic : Window
                            $"Please check if the WebAPI server is running.",
                            "Save Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             Logger.LogError(ex);
+            return false;
         }
     }
 
@@ -1040,8 +1039,7 @@ public partial class AttendanceBasic : Window
         var msg = MessageBox.Show("Apply imported changes?", "Apply Import", MessageBoxButton.YesNo, MessageBoxImage.Question);
         if (msg == MessageBoxResult.Yes)
         {
-            await SaveImportedDataAsync(vm, _importPreviewItems);
-            if (!_importSaveSucceeded) return;
+            if (!await SaveImportedDataAsync(vm, _importPreviewItems)) return;
             _backupItemsSource = null;
             _importPreviewItems = null;
             MessageBox.Show("Import applied successfully!", "Apply Import", MessageBoxButton.OK, MessageBoxImage.Information);
