@@ -101,17 +101,28 @@ namespace ObvoTix.Helpers
                 ProtectMasterDataColumns(ws, used);
             }
 
+            if (!TrySaveWorkbook(wb, dlg.FileName))
+                return;
+            MessageBox.Show($"Excel export completed successfully.\n{dlg.FileName}",
+                "Export Excel", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+
+        /// <summary>
+        /// Saves the workbook, or tells the user why it could not be saved (for example, the file
+        /// is open in another program). Returns whether it was saved.
+        /// </summary>
+        public static bool TrySaveWorkbook(XLWorkbook wb, string fileName)
+        {
             try
             {
-                wb.SaveAs(dlg.FileName);
+                wb.SaveAs(fileName);
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
-                return;
+                return false;
             }
-            MessageBox.Show($"Excel export completed successfully.\n{dlg.FileName}",
-                "Export Excel", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         /// <summary>

@@ -806,15 +806,8 @@ namespace ObvoTix.Pages.Assessment
                     used.CreateTable().Theme = XLTableTheme.TableStyleMedium9;
                 }
 
-                try
-                {
-                    wb.SaveAs(sfd.FileName);
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (!BasicExcelHelper.TrySaveWorkbook(wb, sfd.FileName))
                     return;
-                }
             }
 
             MessageBox.Show("Basic Data Excel export completed ✅", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Information);

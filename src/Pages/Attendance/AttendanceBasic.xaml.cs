@@ -441,15 +441,8 @@ public partial class AttendanceBasic : Window
         ws.Cell(footerRow, 1).Style.Font.FontColor = XLColor.DarkGray;
         ws.Range(footerRow, 1, footerRow, totalColumns).Merge().Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
 
-        try
-        {
-            wb.SaveAs(dialog.FileName);
-        }
-        catch (Exception ex)
-        {
-            MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+        if (!BasicExcelHelper.TrySaveWorkbook(wb, dialog.FileName))
             return;
-        }
 
         MessageBox.Show($"Attendance exported successfully ✅\n" +
                        $"Date: {exportDate:dd MMM yyyy}\n" +

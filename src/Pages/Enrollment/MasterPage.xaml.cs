@@ -399,15 +399,8 @@ namespace ObvoTix.Pages.Enrollment
                     xlTable.Theme = XLTableTheme.TableStyleMedium9;
                 }
 
-                try
-                {
-                    wb.SaveAs(sfd.FileName);
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Export failed: {ex.Message}", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (!ObvoTix.Helpers.BasicExcelHelper.TrySaveWorkbook(wb, sfd.FileName))
                     return;
-                }
             }
 
             MessageBox.Show("Master Data Excel export completed ✅", "Export Excel", MessageBoxButton.OK, MessageBoxImage.Information);
