@@ -860,7 +860,16 @@ namespace ObvoTix.Pages.Assessment
             }
 
             // 4) Read Excel into List<object>
-            var imported = LoadExcelIntoObjects(ofd.FileName, itemType, gridMap);
+            List<object> imported;
+            try
+            {
+                imported = LoadExcelIntoObjects(ofd.FileName, itemType, gridMap);
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show($"Import failed: {ex.Message}", "Import Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (imported.Count == 0)
             {
                 MessageBox.Show("No valid rows found in Excel.", "Import Excel", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -235,9 +235,8 @@ namespace ObvoTix.Pages.Enrollment
 
         private void cmbPageSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var viewModel = (ObvoTix.ViewModels.StudentBasicViewModel)DataContext;
-            viewModel.CurrentPage = 1; // Reset to page 1
-            viewModel.LoadDataAsync();
+            var viewModel = (ObvoTix.ViewModels.StudentMasterViewModel)DataContext;
+            viewModel.LoadStudentsAsync(); // Reloads from page 1
         }
 
         private void txtPageNumber_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -247,8 +246,8 @@ namespace ObvoTix.Pages.Enrollment
                 var textBox = sender as TextBox;
                 if (textBox != null && int.TryParse(textBox.Text, out int page))
                 {
-                    var viewModel = (ObvoTix.ViewModels.StudentBasicViewModel)DataContext;
-                    viewModel.GoToPageAsync(page);
+                    var viewModel = (ObvoTix.ViewModels.StudentMasterViewModel)DataContext;
+                    viewModel.GoToPageCommand.Execute(page);
                 }
             }
         }
@@ -442,7 +441,16 @@ namespace ObvoTix.Pages.Enrollment
                 return;
             }
 
-            var imported = LoadExcelIntoObjects(ofd.FileName, itemType, headerMap);
+            List<object> imported;
+            try
+            {
+                imported = LoadExcelIntoObjects(ofd.FileName, itemType, headerMap);
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show($"Import failed: {ex.Message}", "Import Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (imported.Count == 0)
             {
                 MessageBox.Show("No valid rows found in Excel.", "Import Excel", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -834,9 +842,8 @@ namespace ObvoTix.Pages.Enrollment
             var existing = dg.ItemsSource.Cast<object>()
                 .Where(x => x != System.Windows.Data.CollectionView.NewItemPlaceholder)
                 .Where(x => GetPropertyValue(x, keyProp) != null)
-                .ToDictionary(
-                    x => GetPropertyValue(x, keyProp)?.ToString()?.Trim(),
-                    x => x);
+                .GroupBy(x => GetPropertyValue(x, keyProp)?.ToString()?.Trim())
+                .ToDictionary(g => g.Key, g => g.First());
 
             ObvoTix.Helpers.ImportStatusStore.Clear();
 
@@ -988,7 +995,7 @@ namespace ObvoTix.Pages.Enrollment
 
         private void ExportPdf_Click(object sender, RoutedEventArgs e)
         {
-            var viewModel = this.DataContext as ObvoTix.ViewModels.StudentBasicViewModel;
+            var viewModel = this.DataContext as ObvoTix.ViewModels.StudentMasterViewModel;
             if (viewModel?.ExportPdfCommand != null && viewModel.ExportPdfCommand.CanExecute(null))
                 viewModel.ExportPdfCommand.Execute(null);
         }
