@@ -426,9 +426,12 @@ namespace ObvoTix.Services
         /// </summary>
         public async Task<SmsResult> SendBatchArrivalNotificationsAsync(IEnumerable<StudentSmsInfo> students)
         {
+            // Like the single sends, a disabled message type sends nothing.
+            if (!_settings.AttendanceArrivalSmsEnabled)
+                return new SmsResult { Success = false, Summary = "Arrival SMS is disabled in settings" };
+
             // Students without a parent phone are dropped silently here, so the batch total counts
-            // only those with a number. The type-specific setting switch is not checked on batch
-            // paths, only the master switch.
+            // only those with a number.
             var messages = students
                 .Where(s => !string.IsNullOrWhiteSpace(s.ParentPhone))
                 .Select(s => new SmsMessage
@@ -447,6 +450,9 @@ namespace ObvoTix.Services
 
         public async Task<SmsResult> SendBatchAbsenceNotificationsAsync(IEnumerable<StudentSmsInfo> students, string date)
         {
+            if (!_settings.AbsenceNotificationEnabled)
+                return new SmsResult { Success = false, Summary = "Absence SMS is disabled in settings" };
+
             var messages = students
                 .Where(s => !string.IsNullOrWhiteSpace(s.ParentPhone))
                 .Select(s => new SmsMessage
@@ -465,6 +471,9 @@ namespace ObvoTix.Services
 
         public async Task<SmsResult> SendBatchFeePaymentNotificationsAsync(IEnumerable<FeeSmsInfo> feeInfos)
         {
+            if (!_settings.FeePaymentSmsEnabled)
+                return new SmsResult { Success = false, Summary = "Fee payment SMS is disabled in settings" };
+
             var messages = feeInfos
                 .Where(f => !string.IsNullOrWhiteSpace(f.ParentPhone))
                 .Select(f => new SmsMessage
@@ -483,6 +492,9 @@ namespace ObvoTix.Services
 
         public async Task<SmsResult> SendBatchFeeRemindersAsync(IEnumerable<FeeSmsInfo> feeInfos)
         {
+            if (!_settings.FeeReminderEnabled)
+                return new SmsResult { Success = false, Summary = "Fee reminder SMS is disabled in settings" };
+
             var messages = feeInfos
                 .Where(f => !string.IsNullOrWhiteSpace(f.ParentPhone))
                 .Select(f => new SmsMessage

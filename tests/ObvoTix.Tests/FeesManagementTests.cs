@@ -1,5 +1,6 @@
 using ObvoTix.DTOs;
 using ObvoTix.DTOs.Finance;
+using ObvoTix.Models;
 using ObvoTix.Services;
 using ObvoTix.Services.Finance;
 using ObvoTix.ViewModels.Finance;
@@ -133,6 +134,27 @@ public class FeesManagementTests
         Assert.Equal((260_000m, 40_000m), (after.TotalExpected, after.DiscountAmount));
         var discounts = (await _fees.GetStudentDiscountLedgerAsync(Year, "TERM ONE", cls, null, null))!.Single();
         Assert.Equal((300_000m, 40_000m, 260_000m, "Sibling"), (discounts.AllocatedFee, discounts.DiscountAmount, discounts.ExpectedFee, discounts.Reason));
+
+        // An inline grid edit the server refuses (no such term record) is reported, not passed over.
+        var discountsPage = new StudentDiscountViewModel { SelectedYear = Year, SelectedTerm = "TERM ONE", SelectedClass = cls };
+        await discountsPage.UpdateDiscountAsync(new StudentFeeLedgerDTO { StudentNumber = "NO-SUCH-" + number, DiscountAmount = 10_000m });
+        Assert.Equal("Failed to save discount.", discountsPage.StatusMessage);
+    }
+
+    [Fact]
+    public async Task FeeRemindersAreSentOnlyWhileRemindersAreSwitchedOn()
+    {
+        var sms = SmsService.Instance;
+        sms.Settings.IsSmsEnabled = true;
+        sms.Settings.FeeReminderEnabled = false;
+        var reminder = new FeeSmsInfo { StudentName = "Ann Fee", ParentPhone = "0772000000", FeeName = "Tuition", Balance = 50_000m };
+
+        var refused = await sms.SendBatchFeeRemindersAsync(new[] { reminder });
+        Assert.Equal((false, 0), (refused.Success, refused.SuccessfulMessages));
+
+        sms.Settings.FeeReminderEnabled = true;
+        var sent = await sms.SendBatchFeeRemindersAsync(new[] { reminder });
+        Assert.Equal(1, sent.TotalMessages);
     }
 
     [Fact]

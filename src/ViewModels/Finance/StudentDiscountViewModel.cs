@@ -277,9 +277,9 @@ public class StudentDiscountViewModel : BaseViewModel
         }
     }
     /// <summary>
-    /// Used for inline grid edits: the reason is fixed, no amount check is made, and service
-    /// failures or exceptions are not caught here. Only the discount and expected totals are
-    /// refreshed.
+    /// Used for inline grid edits: the reason is fixed, no amount check is made, and exceptions
+    /// are not caught here. The status tells whether the service saved it; only the discount and
+    /// expected totals are refreshed.
     /// </summary>
     public async Task UpdateDiscountAsync(StudentFeeLedgerDTO student)
     {
@@ -296,7 +296,8 @@ public class StudentDiscountViewModel : BaseViewModel
             Username = Environment.UserName
         };
 
-        await _feeService.SaveStudentFeeDiscountAsync(request);
+        var success = await _feeService.SaveStudentFeeDiscountAsync(request);
+        StatusMessage = success ? "Discount saved successfully." : "Failed to save discount.";
 
         OnPropertyChanged(nameof(TotalDiscounts));
         OnPropertyChanged(nameof(TotalExpectedAfterDiscount));
