@@ -452,12 +452,16 @@ namespace ObvoTix.ViewModels
 
                 IEnumerable<MasterStudentData> data;
 
-                // The full filtered list is fetched only when both year and term are set. If
+                // The full filtered list is fetched only when both year and term are set; that call
+                // takes no search, so SearchTerm is matched here against the number and names. If
                 // either is blank, the paged call runs instead, using SearchTerm and StatusFilter.
                 if (!string.IsNullOrWhiteSpace(SelectedYear) && !string.IsNullOrWhiteSpace(SelectedTerm))
                 {
                     // Year and term chosen - load the whole filtered list at once
-                    data = await _api.LoadAllBasicStudentsAsync(SelectedYear, SelectedTerm, SelectedClass, SelectedStream, StatusFilter, default);
+                    data = (await _api.LoadAllBasicStudentsAsync(SelectedYear, SelectedTerm, SelectedClass, SelectedStream, StatusFilter, default))
+                        .Where(s => string.IsNullOrWhiteSpace(SearchTerm) ||
+                                    new[] { s.StudentNumber, s.FirstName, s.LastName, s.OtherName }.Any(v => v?.Contains(SearchTerm, StringComparison.OrdinalIgnoreCase) == true))
+                        .ToList();
                     HasNextPage = false;
                     HasPreviousPage = false;
                 }
