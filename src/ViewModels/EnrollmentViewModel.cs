@@ -240,6 +240,7 @@ namespace ObvoTix.ViewModels
                 PagedStudentAssessments = new ObservableCollection<EnrollmentStudentModel>(
                     ordered.Select(dto => new EnrollmentStudentModel
                     {
+                        StudentId = dto.StudentId,
                         StudentNumber = dto.StudentNumber ?? "",
                         EntryDate = dto.EntryDate,
                         Class = dto.DefaultClass?.Trim(),
