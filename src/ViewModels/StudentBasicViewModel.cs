@@ -804,13 +804,14 @@ namespace ObvoTix.ViewModels
         }
 
         /// <summary>
-        /// Uses CurrentViewModel, not this instance, to decide whether the export applies.
+        /// Hands the export to CurrentViewModel when that is another StudentBasicViewModel; when it
+        /// is none, or this instance, only a message is shown.
         /// </summary>
         private async Task ExportPdfAsync()
         {
             // Call the Basic PDF export if in Basic View context
             var basicVm = this.CurrentViewModel as StudentBasicViewModel;
-            if (basicVm != null)
+            if (basicVm != null && basicVm != this)
             {
                 basicVm.ExportPdfCommand.Execute(null);
             }
