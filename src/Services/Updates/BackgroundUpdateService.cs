@@ -61,7 +61,7 @@ namespace ObvoTix.Services.Updates
                     return "";
 
                 var updateFolder = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     "Bririrel", "SchoolEasy", "Updates");
 
                 Directory.CreateDirectory(updateFolder);
@@ -74,6 +74,8 @@ namespace ObvoTix.Services.Updates
 
                 using var client = new HttpClient { Timeout = TimeSpan.FromMinutes(10) };
                 var bytes = await client.GetByteArrayAsync(downloadUrl);
+                if (bytes.Length != update.FileSize)
+                    throw new InvalidDataException($"Downloaded {bytes.Length} bytes, the update info says {update.FileSize}.");
                 await File.WriteAllBytesAsync(downloadPath, bytes);
 
                 return downloadPath;
