@@ -457,7 +457,10 @@ namespace ObvoTix.Pages.Enrollment
                 return;
             }
 
-            // Store original state for Cancel option
+            // Store original state for Cancel option; a preview still open gives way to it first,
+            // so the new file is compared with the loaded rows.
+            if (_backupItemsSource != null)
+                dg.ItemsSource = _backupItemsSource;
             _backupItemsSource = dg.ItemsSource;
             _importPreviewItems = imported;
 
@@ -520,7 +523,10 @@ namespace ObvoTix.Pages.Enrollment
                     return;
                 }
 
-                // Store backup and preview rows
+                // Store backup and preview rows; a preview still open gives way to the backup
+                // first, so the new file is compared with the loaded rows.
+                if (_backupItemsSource != null)
+                    dg.ItemsSource = _backupItemsSource;
                 _backupItemsSource = dg.ItemsSource;
                 _importPreviewItems = imported;
 
@@ -1172,18 +1178,19 @@ namespace ObvoTix.Pages.Enrollment
         }
         
         /// <summary>
-        /// The next number is one past the highest trailing sequence among the loaded rows,
-        /// skipping empty and "NEW" numbers, with the current year's two digits in front. The year
-        /// part of existing numbers is not compared, so the highest sequence of any year wins. Only
-        /// rows already in vm.Students count.
+        /// The next number is one past the highest trailing sequence among the grid's rows and the
+        /// server's master list (the grid holds only the pages loaded so far), skipping empty and
+        /// "NEW" numbers, with the current year's two digits in front. The year part of existing
+        /// numbers is not compared, so the highest sequence of any year wins.
         /// </summary>
         private async Task<string> GenerateNextStudentNumberAsync(ObvoTix.ViewModels.StudentMasterViewModel vm)
         {
             try
             {
                 var existingNumbers = vm.Students
-                    .Where(s => !string.IsNullOrEmpty(s.StudentNumber) && s.StudentNumber != "NEW")
                     .Select(s => s.StudentNumber)
+                    .Concat((await ObvoTix.Services.StudentsApiClient.CreateDefault().LoadMasterStudentsAsync()).Select(s => s.StudentNumber))
+                    .Where(n => !string.IsNullOrEmpty(n) && n != "NEW")
                     .ToList();
 
                 if (existingNumbers.Count > 0)
