@@ -441,6 +441,10 @@ namespace ObvoTix.ViewModels
             }
 
 
+            // New rows that Import Only staged in the grid are in PagedStudentBasic alone; they
+            // join the saved list here.
+            _allStudentAssessments.AddRange(PagedStudentBasic.Except(_allStudentAssessments).ToList());
+
             // Only rows flagged IsDirty are sent. Blank stream, class, year and term on a row are
             // filled from the resolved values, while other blank fields are sent as they are.
             var dirtyRows = _allStudentAssessments

@@ -164,6 +164,13 @@ public class BasicTests
         Assert.Equal("SOUTH", rows.Single(r => r.StudentNumber == a).Stream);
         Assert.Equal("Mugisha", rows.Single(r => r.StudentNumber == n).LastName);
         Assert.Equal("ARTS", rows.Single(r => r.StudentNumber == c).Category);
+
+        // Import Only leaves a new row in the shown list alone (PreviewAndHighlight adds it there);
+        // Save sends it too.
+        var staged = NewNumber();
+        vm.PagedStudentBasic.Add(new StudentBasicClientModel { StudentNumber = staged, FirstName = "Sam", LastName = "Okot", AcademicYear = year, Term = T1, Class = S1, Stream = "EAST" });
+        await vm.SaveDataAsync();
+        Assert.Contains(await _api.LoadStudentsYearTermClassAsync(year, T1, S1), r => r.StudentNumber == staged);
     }
 
     [Fact]
