@@ -292,9 +292,13 @@ namespace ObvoTix.Pages.Basic
                     return;
                 }
 
-                // Get the column of the first selected cell
+                // Get the column of the first selected cell; a read-only column takes no paste
                 var firstCell = selectedCells[0];
                 var column = firstCell.Column;
+                if (column.IsReadOnly)
+                {
+                    return;
+                }
 
                 // Get the property name from binding
                 string? propertyName = GetBindingPropertyName(column);
